@@ -1,0 +1,62 @@
+using System.ComponentModel;
+using System.Windows;
+using System.Windows.Controls;
+
+
+namespace WelraRex.Controls
+{
+    /// <summary>
+    /// TestSlot.xaml에 대한 상호 작용 논리
+    /// </summary>
+    public partial class TestSlot : UserControl, INotifyPropertyChanged
+    {
+        public event PropertyChangedEventHandler? PropertyChanged;
+
+        protected virtual void OnPropertyChanged(string? propertyName = null)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+
+        private int _state;
+        public int STATE
+        {
+            get { return _state; }
+            set
+            {
+                _state = value;
+
+                OnPropertyChanged("STATE");
+            }
+        }
+
+        private string _label = string.Empty;
+        public string LABEL       //Slot No
+        {
+            get { return _label; }
+            set
+            {
+                _label = value;
+
+                OnPropertyChanged("LABEL");
+            }
+        }
+
+        private int _slot = 1;
+        public int SLOT       //Tco 56, Slot 8
+        {
+            get { return _slot; }
+            set
+            {
+                _slot = value;
+                OnPropertyChanged("SLOT");
+            }
+        }
+
+        public TestSlot()
+        {
+            InitializeComponent();
+
+            DataContext = this;
+        }
+    }
+}

@@ -1,0 +1,341 @@
+using SolvoDor.Data;
+using System;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace WelraRex.SubWindows
+{
+    /// <summary>
+    /// FrmJigManager.xaml에 대한 상호 작용 논리
+    /// </summary>
+    public partial class FrmJigManager : UserControl
+    {
+        private void SaveJig()
+        {
+            try
+            {
+                MySqlConnector.MySqlCommand mscmd = new();
+                mscmd.Parameters.Clear();
+                mscmd.CommandText = "CALL insert_jig(@NAME, @JIGTYPE_ID, @CONNECTOR_ID, @FERRULE_ID, @PORT_CNT, @POS_X, @POS_Y, @POS_X1F, " +
+                                    "@POS_X2F, @POS_Y1F, @DBL_SPC, @OUT_DIAM, @OUT_CNT, @OUT_AOFF, @OUT_ALIST, @IN_DIAM, @IN_CNT, @IN_AOFF, @IN_ALIST, " +
+                                    "@MARGIN, @DESCRIPTION, @EDITABLE, @CHG_ID);";
+
+                mscmd.Parameters.AddWithValue("NAME", jig.name);
+                mscmd.Parameters.AddWithValue("JIGTYPE_ID", jig.jigtype_id);
+                mscmd.Parameters.AddWithValue("CONNECTOR_ID", jig.connector_id);
+                mscmd.Parameters.AddWithValue("FERRULE_ID", jig.ferrule_id);
+                mscmd.Parameters.AddWithValue("PORT_CNT", jig.port_cnt);
+
+                switch (jig.jigtype_id)
+                {
+                    case 1:
+                        mscmd.Parameters.AddWithValue("POS_X", $"{jig.pos.X:F2}");
+                        mscmd.Parameters.AddWithValue("POS_Y", $"{jig.pos.Y:F2}");
+                        mscmd.Parameters.AddWithValue("POS_X1F", $"{jig.pos_x1f:F3}");
+                        mscmd.Parameters.AddWithValue("POS_X2F", $"{jig.pos_x2f:F3}");
+                        mscmd.Parameters.AddWithValue("POS_Y1F", $"{jig.pos_y1f:F2}");
+                        mscmd.Parameters.AddWithValue("DBL_SPC", $"{jig.dbl_spc:F3}");
+                        mscmd.Parameters.AddWithValue("OUT_DIAM", $"{jig.out_diam:F3}");
+                        mscmd.Parameters.AddWithValue("MARGIN", $"{jig.margin:F2}");
+
+                        mscmd.Parameters.AddWithValue("OUT_CNT", null);
+                        mscmd.Parameters.AddWithValue("OUT_AOFF", null);
+                        mscmd.Parameters.AddWithValue("OUT_ALIST", null);
+                        mscmd.Parameters.AddWithValue("IN_DIAM", null);
+                        mscmd.Parameters.AddWithValue("IN_CNT", null);
+                        mscmd.Parameters.AddWithValue("IN_AOFF", null);
+                        mscmd.Parameters.AddWithValue("IN_ALIST", null);
+                        break;
+                    case 2:
+                        mscmd.Parameters.AddWithValue("POS_X", $"{jig.pos.X:F2}");
+                        mscmd.Parameters.AddWithValue("POS_Y", $"{jig.pos.Y:F2}");
+                        mscmd.Parameters.AddWithValue("POS_X1F", $"{jig.pos_x1f:F2}");
+                        mscmd.Parameters.AddWithValue("POS_X2F", $"{jig.pos_x2f:F2}");
+                        mscmd.Parameters.AddWithValue("POS_Y1F", $"{jig.pos_y1f:F2}");
+                        mscmd.Parameters.AddWithValue("MARGIN", $"{jig.margin:F2}");
+                        mscmd.Parameters.AddWithValue("DBL_SPC", $"{jig.dbl_spc:F2}");
+                        mscmd.Parameters.AddWithValue("OUT_DIAM", $"{jig.out_diam:F2}");
+                        mscmd.Parameters.AddWithValue("OUT_AOFF", $"{jig.out_aoff:F2}");
+
+                        mscmd.Parameters.AddWithValue("OUT_CNT", null);
+                        mscmd.Parameters.AddWithValue("OUT_ALIST", null);
+                        mscmd.Parameters.AddWithValue("IN_DIAM", null);
+                        mscmd.Parameters.AddWithValue("IN_CNT", null);
+                        mscmd.Parameters.AddWithValue("IN_AOFF", null);
+                        mscmd.Parameters.AddWithValue("IN_ALIST", null);
+                        break;
+                    case 3:
+                        mscmd.Parameters.AddWithValue("POS_X", $"{jig.pos.X:F2}");
+                        mscmd.Parameters.AddWithValue("POS_Y", $"{jig.pos.Y:F2}");
+                        mscmd.Parameters.AddWithValue("MARGIN", $"{jig.margin:F2}");
+                        mscmd.Parameters.AddWithValue("OUT_DIAM", $"{jig.out_diam:F3}");
+                        mscmd.Parameters.AddWithValue("OUT_CNT", jig.out_cnt);
+                        mscmd.Parameters.AddWithValue("OUT_AOFF", $"{jig.out_aoff:F2}");
+
+                        mscmd.Parameters.AddWithValue("POS_X1F", null);
+                        mscmd.Parameters.AddWithValue("POS_X2F", null);
+                        mscmd.Parameters.AddWithValue("POS_Y1F", null);
+                        mscmd.Parameters.AddWithValue("DBL_SPC", null);
+                        mscmd.Parameters.AddWithValue("OUT_ALIST", null);
+                        mscmd.Parameters.AddWithValue("IN_DIAM", null);
+                        mscmd.Parameters.AddWithValue("IN_CNT", null);
+                        mscmd.Parameters.AddWithValue("IN_AOFF", null);
+                        mscmd.Parameters.AddWithValue("IN_ALIST", null);
+                        break;
+                    case 4:
+                        mscmd.Parameters.AddWithValue("POS_X", $"{jig.pos.X:F2}");
+                        mscmd.Parameters.AddWithValue("POS_Y", $"{jig.pos.Y:F2}");
+                        mscmd.Parameters.AddWithValue("MARGIN", $"{jig.margin:F2}");
+                        mscmd.Parameters.AddWithValue("OUT_DIAM", $"{jig.out_diam:F3}");
+                        mscmd.Parameters.AddWithValue("OUT_CNT", jig.out_cnt);
+                        mscmd.Parameters.AddWithValue("OUT_ALIST", jig.out_alist);
+
+                        mscmd.Parameters.AddWithValue("POS_X1F", null);
+                        mscmd.Parameters.AddWithValue("POS_X2F", null);
+                        mscmd.Parameters.AddWithValue("POS_Y1F", null);
+                        mscmd.Parameters.AddWithValue("DBL_SPC", null);
+                        mscmd.Parameters.AddWithValue("OUT_AOFF", null);
+                        mscmd.Parameters.AddWithValue("IN_DIAM", null);
+                        mscmd.Parameters.AddWithValue("IN_CNT", null);
+                        mscmd.Parameters.AddWithValue("IN_AOFF", null);
+                        mscmd.Parameters.AddWithValue("IN_ALIST", null);
+                        break;
+                    case 5:
+                        mscmd.Parameters.AddWithValue("POS_X", $"{jig.pos.X:F2}");
+                        mscmd.Parameters.AddWithValue("POS_Y", $"{jig.pos.Y:F2}");
+                        mscmd.Parameters.AddWithValue("MARGIN", $"{jig.margin:F2}");
+                        mscmd.Parameters.AddWithValue("OUT_DIAM", $"{jig.out_diam:F3}");
+                        mscmd.Parameters.AddWithValue("OUT_CNT", jig.out_cnt);
+                        mscmd.Parameters.AddWithValue("OUT_AOFF", $"{jig.out_aoff:F2}");
+                        mscmd.Parameters.AddWithValue("IN_DIAM", $"{jig.in_diam:F3}");
+                        mscmd.Parameters.AddWithValue("IN_CNT", jig.in_cnt);
+                        mscmd.Parameters.AddWithValue("IN_AOFF", $"{jig.in_aoff:F2}");
+
+                        mscmd.Parameters.AddWithValue("POS_X1F", null);
+                        mscmd.Parameters.AddWithValue("POS_X2F", null);
+                        mscmd.Parameters.AddWithValue("POS_Y1F", null);
+                        mscmd.Parameters.AddWithValue("DBL_SPC", null);
+                        mscmd.Parameters.AddWithValue("OUT_ALIST", null);
+                        mscmd.Parameters.AddWithValue("IN_ALIST", null);
+                        break;
+                    case 6:
+                        mscmd.Parameters.AddWithValue("POS_X", $"{jig.pos.X:F2}");
+                        mscmd.Parameters.AddWithValue("POS_Y", $"{jig.pos.Y:F2}");
+                        mscmd.Parameters.AddWithValue("MARGIN", $"{jig.margin:F2}");
+                        mscmd.Parameters.AddWithValue("OUT_DIAM", $"{jig.out_diam:F3}");
+                        mscmd.Parameters.AddWithValue("OUT_CNT", jig.out_cnt);
+                        mscmd.Parameters.AddWithValue("OUT_ALIST", jig.out_alist);
+                        mscmd.Parameters.AddWithValue("IN_DIAM", $"{jig.in_diam:F3}");
+                        mscmd.Parameters.AddWithValue("IN_CNT", jig.in_cnt);
+                        mscmd.Parameters.AddWithValue("IN_ALIST", jig.in_alist);
+
+                        mscmd.Parameters.AddWithValue("POS_X1F", null);
+                        mscmd.Parameters.AddWithValue("POS_X2F", null);
+                        mscmd.Parameters.AddWithValue("POS_Y1F", null);
+                        mscmd.Parameters.AddWithValue("DBL_SPC", null);
+                        mscmd.Parameters.AddWithValue("OUT_AOFF", null);
+                        mscmd.Parameters.AddWithValue("IN_AOFF", null);
+                        break;
+                    case 7:
+                        mscmd.Parameters.AddWithValue("POS_X", $"{jig.pos.X:F2}");
+                        mscmd.Parameters.AddWithValue("POS_Y", $"{jig.pos.Y:F2}");
+                        mscmd.Parameters.AddWithValue("MARGIN", $"{jig.margin:F2}");
+                        mscmd.Parameters.AddWithValue("DBL_SPC", $"{(int)jig.dbl_spc}");
+                        mscmd.Parameters.AddWithValue("OUT_DIAM", $"{jig.out_diam:F3}");
+                        mscmd.Parameters.AddWithValue("OUT_CNT", jig.out_cnt);
+                        mscmd.Parameters.AddWithValue("OUT_AOFF", $"{jig.out_aoff:F2}");
+                        mscmd.Parameters.AddWithValue("POS_X1F", (int)jig.pos_x1f);
+
+                        mscmd.Parameters.AddWithValue("POS_X2F", null);
+                        mscmd.Parameters.AddWithValue("POS_Y1F", null);
+                        mscmd.Parameters.AddWithValue("OUT_ALIST", null);
+                        mscmd.Parameters.AddWithValue("IN_DIAM", null);
+                        mscmd.Parameters.AddWithValue("IN_CNT", null);
+                        mscmd.Parameters.AddWithValue("IN_AOFF", null);
+                        mscmd.Parameters.AddWithValue("IN_ALIST", null);
+                        break;
+                    case 8:
+                        mscmd.Parameters.AddWithValue("POS_X", $"{jig.pos.X:F2}");
+                        mscmd.Parameters.AddWithValue("POS_Y", $"{jig.pos.Y:F2}");
+                        mscmd.Parameters.AddWithValue("MARGIN", $"{jig.margin:F2}");
+                        mscmd.Parameters.AddWithValue("OUT_DIAM", $"{jig.out_diam:F3}");
+                        mscmd.Parameters.AddWithValue("OUT_CNT", jig.out_cnt);
+                        mscmd.Parameters.AddWithValue("OUT_AOFF", $"{jig.out_aoff:F2}");
+                        mscmd.Parameters.AddWithValue("POS_Y1F", $"{jig.pos_y1f:F2}");
+                        mscmd.Parameters.AddWithValue("DBL_SPC", $"{jig.dbl_spc:F2}");
+                        mscmd.Parameters.AddWithValue("OUT_ALIST", jig.out_alist);
+                        mscmd.Parameters.AddWithValue("IN_ALIST", jig.in_alist);
+
+                        mscmd.Parameters.AddWithValue("POS_X1F", null);
+                        mscmd.Parameters.AddWithValue("POS_X2F", null);
+                        mscmd.Parameters.AddWithValue("IN_DIAM", null);
+                        mscmd.Parameters.AddWithValue("IN_CNT", null);
+                        mscmd.Parameters.AddWithValue("IN_AOFF", null);
+                        break;
+                    case 9:
+                        mscmd.Parameters.AddWithValue("POS_X", $"{jig.pos.X:F2}");
+                        mscmd.Parameters.AddWithValue("POS_Y", $"{jig.pos.Y:F2}");
+                        mscmd.Parameters.AddWithValue("MARGIN", $"{jig.margin:F2}");
+                        mscmd.Parameters.AddWithValue("OUT_DIAM", $"{jig.out_diam:F3}");
+                        mscmd.Parameters.AddWithValue("OUT_CNT", jig.out_cnt);
+                        mscmd.Parameters.AddWithValue("OUT_AOFF", $"{jig.out_aoff:F2}");
+                        mscmd.Parameters.AddWithValue("IN_DIAM", $"{jig.in_diam:F3}");
+                        mscmd.Parameters.AddWithValue("IN_CNT", jig.in_cnt);
+                        mscmd.Parameters.AddWithValue("IN_AOFF", $"{jig.in_aoff:F2}");
+                        mscmd.Parameters.AddWithValue("POS_Y1F", $"{jig.pos_y1f:F2}");
+                        mscmd.Parameters.AddWithValue("DBL_SPC", $"{jig.dbl_spc:F2}");
+                        mscmd.Parameters.AddWithValue("OUT_ALIST", jig.out_alist);
+                        mscmd.Parameters.AddWithValue("IN_ALIST", jig.in_alist);
+
+                        mscmd.Parameters.AddWithValue("POS_X1F", null);
+                        mscmd.Parameters.AddWithValue("POS_X2F", null);
+                        break;
+                    case 10:
+                        mscmd.Parameters.AddWithValue("POS_X", $"{jig.pos.X:F2}");
+                        mscmd.Parameters.AddWithValue("POS_Y", $"{jig.pos.Y:F2}");
+                        mscmd.Parameters.AddWithValue("MARGIN", $"{jig.margin:F2}");
+                        mscmd.Parameters.AddWithValue("OUT_DIAM", $"{jig.out_diam:F3}");
+                        mscmd.Parameters.AddWithValue("DBL_SPC", $"{jig.dbl_spc:F2}");
+                        mscmd.Parameters.AddWithValue("OUT_CNT", jig.out_cnt);
+                        mscmd.Parameters.AddWithValue("OUT_ALIST", jig.out_alist);
+                        mscmd.Parameters.AddWithValue("IN_ALIST", jig.in_alist);
+
+                        mscmd.Parameters.AddWithValue("POS_X1F", null);
+                        mscmd.Parameters.AddWithValue("POS_X2F", null);
+                        mscmd.Parameters.AddWithValue("POS_Y1F", null);
+                        mscmd.Parameters.AddWithValue("OUT_AOFF", null);
+                        mscmd.Parameters.AddWithValue("IN_AOFF", null);
+                        mscmd.Parameters.AddWithValue("IN_DIAM", null);
+                        mscmd.Parameters.AddWithValue("IN_CNT", null);
+                        break;
+                    case 11:
+                        mscmd.Parameters.AddWithValue("POS_X", $"{jig.pos.X:F2}");
+                        mscmd.Parameters.AddWithValue("POS_Y", $"{jig.pos.Y:F2}");
+                        mscmd.Parameters.AddWithValue("MARGIN", $"{jig.margin:F2}");
+                        mscmd.Parameters.AddWithValue("OUT_DIAM", $"{jig.out_diam:F3}");
+                        mscmd.Parameters.AddWithValue("OUT_CNT", jig.out_cnt);
+                        mscmd.Parameters.AddWithValue("OUT_AOFF", $"{jig.out_aoff:F2}");
+                        mscmd.Parameters.AddWithValue("IN_DIAM", $"{jig.in_diam:F3}");
+                        mscmd.Parameters.AddWithValue("IN_CNT", jig.in_cnt);
+                        mscmd.Parameters.AddWithValue("IN_AOFF", $"{jig.in_aoff:F2}");
+                        mscmd.Parameters.AddWithValue("POS_X1F", jig.pos_x1f);
+                        mscmd.Parameters.AddWithValue("POS_X2F", jig.pos_x2f);
+                        mscmd.Parameters.AddWithValue("POS_Y1F", $"{jig.pos_y1f:F2}");
+                        mscmd.Parameters.AddWithValue("DBL_SPC", $"{jig.dbl_spc:F2}");
+                        mscmd.Parameters.AddWithValue("OUT_ALIST", jig.out_alist);
+                        mscmd.Parameters.AddWithValue("IN_ALIST", jig.in_alist);
+                        break;
+
+                    case 12:
+                        mscmd.Parameters.AddWithValue("POS_X", $"{jig.pos.X:F2}");
+                        mscmd.Parameters.AddWithValue("POS_Y", $"{jig.pos.Y:F2}");
+                        mscmd.Parameters.AddWithValue("MARGIN", $"{jig.margin:F2}");
+                        mscmd.Parameters.AddWithValue("DBL_SPC", $"{jig.dbl_spc:F2}");
+                        mscmd.Parameters.AddWithValue("OUT_ALIST", jig.out_alist);
+                        mscmd.Parameters.AddWithValue("IN_ALIST", jig.in_alist);
+
+                        mscmd.Parameters.AddWithValue("POS_X1F", null);
+                        mscmd.Parameters.AddWithValue("POS_X2F", null);
+                        mscmd.Parameters.AddWithValue("POS_Y1F", null);
+                        mscmd.Parameters.AddWithValue("OUT_DIAM", null);
+                        mscmd.Parameters.AddWithValue("OUT_CNT", null);
+                        mscmd.Parameters.AddWithValue("OUT_AOFF", null);
+                        mscmd.Parameters.AddWithValue("IN_AOFF", null);
+                        mscmd.Parameters.AddWithValue("IN_DIAM", null);
+                        mscmd.Parameters.AddWithValue("IN_CNT", null);
+                        break;
+
+                    case 13:
+                        mscmd.Parameters.AddWithValue("POS_X", $"{jig.pos.X:F2}");
+                        mscmd.Parameters.AddWithValue("POS_Y", $"{jig.pos.Y:F2}");
+                        mscmd.Parameters.AddWithValue("MARGIN", $"{jig.margin:F2}");
+                        mscmd.Parameters.AddWithValue("DBL_SPC", $"{(int)jig.dbl_spc}");
+                        mscmd.Parameters.AddWithValue("OUT_ALIST", jig.out_alist);
+                        mscmd.Parameters.AddWithValue("IN_ALIST", jig.in_alist);
+                        mscmd.Parameters.AddWithValue("POS_X1F", $"{jig.pos_x1f:F3}");
+                        mscmd.Parameters.AddWithValue("POS_Y1F", $"{jig.pos_y1f:F3}");
+
+                        mscmd.Parameters.AddWithValue("POS_X2F", null);
+                        mscmd.Parameters.AddWithValue("OUT_DIAM", null);
+                        mscmd.Parameters.AddWithValue("OUT_CNT", null);
+                        mscmd.Parameters.AddWithValue("OUT_AOFF", null);
+                        mscmd.Parameters.AddWithValue("IN_AOFF", null);
+                        mscmd.Parameters.AddWithValue("IN_DIAM", null);
+                        mscmd.Parameters.AddWithValue("IN_CNT", null);
+                        break;
+
+                    case 14:
+                        mscmd.Parameters.AddWithValue("POS_X", $"{jig.pos.X:F2}");
+                        mscmd.Parameters.AddWithValue("POS_Y", $"{jig.pos.Y:F2}");
+                        mscmd.Parameters.AddWithValue("MARGIN", $"{jig.margin:F2}");
+                        mscmd.Parameters.AddWithValue("DBL_SPC", $"{(int)jig.dbl_spc}");
+                        mscmd.Parameters.AddWithValue("OUT_DIAM", $"{jig.out_diam:F3}");
+                        mscmd.Parameters.AddWithValue("OUT_CNT", jig.out_cnt);
+                        mscmd.Parameters.AddWithValue("OUT_ALIST", jig.out_alist);
+
+                        mscmd.Parameters.AddWithValue("POS_X1F", null);
+                        mscmd.Parameters.AddWithValue("POS_X2F", null);
+                        mscmd.Parameters.AddWithValue("POS_Y1F", null);
+                        mscmd.Parameters.AddWithValue("OUT_AOFF", null);
+                        mscmd.Parameters.AddWithValue("IN_DIAM", null);
+                        mscmd.Parameters.AddWithValue("IN_CNT", null);
+                        mscmd.Parameters.AddWithValue("IN_AOFF", null);
+                        mscmd.Parameters.AddWithValue("IN_ALIST", null);
+                        break;
+                    default:
+                        break;
+                }
+
+                mscmd.Parameters.AddWithValue("DESCRIPTION", jig.description);
+                mscmd.Parameters.AddWithValue("EDITABLE", 'Y');
+                mscmd.Parameters.AddWithValue("CHG_ID", $"{Appenv._user_id}");
+
+                int nJig = int.Parse(DBConnection.ExecuteQueryR1(mscmd));
+                if (nJig > 0)
+                {
+                    for (int i = 0; i < jig.portList.Count; i++)
+                    {
+                        mscmd.Parameters.Clear();
+                        mscmd.CommandText = "INSERT INTO TB_JIG_SUB VALUES(@JIG_ID, @SEQ, @PORT, @POS_X, @POS_Y, @REF_VAL);";
+                        mscmd.Parameters.AddWithValue("JIG_ID", nJig);
+                        mscmd.Parameters.AddWithValue("SEQ", i + 1);
+                        mscmd.Parameters.AddWithValue("PORT", jig.portList[i].port);
+
+                        switch (jig.jigtype_id)
+                        {
+                            case 1:
+                            case 2:
+                                mscmd.Parameters.AddWithValue("POS_X", jig.portList[i].pos_x);
+                                mscmd.Parameters.AddWithValue("POS_Y", jig.portList[i].pos_y);
+                                mscmd.Parameters.AddWithValue("REF_VAL", jig.portList[i].ref_val);
+                                break;
+                            default:
+                                mscmd.Parameters.AddWithValue("POS_X", jig.portList[i].pos_x);
+                                mscmd.Parameters.AddWithValue("POS_Y", jig.portList[i].pos_y);
+                                mscmd.Parameters.AddWithValue("REF_VAL", jig.portList[i].ref_val);
+                                break;
+                        }
+
+                        bool result = DBConnection.ExecuteNonQueryTRAN(mscmd);
+                        if (!result)
+                        {
+                            MessageBox.Show("Error occured..");
+                            break;
+                        }
+                    }
+                }
+                else
+                {
+                    MessageBox.Show("[NEW] Error occurred in saving.");
+                }
+
+                return;
+            }
+            catch (Exception e)
+            {
+                MessageBox.Show($"{e}");
+                return;
+            }
+        }
+    }
+}
