@@ -524,5 +524,15 @@ public class UserComboObject
 
             return returnname;
         }
+
+        // The list codes the callers pass as _mode; nested so that `out _` elsewhere stays a discard.
+        private static class _
+        {
+            public static class q
+            {
+                public const string user = "USR", vendor = "VEN", device = "DEV", jigtype = "JTY", connector = "CON", ferrule = "FER";
+                public const string lenstype = "LTY", fibertype = "FTY", produ = "PRD", jig = "JIG", profile = "PRF";
+            }
+        }
     }
 }

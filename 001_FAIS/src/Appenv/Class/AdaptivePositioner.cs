@@ -4,6 +4,8 @@ using System.Linq;
 
 namespace WelraRex
 {
+        public enum FocusTrend { BellCurve, Increasing, Decreasing, Flat, RiseRally }
+
         public class AdaptivePositioner
         {
                 public FocusTrend DetermineOptimalHeightTrend(List<double> scores)

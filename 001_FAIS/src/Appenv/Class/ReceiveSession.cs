@@ -5,6 +5,11 @@ using static WelraRex.DataSetList;
 
 namespace WelraRex
 {
+        public static class DataSetList
+        {
+                public enum SendStatus { Ready, Sending }
+        }
+
         public class ReceiveSession
         {
                 public byte[] Buffer;

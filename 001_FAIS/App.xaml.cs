@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace WelraRex
+{
+    public partial class App : Application
+    {
+    }
+}
