@@ -1,13 +1,8 @@
 using SolvoDor;
 using SolvoDor.Data;
 using SolvoDor.Insp;
-using SolvoDor.Pop;
-using SolvoDor.Proc;
-using SolvoDor.Util;
 using WelraRex.Controls;
-using WelraRex.WebAPI;
 using OpenCvSharp;
-using SharpDX.Direct3D11;
 using System;
 using System.Collections.Generic;
 using System.Reflection.Emit;

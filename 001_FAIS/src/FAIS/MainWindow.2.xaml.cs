@@ -10,7 +10,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
-using Microsoft.WindowsAPICodePack.Dialogs;
 using WelraRex.Controls;
 using WelraRex.SubWindows;
 using SolvoDor.Data;

@@ -3,14 +3,12 @@ using SolvoDor;
 using SolvoDor.Collections;
 using SolvoDor.Data;
 using SolvoDor.Insp;
-using SolvoDor.Proc;
 
 using WelraRex.Controls;
 using WelraRex.SubWindows;
 
 using MaterialDesignThemes.Wpf;
 
-using Microsoft.WindowsAPICodePack.Dialogs;
 
 using System;
 using System.ComponentModel;
@@ -24,9 +22,8 @@ using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Threading;
 
-using static SolvoDor.Devices.Stage;
 using static SolvoDor.Insp.InspecCommon;
-using static SolvoDor.Proc.ImageProcess;
+using static SolvoDor.Insp.ImageProcess;
 
 namespace WelraRex
 {

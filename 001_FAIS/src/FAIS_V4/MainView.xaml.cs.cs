@@ -1,13 +1,9 @@
-using HelixToolkit.Wpf;
 using SolvoDor;
 using SolvoDor.Data;
 using SolvoDor.Insp;
-using SolvoDor.Proc;
 using WelraRex.Controls;
 using WelraRex.SubWindows;
-using LearnWPF.Effects;
 using MaterialDesignThemes.Wpf;
-using Microsoft.WindowsAPICodePack.Dialogs;
 using Microsoft.Win32;
 using MySqlConnector;
 using Newtonsoft.Json;

@@ -10,12 +10,8 @@ using System.Threading;
 using DVPCameraType;
 using SolvoDor.Insp;
 using OpenCvSharp;
-using HelixToolkit.SharpDX;
-using HelixToolkit.Wpf.SharpDX;
 
-using SharpDX;
 using OpenCvSharp.WpfExtensions;
-using SolvoDor.Algorithms.Common;
 using SolvoDor.Data;
 
 namespace WelraRex

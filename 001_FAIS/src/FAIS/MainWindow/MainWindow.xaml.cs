@@ -18,22 +18,13 @@ using System.Windows.Threading;
 using BarcodeStandard;
 using ClosedXML.Excel;
 using DVPCameraType;
-using HelixToolkit.Wpf.SharpDX;
 using SolvoDor;
-using SolvoDor.Common;
 using SolvoDor.Insp;
-using SolvoDor.Inspec;
-using SolvoDor.Model3D;
-using SolvoDor.Proc;
-using LearnWPF.Effects;
 using MaterialDesignThemes.Wpf;
-using Microsoft.WindowsAPICodePack.Dialogs;
 using MySqlConnector;
 using Newtonsoft.Json;
 using OpenCvSharp;
 using OpenCvSharp.WpfExtensions;
-using OxyPlot;
-using SharpDX;
 using Point = System.Windows.Point;
 
 namespace WelraRex

@@ -1,7 +1,6 @@
 using SolvoDor.Data;
 using SolvoDor.Insp;
 using OpenCvSharp;
-using OpenCvSharp.Blob;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,8 +1,3 @@
-using WelraRex.Meas;
-using WelraRex.Modules;
-using WelraRex.NUDTMWindow;
-using WelraRex.Recipes;
-using WelraRex.UI;
 using SolvoDor;
 using MySqlConnector;
 using System.ComponentModel;

@@ -12,7 +12,6 @@ using Color = System.Windows.Media.Color;
 using ColorConverter = System.Windows.Media.ColorConverter;
 using System.Windows.Media.Media3D;
 using System.Windows.Media.TextFormatting;
-using HelixToolkit.Wpf.SharpDX;
 using System.Windows.Shell;
 using System.Drawing;
 

@@ -2,9 +2,7 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using FAIS.Core;
 using SolvoDor.Insp;
-using SolvoDor.Proc;
 using WindowsAPICodePack.Dialogs;
 
 namespace WelraRex.SubWindows

@@ -1,12 +1,9 @@
 using SolvoDor;
 using SolvoDor.Data;
 using SolvoDor.Insp;
-using SolvoDor.IO;
-using WelraRex.Display;
 using MaterialDesignThemes.Wpf;
 using OpenCvSharp;
 using OpenCvSharp.WpfExtensions;
-using OxyPlot.Series;
 using System;
 using System.Collections.Generic;
 using System.IO;

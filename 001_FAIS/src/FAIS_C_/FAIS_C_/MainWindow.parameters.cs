@@ -1,8 +1,6 @@
 using SolvoDor.Data;
 using SolvoDor.Insp;
 using WelraRex.Controls;
-using SolvoDor.Proc;
-using SolvoDor.View;
 using Microsoft.Win32;
 using System;
 using System.Collections.Concurrent;

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using CLCSpec;
 using MySqlConnector;
 using SolvoDor.Data;
 using System.ComponentModel;

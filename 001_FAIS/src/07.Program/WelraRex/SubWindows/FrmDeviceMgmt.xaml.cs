@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Timers;
 using System.Windows;
 using System.Windows.Controls;
-using CLCSpec;
 using WelraRex;
 using SolvoDor.Data;
 

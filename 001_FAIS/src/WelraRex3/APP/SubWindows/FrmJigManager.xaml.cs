@@ -1,7 +1,6 @@
 namespace WelraRex.SubWindows
 {
     using WelraRex.Controls;
-    using WelraRex.Views;
     using SolvoDor;
     using SolvoDor.Data;
     using Microsoft.Win32;

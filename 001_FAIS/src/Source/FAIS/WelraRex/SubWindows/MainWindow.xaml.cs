@@ -13,21 +13,15 @@ using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using BarcodeStandard;
 using DVPCameraType;
-using HelixToolkit.Wpf.SharpDX;
 using WelraRex.Controls;
-using WelraRex.Controls.Models;
 using WelraRex.SubWindows;
 using SolvoDor;
 using SolvoDor.Data;
-using SolvoDor.Excel;
 using SolvoDor.Insp;
 using SolvoDor.Intf;
-using SolvoDor.Proc;
 using MaterialDesignThemes.Wpf;
-using Microsoft.WindowsAPICodePack.Dialogs;
 using OpenCvSharp;
 using OpenCvSharp.WpfExtensions;
-using static DVPCameraType.DvpCameraSDK;
 
 #pragma warning disable CS8600
 #pragma warning disable CS8601
