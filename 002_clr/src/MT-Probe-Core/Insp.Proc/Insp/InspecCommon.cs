@@ -131,6 +131,7 @@ namespace SolvoDor.Insp
 
         // ZrOxi
         public static int _coating_type = 0;
+        public const int INS2D = 0, INS3D = 1, INS23D = 2;    // _inspection_mode
         public static int _inspection_mode = 0;
         public static int _inspection_2d3d = 0;             // MT만..
         public static bool _inspection_bss = false;

@@ -5,6 +5,15 @@ namespace SolvoDor.Data
 {
     public class JigItem
     {
+        // jigtype_id: _4 는 product 간격 보정을 하는 linear holder, _8 은 MT(MPO) holder (_jig_mode 1)
+        public static class JigTypeID
+        {
+            public const int FA_4 = 1;      // Linear uniform
+            public const int SM_4 = 2;      // Linear non uniform
+            public const int FA_8 = 7;      // Circular MT
+            public const int SM_8 = 14;     // Circular MT non uniform
+        }
+
         private int id_;
         private string name_;
         private int jigtype_id_;
