@@ -191,7 +191,7 @@ namespace SolvoDor.Insp
         public static DateTime _msr_datetime;
         public static DateTime _msr_datetime_2nd;
 
-        public static JigItem? _sel_jig = null;
+        public static JigItem _sel_jig;
 
         public static int calcBrightness(int _val)
         {

@@ -3,6 +3,7 @@ using MathNet.Numerics.LinearAlgebra.Double;
 using MathNet.Numerics.LinearAlgebra;
 using System.Collections.Generic;
 using System;
+using SolvoDor.Insp;
 
 namespace SolvoDor.Intf
 {
@@ -126,6 +127,42 @@ namespace SolvoDor.Intf
             }
 
             return FitSphereLeastSquaresInternal(points);
+        }
+
+        /// <summary>
+        /// 높이 맵 (CV_32FC1, ㎛) 에서 center 를 중심으로 반지름 radius (px) 인 원 안의 픽셀로 구를 근사합니다.
+        /// X, Y 는 center 기준 ㎛ (InspecCommon.px2um), Z 는 높이 값이며 0 이나 NaN 인 픽셀은 뺍니다.
+        /// Result.fiber_roc 에 반지름 (mm) 을 담습니다.
+        /// </summary>
+        /// <returns>점이 모자라거나 근사에 실패하면 빈 결과 (Radius 0)</returns>
+        public SphereFitResult FitSphereLeastSquaresMask(Mat heightMap, Point center, int radius)
+        {
+            List<Point3D> points = new List<Point3D>();
+            int xmin = Math.Max(0, center.X - radius);
+            int xmax = Math.Min(heightMap.Cols - 1, center.X + radius);
+            int ymin = Math.Max(0, center.Y - radius);
+            int ymax = Math.Min(heightMap.Rows - 1, center.Y + radius);
+            for (int y = ymin; y <= ymax; y++)
+            {
+                for (int x = xmin; x <= xmax; x++)
+                {
+                    int dx = x - center.X;
+                    int dy = y - center.Y;
+                    if (dx * dx + dy * dy > radius * radius)
+                    {
+                        continue;
+                    }
+                    float z = heightMap.At<float>(y, x);
+                    if (z != 0 && !float.IsNaN(z))
+                    {
+                        points.Add(new Point3D { X = InspecCommon.px2um(dx), Y = InspecCommon.px2um(dy), Z = z });
+                    }
+                }
+            }
+
+            SphereFitResult result = FitSphereLeastSquares(points) ?? new SphereFitResult();
+            result.Result.fiber_roc = result.Radius / 1000;
+            return result;
         }
 
         private SphereFitResult FitSphereLeastSquaresInternal(List<Point3D> points)
