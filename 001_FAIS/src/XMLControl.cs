@@ -1,9 +1,8 @@
 using System.Xml;
-using static WelraRex.Functions;
 
 namespace WelraRex
 {
-	class XMLControl
+	public class XMLControl
 	{
         private string xmlfile = $"{Appenv.HomeDir}\\config\\FAIS.xml";
 

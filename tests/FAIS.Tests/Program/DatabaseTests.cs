@@ -1,0 +1,142 @@
+using MySqlConnector;
+using WelraRex;
+using Xunit;
+
+namespace FAIS.Tests.Program
+{
+    // The program's statements, as its windows send them, through DBConnection against the shipped schema.
+    [Collection("Appenv")]
+    public class DatabaseTests
+    {
+        public DatabaseTests() => TestDb.Use();
+
+        static MySqlCommand Cmd(string sql, params (string, object)[] ps)
+        {
+            MySqlCommand cmd = new MySqlCommand { CommandText = sql };
+            foreach (var (n, v) in ps) cmd.Parameters.AddWithValue(n, v);
+            return cmd;
+        }
+
+        static MySqlCommand Login(string uid, string pw) => Cmd(
+            "SELECT ID AS RVAL1, NAME AS RVAL2, COMPANY AS RVAL3, DEVICE_ID AS RVAL4, (SELECT NAME FROM TB_DEVICE WHERE ID = A.DEVICE_ID) AS RVAL5, DESCRIPTION AS RVAL6 FROM TB_USER A WHERE UID = @UID AND PW = @PW AND USE_YN = 'Y';",
+            ("UID", uid), ("PW", pw));
+
+        [Fact]
+        public void LoginFindsTheSeededAdministratorOnlyWithItsPassword()
+        {
+            string[] rval = DBConnection.ExecuteQueryRN(Login("admin", "admin"), 6);
+            Assert.Equal(new[] { "1", "Administrator", "", "1", "FAIS-01", "" }, rval);
+            Assert.Null(DBConnection.ExecuteQueryRN(Login("admin", "wrong"), 6));
+        }
+
+        [Fact]
+        public void UserAddedByUserManagementLogsInUntilDeleted()
+        {
+            string uid = TestDb.Unique("op");
+            Assert.True(DBConnection.ExecuteNonQueryTRAN(Cmd(
+                "INSERT INTO TB_USER (UID, NAME, PW, COMPANY, DEVICE_ID, DESCRIPTION, CHG_ID, USE_YN) VALUES(@UID, @NAME, @PW, @COMPANY, NULL, @DESCRIPTION, @CHG_ID, 'Y'); ",
+                ("UID", uid), ("NAME", "Operator"), ("PW", "pw"), ("COMPANY", "ACME"), ("DESCRIPTION", "2:YNYNYNYN"), ("CHG_ID", 1))));
+            string[] rval = DBConnection.ExecuteQueryRN(Login(uid, "pw"), 6);
+            Assert.Equal(new[] { "Operator", "ACME", "", "", "2:YNYNYNYN" }, rval.Skip(1));
+
+            Assert.True(DBConnection.ExecuteNonQueryTRAN(Cmd("UPDATE TB_USER SET USE_YN = 'N' WHERE USE_YN = 'Y' AND ID = @ID;", ("ID", int.Parse(rval[0])))));
+            Assert.Null(DBConnection.ExecuteQueryRN(Login(uid, "pw"), 6));
+        }
+
+        [Fact]
+        public void HolderSavedByInsertJigAndItsPortsIsReadBack()
+        {
+            string name = TestDb.Unique("Holder");
+            MySqlCommand jig = Cmd("CALL insert_jig(@NAME, @JIGTYPE_ID, @CONNECTOR_ID, @FERRULE_ID, @PORT_CNT, @POS_X, @POS_Y, @POS_X1F, " +
+                                   "@POS_X2F, @POS_Y1F, @DBL_SPC, @OUT_DIAM, @OUT_CNT, @OUT_AOFF, @OUT_ALIST, @IN_DIAM, @IN_CNT, @IN_AOFF, @IN_ALIST, " +
+                                   "@MARGIN, @DESCRIPTION, @EDITABLE, @CHG_ID);",
+                ("NAME", name), ("JIGTYPE_ID", 1), ("CONNECTOR_ID", 1), ("FERRULE_ID", 1), ("PORT_CNT", 2),
+                ("POS_X", "1.50"), ("POS_Y", "2.50"), ("POS_X1F", "0.125"), ("POS_X2F", "0.250"), ("POS_Y1F", "3.00"), ("DBL_SPC", "0.250"),
+                ("OUT_DIAM", "1.250"), ("MARGIN", "1.46"), ("OUT_CNT", null), ("OUT_AOFF", null), ("OUT_ALIST", null), ("IN_DIAM", null),
+                ("IN_CNT", null), ("IN_AOFF", null), ("IN_ALIST", null), ("DESCRIPTION", "test"), ("EDITABLE", 'Y'), ("CHG_ID", "1"));
+            int nJig = int.Parse(DBConnection.ExecuteQueryR1(jig));
+            Assert.True(nJig > 0);
+            for (int i = 0; i < 2; i++)
+            {
+                Assert.True(DBConnection.ExecuteNonQueryTRAN(Cmd("INSERT INTO TB_JIG_SUB VALUES(@JIG_ID, @SEQ, @PORT, @POS_X, @POS_Y, @REF_VAL);",
+                    ("JIG_ID", nJig), ("SEQ", i + 1), ("PORT", 2 - i), ("POS_X", $"{10 + i}.5"), ("POS_Y", "20.5"), ("REF_VAL", "0"))));
+            }
+
+            // Read back with DATA.refreshData's statements (DataList holds JigItem, whose System.Windows.Point does not load on Linux).
+            var row = DBConnection.ExecuteQuery($"SELECT NAME, PORT_CNT, POS_X, POS_X1F, OUT_CNT, (SELECT UID FROM TB_USER WHERE ID = A.CHG_ID) CHG_USER FROM TB_JIG A WHERE USE_YN = 'Y' AND ID = {nJig};").Rows[0];
+            Assert.Equal((name, "2", "1.5", "0.125", "", "admin"), ((string)row["NAME"], row["PORT_CNT"].ToString(), row["POS_X"].ToString(), row["POS_X1F"].ToString(), row["OUT_CNT"].ToString(), (string)row["CHG_USER"]));
+            var ports = DBConnection.ExecuteQuery(string.Format("SELECT SEQ, PORT, POS_X, POS_Y, REF_VAL FROM TB_JIG_SUB WHERE JIG_ID = {0} ORDER BY SEQ; ", nJig)).Rows;
+            Assert.Equal(new[] { "1,2,10.5,20.5,0", "2,1,11.5,20.5,0" }, ports.Cast<System.Data.DataRow>().Select(r => string.Join(",", r.ItemArray)));
+        }
+
+        static MySqlCommand ProfileSub(int id, int zone) => Cmd(
+            "CALL insert_profile_sub(@PROFILE_ID, @ZONE, @NAME, @COLOR, @INNER_DIAM, @OUTER_DIAM, @DEF_MAX_DIAM, @DEF_MAX_NUM, @DEF_MIN_DIAM, @SCR_MAX_NUM, @SCR_MAX_WID, @SCR_MIN_WID); ",
+            ("PROFILE_ID", id), ("ZONE", zone), ("NAME", $"Zone{zone}"), ("COLOR", "#FF0000"), ("INNER_DIAM", "0"), ("OUTER_DIAM", "25"),
+            ("DEF_MAX_DIAM", "3"), ("DEF_MAX_NUM", null), ("DEF_MIN_DIAM", null), ("SCR_MAX_NUM", "0"), ("SCR_MAX_WID", null), ("SCR_MIN_WID", null));
+
+        [Fact]
+        public void ProfileUpdateClearsItsZonesAndDeleteHidesIt()
+        {
+            // As FrmProfileSetup saves it with the interferometer off: the region and angle fields are empty.
+            string name = TestDb.Unique("Profile");
+            var fields = new (string, object)[] { ("FIBERTYPE_ID", 1), ("CORE", "9"), ("CLADDING", "125"), ("ZONE_CNT", 2), ("CONN_TYPE", 0),
+                ("APC_TYPE", 0), ("FIT_REG", ""), ("EXT_REG", ""), ("AVG_REG", ""), ("APC_ANGLE", ""), ("DESCRIPTION", "test[DK]"), ("CHG_ID", 1) };
+            int id = int.Parse(DBConnection.ExecuteQueryR1(Cmd("CALL insert_profile(@NAME, @FIBERTYPE_ID, @CORE, @CLADDING, @ZONE_CNT, @CONN_TYPE, @APC_TYPE, @FIT_REG, @EXT_REG, @AVG_REG, @APC_ANGLE, @DESCRIPTION, @EDITABLE, @CHG_ID);",
+                fields.Append(("NAME", name)).Append(("EDITABLE", 'Y')).ToArray())));
+            Assert.True(id > 0);
+            Assert.Equal("1", DBConnection.ExecuteQueryR1(ProfileSub(id, 1)));
+            Assert.Equal("1", DBConnection.ExecuteQueryR1(ProfileSub(id, 2)));
+            Assert.Equal("-1", DBConnection.ExecuteQueryR1(ProfileSub(id, 2)));
+            Assert.Equal("1", DBConnection.ExecuteQueryR1(Cmd("CALL insert_profile_intf(@PROFILE_ID, @SEQ, @VMIN, @VMAX, @USE_YN); ",
+                ("PROFILE_ID", id), ("SEQ", 1), ("VMIN", "5.0"), ("VMAX", "25.0"), ("USE_YN", "Y"))));
+
+            string update = "CALL update_profile(@ID, @FIBERTYPE_ID, @CORE, @CLADDING, @ZONE_CNT, @CONN_TYPE, @APC_TYPE, @FIT_REG, @EXT_REG, @AVG_REG, @APC_ANGLE, @DESCRIPTION, @CHG_ID);";
+            Assert.Equal(id.ToString(), DBConnection.ExecuteQueryR1(Cmd(update, fields.Append(("ID", id)).ToArray())));
+            Assert.Equal("1", DBConnection.ExecuteQueryR1(ProfileSub(id, 1)));
+
+            string zones = string.Format("SELECT ZONE, NAME, COLOR, INNER_DIAM, OUTER_DIAM, " +
+                                         "DEF_MAX_DIAM, DEF_MAX_NUM, DEF_MIN_DIAM, " +
+                                         "SCR_MAX_NUM, SCR_MAX_WID, SCR_MIN_WID " +
+                                         "FROM TB_PROFILE_SUB WHERE PROFILE_ID = {0} ORDER BY ZONE; ", id);
+            Assert.Equal(new[] { "1,Zone1,#FF0000,0,25,3,,,0,," }, DBConnection.ExecuteQuery(zones).Rows.Cast<System.Data.DataRow>().Select(r => string.Join(",", r.ItemArray)));
+            var prf = DBConnection.ExecuteQuery($"SELECT FIT_REG, APC_ANGLE, DESCRIPTION FROM TB_PROFILE WHERE ID = {id};").Rows[0];
+            Assert.Equal(("", "", "test[DK]"), (prf["FIT_REG"].ToString(), prf["APC_ANGLE"].ToString(), (string)prf["DESCRIPTION"]));
+            Assert.Equal(1, DBConnection.ExecuteQuery($"SELECT SEQ, VMIN, VMAX, USE_YN FROM TB_PROFILE_INTF WHERE PROFILE_ID = {id} ORDER BY SEQ; ").Rows.Count);
+
+            Assert.Equal("-1", DBConnection.ExecuteQueryR1(Cmd(update, fields.Append(("ID", -5)).ToArray())));
+            Assert.Equal("1", DBConnection.ExecuteQueryR1(Cmd("CALL delete_profile(@ID);", ("ID", id))));
+            Assert.Equal(0, DBConnection.ExecuteQuery($"SELECT ID FROM TB_PROFILE A WHERE USE_YN = 'Y' AND ID = {id};").Rows.Count);
+        }
+
+        [Fact]
+        public void UpdatePositionStoresTheStageHomeTheProgramReadsAtStart()
+        {
+            Appenv._device_id = int.Parse(DBConnection.ExecuteQueryR1(Cmd("CALL insert_device(@NAME, @DESCRIPTION, @CHG_ID); ",
+                ("NAME", TestDb.Unique("Device")), ("DESCRIPTION", "test"), ("CHG_ID", 1))));
+            string read = $"SELECT POS_VAL AS RVAL1 FROM TB_POSITION WHERE DEVICE_ID = {Appenv._device_id} AND CODE = 1;";
+            Assert.Equal(string.Empty, DBConnection.ExecuteQueryR1(read));
+
+            DATA.UpdatePosition(1, "1.00000,2.00000,3.00000");
+            DATA.UpdatePosition(1, "4.00000,5.00000,6.00000");
+            Assert.Equal("4.00000,5.00000,6.00000", DBConnection.ExecuteQueryR1(read));
+        }
+
+        [Fact]
+        public void HistoryOfAMeasurementIsSavedWithItsPorts()
+        {
+            string sdt = DateTime.Now.ToString("yyyyMMddHHmmss");
+            int device = 100000 + Random.Shared.Next(100000);
+            Assert.Equal("1", DBConnection.ExecuteQueryR1(Cmd("CALL insert_history(@SDT, @DEVICE_ID, @PN, @SN, @PROFILE_ID, @LENSTYPE_ID, @WN, @DESCRIPTION, @CHG_ID); ",
+                ("SDT", sdt), ("DEVICE_ID", device), ("PN", 1), ("SN", "SN001"), ("PROFILE_ID", 1), ("LENSTYPE_ID", 11), ("WN", "LOT1"), ("DESCRIPTION", "FAIS-01"), ("CHG_ID", 1))));
+            foreach (string proc in new[] { "insert_history_sub", "insert_history_sub_intf", "insert_history_sub" })
+            {
+                Assert.Equal("1", DBConnection.ExecuteQueryR1(Cmd($"CALL {proc}(@SDT, @DEVICE_ID, @PN, @SLOT, @PORT, @RETRY, @VAL, @PF, @WN);",
+                    ("SDT", sdt), ("DEVICE_ID", device), ("PN", 1), ("SLOT", 1), ("PORT", 3), ("RETRY", 0), ("VAL", "1,12.30/2,0.50/"), ("PF", "P"), ("WN", "LOT1"))));
+            }
+
+            var rows = DBConnection.ExecuteQuery($"SELECT (SELECT COUNT(*) FROM TB_HISTORY WHERE DEVICE_ID = {device}) H, " +
+                $"(SELECT COUNT(*) FROM TB_HISTORY_SUB WHERE DEVICE_ID = {device}) S, (SELECT COUNT(*) FROM TB_HISTORY_SUB_INTF WHERE DEVICE_ID = {device}) I;").Rows[0];
+            Assert.Equal(("1", "1", "1"), (rows["H"].ToString(), rows["S"].ToString(), rows["I"].ToString()));
+        }
+    }
+}
