@@ -365,8 +365,8 @@ END //
 
 DELIMITER ;
 
--- A new installation: two administrators (IDs 1 and 2, empty DESCRIPTION) on the first device,
--- and the fibre types the profile window offers ("SINGLE" and the other) and one lens type, which the program only reads.
+-- A new installation: two administrators (IDs 1 and 2, empty DESCRIPTION) on the first device; the fibre types
+-- (index 0 single, 1 multi: "SINGLE MODE" / "MULTI MODE" in FrmBarcode) and one lens type, which no window adds.
 INSERT INTO TB_DEVICE (ID, NAME, DESCRIPTION, CHG_ID) VALUES (1, 'FAIS-01', 'First device', 1);
 INSERT INTO TB_USER (ID, UID, NAME, PW, COMPANY, DEVICE_ID, DESCRIPTION, CHG_ID) VALUES
     (1, 'admin', 'Administrator', 'admin', '', 1, '', 1),
