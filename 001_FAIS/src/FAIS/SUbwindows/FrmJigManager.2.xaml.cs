@@ -476,7 +476,7 @@ namespace WelraRex.SubWindows
                     jig.in_aoff = Double.Parse(tbx_in_aoff_11.Text.Trim());
                     jig.description = tbx_dp_cnt_11.Text.Trim();
                     jig.pos_x1f = Double.Parse(tbx_dp_diam_11.Text.Trim());
-                    jig.pos_x2f = Double.Parse(tbx_in_aoff_11.Text.Trim());
+                    jig.pos_x2f = Double.Parse(tbx_dp_aoff_11.Text.Trim());
                     jig.port_cnt = jig.out_cnt + jig.in_cnt + Int32.Parse(tbx_dp_cnt_11.Text.Trim());
                     jig.pos_y1f = Double.Parse(tbx_y1f_11.Text.Trim());
                     jig.dbl_spc = Double.Parse(tbx_dbl_spc_11.Text.Trim());

@@ -97,7 +97,7 @@ namespace WelraRex.SubWindows
                 cbx_type.Items.Add(new UserComboObject(DataList.jigtypeList[i].name, DataList.jigtypeList[i].id));
         }
 
-        private void RefreshJigList(string _filter)
+        internal void RefreshJigList(string _filter)
         {
             var matches = true;
             cbx_name.Items.Clear();

@@ -26,7 +26,7 @@ namespace WelraRex.SubWindows
 	/// <summary>
 	/// FrmJigManager.xaml에 대한 상호 작용 논리
 	/// </summary>
-	public partial class FrmJigManager : System.Windows.Controls.UserControl, INotifyPropertyChanged, System.Windows.Markup.IComponentConnector
+	public partial class FrmJigManager : System.Windows.Controls.UserControl, INotifyPropertyChanged
 	{
 		public event PropertyChangedEventHandler? PropertyChanged;
 		protected virtual void RaisePropertyChanged(string propertyName) 
