@@ -43,5 +43,25 @@ namespace WelraRex
         public static VisualLibColorConvert visualLibColorConvert { get; set; }
         public static bool Enabl3D { get; set; }
         public static bool COMM_POSLIGHT { get; set; }
+
+        //----FAIS
+        public static string HomeDir = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('\\', '/');
+        public static string Model = string.Empty;      // controller model: "200", "210", "220", "300", "310"
+        public static string SerialNo = string.Empty;   // controller serial number
+        public static int _device_id = -1;
+        public static string _device_name = string.Empty;
+        public static int _user_id;
+        public static string _user_name = string.Empty;
+        public static int _user_grade;
+        public static string _user_permission = string.Empty;  // 8 menu rights, "Y" or "N" each
+        public static string _company_name = string.Empty;
+        public static int _keep_count;
+        public static bool _auto_number;
+        public static bool _auto_origin;
+        public static bool _auto_inspection;
+        public static bool _show_image_results;
+        public static bool _piezo_gpdac;
+        public static string _architecture = string.Empty;
+        public static bool _is64bit;
     }
 }

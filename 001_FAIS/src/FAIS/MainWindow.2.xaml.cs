@@ -211,6 +211,15 @@ public partial class MainWindow : Window, INotifyPropertyChanged
 					preInspectionImg.Show();
 				}
 				break;
+			case 101:
+				if (frmControlMat == null)
+				{
+					frmControlMat = new ControlBaseMat();
+				}
+				INSPECTION_RUNNING = true;
+				frmControlMat.ConvertBase();
+				frmControlMat.Show();
+				break;
 			case 102:
 				_meas_result = imgproc.StartInspection(DataList.profileList[InspecCommon._profile_idx], true);
 				switch (_meas_result)

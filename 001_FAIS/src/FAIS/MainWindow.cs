@@ -114,6 +114,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
     public WelraRex.SubWindows.FrmJigArrangement frmJigArrangement;
     public WelraRex.SubWindows.FrmVendorMgmt frmVendorMgmt;
     public WelraRex.SubWindows.FrmDeviceMgmt frmDeviceMgmt;
+    public WelraRex.SubWindows.FrmDataMgmt frmDataMgmt;
     public WelraRex.SubWindows.FrmUserMgmt frmUserMgmt;
     public WelraRex.SubWindows.FrmHistory frmHistory;
     public WelraRex.SubWindows.FrmWideChart frmWideChart;

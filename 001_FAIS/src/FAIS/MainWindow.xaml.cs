@@ -32,18 +32,6 @@ namespace WelraRex
     /// </summary>
     public partial class MainWindow : Window, INotifyPropertyChanged
     {
-        #region Region usb device arrival
-
-        public class CAMERA_MAN
-        {
-            public string busLocation { get; set; }
-            public string deviceID { get; set; }
-
-            public int state { get; set; }
-        }
-
-        #endregion
-
         #region Tick Timer MAIN
 
         private void Timer_time_Tick(object sender, EventArgs e)
@@ -462,6 +450,10 @@ namespace WelraRex
                     break;
 
                 case "data":
+                    {
+                        if (frmDataMgmt == null) { frmDataMgmt = new FrmDataMgmt(); }
+                        frmDataMgmt.Show();
+                    }
                     break;
 
                 case "user":
@@ -770,6 +762,128 @@ namespace WelraRex
                 }
             }
             return _b;
+        }
+
+        /// <summary>
+        /// 명령 버튼 (btn_*)
+        /// </summary>
+        private void btn_common_Click(object sender, RoutedEventArgs e)
+        {
+            string nam = (sender as Button).Name.Substring(4);
+            switch (nam)
+            {
+                case "inspection":
+                case "snginsp":
+                case "ribinsp":
+                    // results on screen: back to the live image; running: abort
+                    if (MEAS_END)
+                    {
+                        DetailControl("REALTIME", 0, 0);
+                        break;
+                    }
+                    if (jigView.INSPECTION)
+                    {
+                        DetailControl("ABORT", 0, 0);
+                        break;
+                    }
+                    InspecCommon._lot_no = tbx_lotno.Text.Trim();
+                    if (nam.Equals("inspection"))
+                    {
+                        StartFullInspection();
+                    }
+                    else if (ReadyToRun(true))
+                    {
+                        if (nam.Equals("snginsp"))
+                        {
+                            switch (_inspection_mode)
+                            {
+                                case 0:
+                                    _inspection_frame = true;   // 2D on the live frame
+                                    break;
+                                case 1:
+                                    SMODE = "SNGIT";
+                                    break;
+                                case 2:
+                                    SMODE = "SNG23";
+                                    break;
+                            }
+                        }
+                        else if (RIBBON_MODE)
+                        {
+                            jigView.INSPECTION = true;
+                            SMODE = _inspection_mode == 1 ? "RIBMOVEINTF" : (RIBBON_RESUME ? "RIBMOVEINSW" : "RIBMOVEINS");
+                        }
+                    }
+                    break;
+
+                case "afocus":
+                    if (ReadyToRun(false)) { SMODE = "AFOCUS"; }
+                    break;
+
+                case "acenter":
+                    if (ReadyToRun(false)) { SMODE = "ACENTER"; }
+                    break;
+
+                case "focus":
+                    if (ReadyToRun(false) && SELJIG != null)
+                    {
+                        stageCon.EDIT_MODE = true;
+                        jigView.ResetPortState();
+                        jigView.INSPECTION = true;
+                        _pre_focus = false;
+                        SMODE = "FOCUS";
+                    }
+                    break;
+
+                case "sac":
+                    if (ReadyToRun(false) && _product_idx > -1) { SMODE = "PORTMOVE"; }
+                    break;
+
+                case "saf":
+                    InspecCommon._lot_no = tbx_lotno.Text.Trim();
+                    if (ReadyToRun(true)) { SMODE = "PORTMOVEINS"; }
+                    break;
+
+                case "sat":
+                    if (INTERFEROMETER && ReadyToRun(false) && SELJIG != null) { SMODE = "ALLIT"; }
+                    break;
+
+                case "intf":
+                    if (INTERFEROMETER && ReadyToRun(false) && SELJIG != null)
+                    {
+                        SMODE = _jig_mode == 0 ? "INTERF" : "CHKRIBHEI";
+                    }
+                    break;
+
+                case "invert":
+                    _invert = !_invert;
+                    break;
+
+                case "capture":
+                    {
+                        if (frmCaptureDlg == null) { frmCaptureDlg = new CaptureDialogBox(); }
+                        frmCaptureDlg.Show();
+                    }
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// 실행 조건 : 스테이지 연결, 대기 상태 (+ 검사 : 템플릿, 프로파일, 제품, 측정 모드)
+        /// </summary>
+        private bool ReadyToRun(bool _inspect)
+        {
+            if (stageCon.CON_STATE == false || _smode.Length > 0) { return false; }
+            if (_inspect)
+            {
+                if (MEAS_END || HAS_TEMP == false || _profile_idx == -1 || _product_idx == -1 || CheckMeasureMode() == false) { return false; }
+                if (InspecCommon._auto_save == true)
+                {
+                    if (Appenv._auto_number == true) { tbx_serial.Text = SetAutoNumber(); }
+                    SetMeasureDatetime();
+                }
+            }
+            return true;
         }
 
         #endregion

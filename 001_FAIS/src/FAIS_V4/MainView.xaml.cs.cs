@@ -298,7 +298,7 @@ namespace WelraRex
                         this.stageCon.SendCommand("syst:lim:enab 1,0\n", string.Empty, string.Empty, false);
                         this.stageCon.SendCommand("*CLR\n", string.Empty, string.Empty, false);
                         this.stageCon.SendCommand("mot:dri:pos X,0\n", string.Empty, string.Empty, false);
-                        this.stageCon.SendCommand("X5 A1 Q1\n");
+                        this.stageCon.SendCommand("X5 A1 Q1\n", string.Empty, string.Empty, true);
                         this.stageCon.SendCommand("syst:lim:enab 1,1\n", string.Empty, string.Empty, false);
                     }
                     break;
@@ -309,7 +309,7 @@ namespace WelraRex
                         this.stageCon.SendCommand("syst:lim:enab 2,0\n", string.Empty, string.Empty, false);
                         this.stageCon.SendCommand("*CLR\n", string.Empty, string.Empty, false);
                         this.stageCon.SendCommand("mot:dri:pos Y,0\n", string.Empty, string.Empty, false);
-                        this.stageCon.SendCommand("Y5 A1 Q1\n");
+                        this.stageCon.SendCommand("Y5 A1 Q1\n", string.Empty, string.Empty, true);
                         this.stageCon.SendCommand("syst:lim:enab 2,1\n", string.Empty, string.Empty, false);
                     }
                     break;
@@ -320,7 +320,7 @@ namespace WelraRex
                         this.stageCon.SendCommand("syst:lim:enab 3,0\n", string.Empty, string.Empty, false);
                         this.stageCon.SendCommand("*CLR\n", string.Empty, string.Empty, false);
                         this.stageCon.SendCommand("mot:dri:pos Z,0\n", string.Empty, string.Empty, false);
-                        this.stageCon.SendCommand("Z-5 A1 Q1\n");
+                        this.stageCon.SendCommand("Z-5 A1 Q1\n", string.Empty, string.Empty, true);
                         this.stageCon.SendCommand("syst:lim:enab 3,1\n", string.Empty, string.Empty, false);
                     }
                     break;
@@ -364,7 +364,7 @@ namespace WelraRex
             {
                 if (stageCon.CON_STATE)
                 {
-                    stageCon.SetPiezo(0);
+                    stageCon.SetPiezo(0, -1);
 
                     DATA.LoadFringeVoltage();
                     _interferometer_set = true;

@@ -95,6 +95,12 @@ namespace WelraRex
                             case 0: // IN_ON_GOING
                                 break;
                             case 1: // IN_SUCCEED
+                                Dispatcher.Invoke(() =>
+                                {
+                                    if (vmc == null) { vmc = new ViewMultiCore(); }
+                                    vmc.SetImage(imgproc.MIFBACK);
+                                    vmc.Show();
+                                });
                                 break;
                             case 2: // IN_FAILED
                                 break;

@@ -27,7 +27,7 @@ using static USBClassLibrary.USBClassF;
 
 namespace WelraRex
 {
-    public partial class MainWindow : Window, INotifyPropertyChanged, IComponentConnector, IStyleConnector
+    public partial class MainWindow : System.Windows.Window, INotifyPropertyChanged, IComponentConnector, IStyleConnector
     {
         private void InsertProductCal()
         {
@@ -653,7 +653,7 @@ namespace WelraRex
             int temp_delay = InspecCommon._delay_port2;
             for (int j = _total_port - 1; j > -1; j--)
             {
-                if (stageCon.SendMoveCommand_Port(needWait: false, no_down: true, period_send: true) == 0)
+                if (stageCon.SendMoveCommand_Port(false, true, true) == 0)
                 {
                     return 1;
                 }

@@ -23,7 +23,7 @@ namespace WelraRex
     /// <summary>
     /// Interaction logic for MainWindow.xaml
     /// </summary>
-    public partial class MainWindow : Window, INotifyPropertyChanged
+    public partial class MainWindow : System.Windows.Window, INotifyPropertyChanged
     {
         #region [Window Control]
 
@@ -472,11 +472,6 @@ namespace WelraRex
 
             CheckMenuEnable();
             CheckUsbDevice();
-        }
-
-        public class XML_VALUE
-        {
-            public int _source1;
         }
 
         public void InitLiquidParameter(bool _update)

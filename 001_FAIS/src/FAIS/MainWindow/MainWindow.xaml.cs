@@ -32,7 +32,7 @@ namespace WelraRex
     /// <summary>
     /// MainWindow.xaml에 대한 상호 작용 논리
     /// </summary>
-    public partial class MainWindow : Window, INotifyPropertyChanged
+    public partial class MainWindow : System.Windows.Window, INotifyPropertyChanged
     {
         #region Properties
         #region camara
@@ -171,17 +171,9 @@ namespace WelraRex
             }
         }
 
-        private SolvoDor.Common.Point af_margin = new SolvoDor.Common.Point(2, 0);
-
         private int af_use1 = 0; //alignment
         private int af_use2 = 0; //autofocus
         private int af_use3 = 0; //centering
-
-        private double _test_cladding_scale = 1.0;
-
-        private DVPCameraType.dvpCameraInfo[] m_info = new DVPCameraType.dvpCameraInfo[2];
-        private int m_CamCount;
-        private bool _usb_3_0 = false;
 
         private void InitDo3Camera()
         {
@@ -322,7 +314,7 @@ namespace WelraRex
             int interval = 0; // change if needded about 16
             int timeout = 4000; // change if needed about 1000
 
-            while (!this.m_ThreadEvent.WaitOne(interval))
+            while (!m_ThreadEvent.WaitOne(interval))
             {
                 if (this.m_bTriggerMode)
                 {
@@ -621,6 +613,7 @@ namespace WelraRex
                     lock (_syncLock)
                     {
                          imgproc.MGRAY.CopyTo(globalData._mMat);
+                         if (_invert) { Cv2.BitwiseNot(globalData._mMat, globalData._mMat); }
                     }
                     
                 }

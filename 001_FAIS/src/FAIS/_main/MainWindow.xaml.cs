@@ -380,6 +380,19 @@ namespace WelraRex
                 }
             }
         }
+        private void lv_inspect_MouseDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+            // 3D result of a multi fiber ferrule: fiber heights by fiber
+            if (lv_inspect.SelectedItem is InspectItem item && item.mt_result != null && item.intfList1 != null)
+            {
+                if (frmIntfDetails == null)
+                {
+                    frmIntfDetails = new FrmIntfDetails();
+                }
+                frmIntfDetails.SetDetails(item);
+                frmIntfDetails.Show();
+            }
+        }
         private void mGrid_SizeChanged(object sender, SizeChangedEventArgs e)
         {
             RESIZE = new System.Windows.Point(mGrid.ActualWidth, mGrid.ActualHeight);

@@ -556,7 +556,7 @@ namespace WelraRex
 
         #region measure mode etc func
 
-        private void SetMeasureMode(bool _bs_only)
+        private void SetMeasureMode(bool _bs_only = true)
         {
             bool enableItem = false;
 

@@ -440,7 +440,7 @@ namespace WelraRex.Controls
             cbx_movelenz.SelectedIndex = 1;
         }
 
-        public void SendMoveCommand_LR(int _axis, double _dist, bool _rwait)
+        public void SendMoveCommand_LR(int _axis, double _dist, bool _rwait = false)
         {
             string _cmd = string.Empty;
 
@@ -513,7 +513,7 @@ namespace WelraRex.Controls
             SetMoving();
         }
 
-        public void SendMoveCommand_XY(double _x, double _y, bool _rwait)
+        public void SendMoveCommand_XY(double _x, double _y, bool _rwait = false)
         {
             string _cmd = string.Empty;
 

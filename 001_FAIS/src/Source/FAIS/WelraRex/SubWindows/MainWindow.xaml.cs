@@ -549,7 +549,7 @@ public partial class MainWindow : System.Windows.Window, INotifyPropertyChanged
         string _msr_number = string.Format("{0}{1:D3}",
             DateTime.Now.ToString("yyMMddHHmm"), InspecCommon._msr_number);
 
-        _ = DATA.UpdatePosition(3, _msr_number);
+        DATA.UpdatePosition(3, _msr_number);
 
         return _msr_number;
     }
