@@ -469,7 +469,7 @@ namespace SolvoDor.Insp
         }
 
         // 보간 백분위수 계산
-        private double CalcPercentile(List<double> values, double percent)
+        private double CalcPercentile(List<double> values, double percent = 50)
         {
             List<double> sorted = values.OrderBy(v => v).ToList();
             double position = (sorted.Count - 1) * percent / 100.0;

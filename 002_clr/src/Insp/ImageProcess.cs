@@ -1,5 +1,4 @@
 using SolvoDor.Data;
-using SolvoDor.EDS;
 using MathNet.Numerics.LinearAlgebra;
 using Microsoft.ML;
 using OpenCvSharp;

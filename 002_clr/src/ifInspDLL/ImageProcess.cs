@@ -113,8 +113,8 @@ namespace SolvoDor.Insp
             jf = src.Clone();
             jg = jf.Clone();
 
-            Cv2.CvtColor(jg, jh, ColorConversionCodes.BGRA2GRAY, 0, AlgorithmHint.Default);
-            Cv2.GaussianBlur(jh, jj, new Size(InspecCommon._gaus_val1, InspecCommon._gaus_val1), InspecCommon._gaus_val2, InspecCommon._gaus_val2, BorderTypes.Reflect101, AlgorithmHint.Default);
+            Cv2.CvtColor(jg, jh, ColorConversionCodes.BGRA2GRAY);
+            Cv2.GaussianBlur(jh, jj, new Size(InspecCommon._gaus_val1, InspecCommon._gaus_val1), InspecCommon._gaus_val2, InspecCommon._gaus_val2, BorderTypes.Reflect101);
 
             CvtGray3CH();
 

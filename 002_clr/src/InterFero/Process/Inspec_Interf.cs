@@ -453,7 +453,7 @@ namespace SolvoDor.Insp
                     prevPt = currPt;
                 }
                 InspecCommon._interf_fringe_state = 0;
-                Cv2.PutText(jt, String.Format(a.ad.aaz(), std.Val0), new Point(10, 20),
+                Cv2.PutText(jt, String.Format("STD : {0:F2}", std.Val0), new Point(10, 20),
                         HersheyFonts.HersheySimplex, 0.5, Scalar.Blue, 1);
             }
         }

@@ -6,6 +6,7 @@ using Microsoft.ML.Data;
 using OpenCvSharp;
 using OpenCvSharp.WpfExtensions;
 using System.Drawing;
+using System.IO;
 using System.Windows;
 using Point = OpenCvSharp.Point;
 using Rect = OpenCvSharp.Rect;

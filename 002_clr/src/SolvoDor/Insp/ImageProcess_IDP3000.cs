@@ -1,7 +1,4 @@
 using SolvoDor.Data;
-using SolvoDor.Insp.Data;
-using SolvoDor.JigCtrl;
-using SolvoDor.ML;
 using OpenCvSharp;
 using System.Collections.Concurrent;
 using System.IO;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Numerics;
 using SolvoDor.Insp.Common;
+using Support = SolvoDor.Insp.Common.Support;
 using OpenCvSharp;
 
 namespace SolvoDor.Insp {
@@ -15,7 +16,7 @@ namespace SolvoDor.Insp {
             Point topLeft = new Point(0, 0);
             Rect frameRect = GetResultFrameRect(ref topLeft);
             Mat clipped = this.jh[frameRect].Clone();
-            Cv2.CvtColor(clipped, clipped, ColorConversionCodes.GRAY2BGR, 0, AlgorithmHint.Default);
+            Cv2.CvtColor(clipped, clipped, ColorConversionCodes.GRAY2BGR);
 
             if (null != this.jp[index]) {
                 this.jp[index].Release();

@@ -262,7 +262,7 @@ namespace SolvoDor.Insp {
                     }
                 }
 
-                OpenCvSharp.Cv2.PutText(_fringeProfileImage, string.Format(System.Device.Location.a.ad.aba(), topAmplitude, topState == 1 ? System.Device.Location.a.ad.abc() : topState == 0 ? System.Device.Location.a.ad.abd() : System.Device.Location.a.ad.abb()), new OpenCvSharp.Point(10, 20), OpenCvSharp.HersheyFonts.HersheySimplex, 0.5, OpenCvSharp.Scalar.Blue, 1, OpenCvSharp.LineTypes.Link8);
+                OpenCvSharp.Cv2.PutText(_fringeProfileImage, string.Format("TOP : {0} ({1})", topAmplitude, topState == 1 ? "+" : topState == 0 ? "0" : "-"), new OpenCvSharp.Point(10, 20), OpenCvSharp.HersheyFonts.HersheySimplex, 0.5, OpenCvSharp.Scalar.Blue, 1, OpenCvSharp.LineTypes.Link8);
             }
 
 
@@ -462,7 +462,7 @@ namespace SolvoDor.Insp {
                     }
                 }
 
-                OpenCvSharp.Cv2.PutText(_fringeProfileImage, string.Format(System.Device.Location.a.ad.abe(), bottomAmplitude, bottomState == 1 ? System.Device.Location.a.ad.abc() : bottomState == 0 ? System.Device.Location.a.ad.abd() : System.Device.Location.a.ad.abb()), new OpenCvSharp.Point(10, 36), OpenCvSharp.HersheyFonts.HersheySimplex, 0.5, OpenCvSharp.Scalar.Blue, 1, OpenCvSharp.LineTypes.Link8);
+                OpenCvSharp.Cv2.PutText(_fringeProfileImage, string.Format("BOTTOM : {0} ({1})", bottomAmplitude, bottomState == 1 ? "+" : bottomState == 0 ? "0" : "-"), new OpenCvSharp.Point(10, 36), OpenCvSharp.HersheyFonts.HersheySimplex, 0.5, OpenCvSharp.Scalar.Blue, 1, OpenCvSharp.LineTypes.Link8);
             }
 
 
@@ -640,7 +640,7 @@ namespace SolvoDor.Insp {
                     }
                 }
 
-                OpenCvSharp.Cv2.PutText(_fringeProfileImage, string.Format(System.Device.Location.a.ad.abf(), leftAmplitude, leftState == 1 ? System.Device.Location.a.ad.abc() : leftState == 0 ? System.Device.Location.a.ad.abd() : System.Device.Location.a.ad.abb()), new OpenCvSharp.Point(10, 52), OpenCvSharp.HersheyFonts.HersheySimplex, 0.5, OpenCvSharp.Scalar.Blue, 1, OpenCvSharp.LineTypes.Link8);
+                OpenCvSharp.Cv2.PutText(_fringeProfileImage, string.Format("LEFT : {0} ({1})", leftAmplitude, leftState == 1 ? "+" : leftState == 0 ? "0" : "-"), new OpenCvSharp.Point(10, 52), OpenCvSharp.HersheyFonts.HersheySimplex, 0.5, OpenCvSharp.Scalar.Blue, 1, OpenCvSharp.LineTypes.Link8);
             }
 
 
@@ -818,7 +818,7 @@ namespace SolvoDor.Insp {
                     }
                 }
 
-                OpenCvSharp.Cv2.PutText(_fringeProfileImage, string.Format(System.Device.Location.a.ad.abg(), rightAmplitude, rightState == 1 ? System.Device.Location.a.ad.abc() : rightState == 0 ? System.Device.Location.a.ad.abd() : System.Device.Location.a.ad.abb()), new OpenCvSharp.Point(10, 68), OpenCvSharp.HersheyFonts.HersheySimplex, 0.5, OpenCvSharp.Scalar.Blue, 1, OpenCvSharp.LineTypes.Link8);
+                OpenCvSharp.Cv2.PutText(_fringeProfileImage, string.Format("RIGHT : {0} ({1})", rightAmplitude, rightState == 1 ? "+" : rightState == 0 ? "0" : "-"), new OpenCvSharp.Point(10, 68), OpenCvSharp.HersheyFonts.HersheySimplex, 0.5, OpenCvSharp.Scalar.Blue, 1, OpenCvSharp.LineTypes.Link8);
             }
 
             if (!collectBaseline) {

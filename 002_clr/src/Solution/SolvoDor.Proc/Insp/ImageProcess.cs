@@ -6,6 +6,7 @@ using TorchSharp;
 using Microsoft.ML;
 using System.IO;
 using SolvoDor.Intf;
+using Scalar = OpenCvSharp.Scalar;
 
 namespace SolvoDor.Insp;
 
@@ -445,8 +446,8 @@ public partial class ImageProcess
     public void initTouchSharp()
     {
         Torch.InitializeDeviceType(TorchSharp.DeviceType.CPU);
-        Torch.num_threads = 4;
-        Torch.num_interop_threads = 4;
+        Torch.set_num_threads(4);
+        Torch.set_num_interop_threads(4);
         var path3 = Path.GetFullPath(InspecCommon._inspection_sw_one_shot ? Data.US.US_MVIT_TN_10N_FULL_PATH : Data.US.US_MVIT_TN_10_FULL_PATH);
         mlContext = new MLContext();
         mtsModel = mlContext.Model.Load(path3, out _);
@@ -788,12 +789,12 @@ public partial class ImageProcess
         return nu();
     }
 
-    public OpenCvSharp.Point findAfCircle(int _circleMode, int _circleMask, bool _unlimit = false) // --- 객체 멤버를 이용해 Circle을 찾는다.
+    public OpenCvSharp.Point findAfCircle(int _circleMode, int _circleMask = 0, bool _unlimit = false) // --- 객체 멤버를 이용해 Circle을 찾는다.
     {
         return nr(_circleMode, _circleMask, _unlimit);
     }
 
-    public OpenCvSharp.Point findAfCircle3d(int _ac_mode) // --- 객체 멤버를 이용해 Circle을 찾는다.
+    public OpenCvSharp.Point findAfCircle3d(int _ac_mode = 0) // --- 객체 멤버를 이용해 Circle을 찾는다.
     {
         return nt(_ac_mode);
     }

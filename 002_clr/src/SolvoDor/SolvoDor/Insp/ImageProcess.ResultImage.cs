@@ -1,6 +1,5 @@
 using SolvoDor.Algo;
 using SolvoDor.Data;
-using SolvoDor.Helper;
 using OpenCvSharp;
 using OpenCvSharp.WpfExtensions;
 

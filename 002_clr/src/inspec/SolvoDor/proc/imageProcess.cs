@@ -1,4 +1,3 @@
-using Microsoft.ML.TorchSharp.NasBert;
 using OpenCvSharp;
 using System;
 using System.Collections.Generic;

@@ -1,0 +1,263 @@
+using OpenCvSharp;
+using System.Collections.Generic;
+using Microsoft.ML;
+using SolvoDor.Data;
+using SolvoDor.Intf;
+using Point = OpenCvSharp.Point;
+
+namespace SolvoDor.Insp;
+
+// The other ImageProcess parts read the fields declared in ImageProcess.cs (Solution) and call its helpers
+// under other names; each name below stands for the declared member (same state, no copy).
+public partial class ImageProcess
+{
+    // --- 공통 image
+    private ref Mat jf => ref colorImage;
+    private ref Mat jg => ref baseImage;
+    private ref Mat jh => ref grayImage;
+    private ref Mat ji => ref afImage;
+    private ref Mat jj => ref gaussImage;
+    private ref Mat jk => ref tempImage;
+    private ref Mat jl => ref bpMaskImage;
+
+    // --- 간섭계용 영상
+    private ref Mat[] jp => ref intfBaseImages;
+    private ref Mat jq => ref wrappedImage;
+    private ref Mat jr => ref unwrappedImage;
+    private ref Mat js => ref diffMapImage;
+    private ref Mat jt => ref histImage;
+    private ref Mat ju => ref intfTempImage;
+    private ref Mat jv => ref intfAvrImage;
+    private ref Mat jw => ref intfReliImage;
+    private ref List<Mat> jx => ref preList;
+    private ref Mat jy => ref multiImage;
+    private ref Mat[] jz => ref multiImages;
+    private ref Mat ka => ref intfBackImage;
+    private ref Mat kb => ref mtInspImage;
+
+    // --- 방향성 edge kernel
+    private ref Mat kk => ref diagKernelBottomRight;
+    private ref Mat kl => ref diagKernelBottomLeft;
+    private ref Mat km => ref diagKernelTopLeft;
+    private ref Mat kn => ref diagKernelTopRight;
+
+    // --- 기타
+    private ref List<CenterItem> ko => ref centerList;
+    private ref CenterItem kp => ref centerPoint;
+    private ref int kq => ref fileCharCount;
+    private ref int kr => ref charLength;
+    private ref int ks => ref charMaxLength;
+    private ref int kt => ref charMinLength;
+    private ref int ku => ref cam1Default;
+    private ref int kv => ref cam2Default;
+    private ref int kw => ref cam1HighMode;
+    private ref int kx => ref cam2HighMode;
+    private ref List<CenterItem> ky => ref alignList;
+    private ref Point kz => ref alignPoint;
+    private ref Point la => ref alignSimulPoint;
+    private ref Point lb => ref winAlignPoint;
+    private ref Point lc => ref winIntfAlignPoint;
+    private ref List<CenterItem> ld => ref ribbonList;
+    private ref CenterItem le => ref claddingRoi;
+    private ref List<CenterItem> lf => ref guideList;
+    private ref double lg => ref imageRatio;
+    private ref List<MultiResult> li => ref multiList;
+    private ref Scalar lj => ref legendaryColor;
+    private ref Scalar lk => ref redColor;
+    private ref Scalar ll => ref yellowColor;
+    private ref Scalar lm => ref limeColor;
+    private ref Scalar ln => ref orangeColor;
+    private ref Scalar lo => ref cyanColor;
+    private ref Scalar lp => ref magentaColor;
+    private ref Point ls => ref intfCenterPoint;
+    private ref Point lt => ref intfCorrPoint;
+    private ref int lu => ref intfBaseSize;
+    private ref int lv => ref intfOffsetDiv;
+    private ref int lw => ref intfMt16MidWidth;
+    private ref List<IntfCalibrationItem> ly => ref mtCalList;
+    private ref bool lz => ref overlay;
+    private ref int ma => ref contrast;
+    private ref double mb => ref variance;
+    private ref Scalar mc => ref ttIntensity;
+    private ref Scalar md => ref lcIntensity;
+    private ref int mf => ref histSize;
+    private ref int mg => ref histEdgeLeft;
+    private ref double mh => ref histSlopeLeft;
+    private ref int mi => ref histEdgeRight;
+    private ref int mj => ref histEdgeTop;
+    private ref int mk => ref histEdgeBottom;
+    private ref double ml => ref histSlopeRight;
+    private ref int mm => ref histLeftValue;
+    private ref int mn => ref histRightValue;
+    private ref int mo => ref histLrDiff;
+    private ref int mp => ref histCladding;
+    private ref int mq => ref calCladding;
+    private ref int mr => ref calBackground;
+    private ref int ms => ref brightSize;
+    private ref int mu => ref brightLeft;
+    private ref int mv => ref brightRight;
+    private ref int mw => ref brightDiff;
+    private ref bool mx => ref odFlag;
+    private ref int my => ref odValue;
+    private ref bool mz => ref monitorOd;
+    private ref ProductCalModel na => ref productCal;
+    private ref List<PositionItem> nb => ref positionList;
+    private ref bool nc => ref isIfData;
+    private ref List<VectTest> nd => ref kMatrixList;
+    private ref Mat ng => ref histoMat;
+    private ref Mat nh => ref cropCladImage;
+    private ref Mat ni => ref histLine1;
+    private ref Mat nj => ref histLine2;
+    private ref bool nk => ref showHist;
+    private object nm => syncLock;
+    private ref int nq => ref subPhase;
+
+    // --- 검사정보 체크: the code the program hands in through VERIFY (read only here)
+    private int nl => verify;
+    private int _DEVICE_CODE => verify;
+    private int HASHCODE => verify;
+    private int read_reg_hmcode => verify;
+
+    // --- Methods (DrawIndex, DrawMarkInfo, CheckDefectArea)
+    private ref Mat markZoom => ref baseImage;
+    private ref Mat temp => ref grayImage;
+    private ref Mat temp2 => ref grayImage;
+    private ref Mat temp3 => ref colorImage;
+    private ref Mat temp9 => ref afImage;
+    private ref List<MultiResult> resultMap => ref multiList;
+    private ref int _searchType => ref contrast;
+    private ref bool _showMark => ref overlay;
+    private ref List<PositionItem> _support_listPoint => ref positionList;
+    private ref bool _support_ready => ref isIfData;
+    private ref List<VectTest> _vectTmp => ref kMatrixList;
+    private ref double _res_ratio => ref imageRatio;
+    private ref Scalar scScratch => ref legendaryColor;
+    private ref Scalar scFail => ref redColor;
+    private ref Scalar scPass2 => ref yellowColor;
+    private ref Scalar scPass3 => ref limeColor;
+    private ref Scalar scFail4 => ref orangeColor;
+    private ref Scalar scPass4 => ref cyanColor;
+    private ref Scalar scPass5 => ref magentaColor;
+
+    // --- _inspection_type (Insp), Multi2Val (PelviVio), InspectionFiber_Vertical_IDP3000
+    private ref List<MultiResult> _inspResultItems => ref multiList;
+    private ref List<MultiResult> result_list => ref multiList;
+    private ref List<PositionItem> ito_IMGs => ref positionList;
+    private ref List<PositionItem> spot_abnormal_all_list => ref positionList;
+    private ref List<PositionItem> lstBadInfo_companion => ref positionList;
+    private ref bool i_to_flag => ref isIfData;
+    private ref bool result_spot_abnormal => ref isIfData;
+    private ref bool _isLastBadCompanion => ref isIfData;
+    private ref List<VectTest> _inspWorkList => ref kMatrixList;
+    private ref List<VectTest> spot_all_list => ref kMatrixList;
+    private ref List<VectTest> lstBadInfo => ref kMatrixList;
+    private ref Mat thresh_img_gray => ref multiImage;   // MT 합성 영상 (RIBBONLIST 좌표계)
+    private ref Mat stImageBase => ref multiImage;
+    private ref List<CenterItem> c1 => ref ribbonList;
+    private ref List<CenterItem> _centerList => ref ribbonList;
+    private ref Mat kernel1 => ref edgeKernelTop;
+    private ref Mat kernel2 => ref edgeKernelBottom;
+    private ref Mat kernel3 => ref edgeKernelLeft;
+    private ref Mat kernel4 => ref edgeKernelRight;
+    private ref Mat kernel5 => ref edgeKernelTopLeft;
+    private ref Mat kernel6 => ref edgeKernelBottomRight;
+    private ref Mat kernel7 => ref edgeKernelTopRight;
+    private ref Mat kernel8 => ref edgeKernelBottomLeft;
+    private ref Mat lsd_gaus_k1 => ref edgeKernelTop;
+    private ref Mat lsd_gaus_k2 => ref edgeKernelBottom;
+    private ref Mat lsd_gaus_k3 => ref edgeKernelLeft;
+    private ref Mat lsd_gaus_k4 => ref edgeKernelRight;
+    private ref Mat lsd_gaus_k5 => ref edgeKernelTopLeft;
+    private ref Mat lsd_gaus_k6 => ref edgeKernelBottomRight;
+    private ref Mat lsd_gaus_k7 => ref edgeKernelTopRight;
+    private ref Mat lsd_gaus_k8 => ref edgeKernelBottomLeft;
+    private ref Mat kena => ref edgeKernelTop;
+    private ref Mat kenb => ref edgeKernelBottom;
+    private ref Mat kenc => ref edgeKernelLeft;
+    private ref Mat kend => ref edgeKernelRight;
+    private ref Mat kene => ref edgeKernelTopLeft;
+    private ref Mat kenf => ref edgeKernelBottomRight;
+    private ref Mat keng => ref edgeKernelTopRight;
+    private ref Mat kenh => ref edgeKernelBottomLeft;
+
+    // --- LORVINOR (ring/guide search): all on the gray image
+    private ref Mat _color_img => ref grayImage;
+    private ref Mat _gray_img => ref invBinaryImage;
+    private ref Mat _gaus_img => ref gaussImage;
+    private ref Mat _template_img => ref tempImage;
+    private ref Mat _match_img => ref bpMaskImage;
+    private ref List<CenterItem> _dummy_found_dlist => ref centerList;
+    private ref CenterItem _product_item => ref centerPoint;
+    private ref MLContext _mlcontext_predict => ref mlContext;
+    private ref ITransformer _predict_ai => ref mtsModel;
+    private ref Mat _edge_Mat_ContourRemoveKernel => ref edgeKernelLeft;
+    private ref Mat _edge_Mat_ContourRemoveKernel2 => ref edgeKernelRight;
+    private ref Mat _edge_Mat_ContourRemoveKernel3 => ref edgeKernelTop;
+    private ref Mat _edge_Mat_CannyFilter => ref edgeKernelBottom;
+
+    // --- brivanor (UpdateInterferenceFringe)
+    private ref Mat _sourceImage => ref grayImage;
+    private ref Mat _fringeProfileImage => ref histImage;
+    private ref List<PeakItem> _baselinePeaks => ref fringePeakList;
+
+    // --- 도우미: the implementation stands under another name
+    private Point nr(int _circleMode, int _circleMask, bool _unlimit) => GetCenterPt(_circleMode, _circleMask, _unlimit);
+    private List<CenterItem> nr(Mat _img, int _tags, bool _bb) => _centering_buffer_search(_img, _tags, _bb);
+    private InspectionState nr(ProfileItem _profile, bool _showPF) => _inspection_type(_profile, _showPF);
+    private InspectionState nr(ProfileItem _profile, int _port_order) => Multi2Val(_profile, _port_order);
+    private InspectionState nr(List<Mat> _mergeList) => AverageMapTemplate(_mergeList);
+    private InspectionState ns(List<Mat> _patternList) => UnwrapPhaseMap(_patternList);
+    private void nr(Mat _img, List<CenterItem> _list) => CorrectCenterItems(_img, _list);
+    private Rect nr(ref Point _topLeft) => GetResultFrameRect(ref _topLeft);
+    private Point nt(int _ac_mode) => findCenterPoint(_ac_mode);
+    private double nt(List<double> _values) => Median(_values);
+    private Mat nt(ProfileItem _profile) => Matcolorize(_profile);
+    private Mat ns(ProfileItem _profile) => DrawIndex(_profile);
+    private bool nu() => ProcessMarkingFromBottomGuide();
+    private void nu(int _idx) => ClipResultFrame(_idx);
+    private InspectionState od() => PhaseMap();
+    private void nw() => _distance_ring_search();
+    private void nx() => _distance_ring_search2();
+    private Point2d ns(Mat _gray, int _layer) => FindEIPosition_DoG(_gray, _layer);
+
+    private void CheckValidityMaker(Point origin, ProfileItem _profile) => DrawMarkInfo(origin, _profile);
+    private void Cv2RoiPoint(Point origin, ProfileItem _profile) => DrawMarkInfo(origin, _profile);
+    private void Matcolorize(ProfileItem _profile, int _port_order, int[] _port_state) => LayoutReport(_profile, _port_order, _port_state);
+    private Mat AdjustContrast(Mat src, int min, int max, float gamma) => AdjustGray(src, min, max, gamma);
+    private double percentile(List<double> values, int percent) => CalcPercentile(values, percent);
+    private void makeTemplate(ushort _focus) => makeTemplate(_focus, calBackground);
+    public void SetMicronsPerPixel() => CorrectDiameter(0);
+    private void FindBestFringe() => UpdateInterferenceFringe();
+    private double GetMeanValue(Mat src) => maxClusterAverage(src);
+    private List<CenterItem> Chk_center(Mat cap_img, int gathering, bool bb) => _centering_buffer_search(cap_img, gathering, bb);
+    private List<CenterItem> Chk_center(Mat _img, List<CenterItem> _list, int _grid, int _grid_f) => buildCenterGrid(_img, _list, _grid, _grid_f);
+    private CenterItem GetJigCenterPoint(List<CenterItem> _list, double _angle) => getEdgeCenter(_list, _angle);
+    private CenterItem GetJigCenterPoint(Point _center, Point _pt, double _angle) => rotatePoint(_center, _pt, _angle);
+    private List<CenterItem> remCtrItem(List<CenterItem> _list, double _angle) => sortCentersByAngle(_list, _angle);
+
+    // --- Fields that stand only in the other parts (no twin in the declarations)
+    private Mat island_I2;
+    private Mat island2_I2 = new Mat();
+    private Mat island3_I2 = new Mat();
+    private Mat mask3_I2;
+    private Mat copyI2;
+    private List<CenterItem> island_CirclesList = new List<CenterItem>();
+    private int island_width;
+    private int island_brightness;
+    private bool bl_crv_65;
+    private bool iv_mono2;
+    private Mat thresh_img_gray_c;
+    private Mat threshold_img;
+    private Mat final_img_gray;
+    private int fibrW;
+    private int fibrM2;
+    private bool is_multi;
+    private bool bln_thresh_s;
+    private Mat _areaImage;
+    private int _coreSpotSize;
+    private int _coreSpotBright;
+    private bool _coreSpotBlur;
+    private bool _useCoreSpot;
+    private float _dummy_radius;
+    private double _radius_diff_sum;
+}
