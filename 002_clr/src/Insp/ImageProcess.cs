@@ -1,4 +1,5 @@
 using SolvoDor.Data;
+using SolvoDor.EDS;
 using MathNet.Numerics.LinearAlgebra;
 using Microsoft.ML;
 using OpenCvSharp;
