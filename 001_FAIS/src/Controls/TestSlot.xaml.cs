@@ -17,6 +17,13 @@ namespace WelraRex.Controls
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
+        // STATE values that callers name: StageControl.SetMasterState sets 1 when the axis stopped at a limit;
+        // clicking such a slot (MainView.sta_common_MouseUp) clears it and drives the axis off the limit.
+        public static class TestSlotStatus
+        {
+            public const int DONE = 1;
+        }
+
         private int _state;
         public int STATE
         {

@@ -7,7 +7,7 @@ using System.Windows.Controls;
 
 namespace WelraRex
 {
-    public partial class ControlBaseMat : Window
+    public partial class ControlBaseMat : System.Windows.Window
     {
         bool isInit;
         bool _histogram;
@@ -348,7 +348,7 @@ namespace WelraRex
                         sli_line1.Value = 100;
                         sli_line2.Value = 100;
                     }
-                    Appenv.main.globalData._mMat = iproc.GetContrast(0, 0);
+                    Appenv.main.globalData._mMat = iproc.GetContrast((int)sli_line1.Value, (int)sli_line2.Value);
                     break;
 
                 case "cladtest":

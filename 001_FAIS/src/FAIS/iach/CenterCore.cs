@@ -833,7 +833,7 @@ namespace WelraRex
                     else
                         heig = imgMaxSizeR - rows;
 
-                    Cv2.Sort(img[new OpenCvSharp.Rect(cols, rows, widh, heig)], matTemp, SortFlags.Every);
+                    Cv2.Sort(img[new OpenCvSharp.Rect(cols, rows, widh, heig)], matTemp, SortFlags.EveryColumn);
                     if (heig > 5)
                         mean = (int)(double)Cv2.Mean(matTemp[new OpenCvSharp.Range(2, heig - 2), new OpenCvSharp.Range(0, widh)]);
                     else if (heig > 2)
@@ -878,7 +878,7 @@ namespace WelraRex
                     else
                         heig = imgMaxSizeR - rows;
 
-                    Cv2.Sort(img[new OpenCvSharp.Rect(cols, rows, widh, heig)], matTemp, SortFlags.Every);
+                    Cv2.Sort(img[new OpenCvSharp.Rect(cols, rows, widh, heig)], matTemp, SortFlags.EveryColumn);
                     mean = (int)(double)Cv2.Mean(matTemp[new OpenCvSharp.Range(heig - 1, heig), new OpenCvSharp.Range(0, widh)]);
                     Cv2.MinMaxLoc(matTemp[new OpenCvSharp.Range(heig - 1, heig), new OpenCvSharp.Range(0, widh)], out _maxVal, out _);
                     _maxVal = _maxVal > 0 ? _maxVal : mean;

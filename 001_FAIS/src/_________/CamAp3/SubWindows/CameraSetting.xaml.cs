@@ -43,6 +43,57 @@ namespace WelraRex.SubWindows
             this.DataContext = this;
         }
 
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            cbx_res1.Items.Clear();
+            foreach (UserComboObject item in DataList.resolution1List) cbx_res1.Items.Add(item);
+            cbx_res2.Items.Clear();
+            foreach (UserComboObject item in DataList.resolution2List) cbx_res2.Items.Add(item);
+
+            rbtn_cam2.IsEnabled = InspecCommon.cam2._handle > 0;
+            PAGE = (InspecCommon.cam1._handle == 0 && InspecCommon.cam2._handle > 0) ? 1 : 0;
+            rbtn_cam1.IsChecked = PAGE == 0;
+            rbtn_cam2.IsChecked = PAGE == 1;
+
+            FillCameraValues();
+        }
+
+        // The cameras' current values (the ones saved under Scope/Res, Aep, Mir, Ep, Gm, Ct, Led) into the boxes and labels.
+        private void FillCameraValues()
+        {
+            tbx_camera.Text = string.Format("Camera #1 [{0}]  Camera #2 [{1}]", InspecCommon.cam1._handle > 0 ? "ON" : "OFF", InspecCommon.cam2._handle > 0 ? "ON" : "OFF");
+
+            cbx_res1.SelectedIndex = InspecCommon.cam1._resolution_idx < cbx_res1.Items.Count ? InspecCommon.cam1._resolution_idx : -1;
+            chbx_aexp1.IsChecked = InspecCommon.cam1._auto_exposure;
+            chbx_hori1.IsChecked = (InspecCommon.cam1._camera_mirror & 0x1) == 0x1;
+            chbx_vert1.IsChecked = (InspecCommon.cam1._camera_mirror & 0x2) == 0x2;
+            tbx_expo1.Text = string.Format("{0:F0}", InspecCommon.cam1._exposure);
+            tbx_expo1.IsEnabled = !InspecCommon.cam1._auto_exposure;
+            tbx_gamma1.Text = string.Format("{0:F0}", InspecCommon.cam1._gamma);
+            tbx_contra1.Text = string.Format("{0}", InspecCommon.cam1._contrast);
+            tbx_led1.Text = string.Format("{0}", InspecCommon.cam1._led_brightness);
+            lbl_tick1.Content = "㎲";
+            lbl_expo1.Content = string.Format("({0:F0})", InspecCommon.cam1._exposure);
+            lbl_gamma1.Content = string.Format("({0:F0})", InspecCommon.cam1._gamma);
+            lbl_contra1.Content = string.Format("({0})", InspecCommon.cam1._contrast);
+
+            cbx_res2.SelectedIndex = InspecCommon.cam2._resolution_idx < cbx_res2.Items.Count ? InspecCommon.cam2._resolution_idx : -1;
+            chbx_aexp2.IsChecked = InspecCommon.cam2._auto_exposure;
+            chbx_hori2.IsChecked = (InspecCommon.cam2._camera_mirror & 0x1) == 0x1;
+            chbx_vert2.IsChecked = (InspecCommon.cam2._camera_mirror & 0x2) == 0x2;
+            tbx_expo2.Text = string.Format("{0:F0}", InspecCommon.cam2._exposure);
+            tbx_expo2.IsEnabled = !InspecCommon.cam2._auto_exposure;
+            tbx_gamma2.Text = string.Format("{0:F0}", InspecCommon.cam2._gamma);
+            tbx_contra2.Text = string.Format("{0}", InspecCommon.cam2._contrast);
+            tbx_led2.Text = string.Format("{0}", InspecCommon.cam2._led_brightness);
+            lbl_tick2.Content = "㎲";
+            lbl_expo2.Content = string.Format("({0:F0})", InspecCommon.cam2._exposure);
+            lbl_gamma2.Content = string.Format("({0:F0})", InspecCommon.cam2._gamma);
+            lbl_contra2.Content = string.Format("({0})", InspecCommon.cam2._contrast);
+
+            tbx_led.Text = string.Format("{0}", InspecCommon._mst_brightness);
+        }
+
         private void Window_Closed(object sender, EventArgs e)
         {
             Appenv.main.frmCameraSetting = null;
@@ -167,6 +218,7 @@ namespace WelraRex.SubWindows
             {
                 case "set":
                     Appenv.main.ShowCameraSetting(_page);
+                    FillCameraValues();
                     break;
                 case "res1":
                     if ((Appenv.main.CAM_TYPE >= 0 && Appenv.main.CAM_TYPE <= 1) && (InspecCommon.cam1._handle > 0) && (cbx_res1.SelectedIndex > -1) && (DataList.resolution1List.Count > cbx_res1.SelectedIndex))
@@ -272,10 +324,37 @@ namespace WelraRex.SubWindows
                         SaveConfig();
 
                         Appenv.main.do3CameraSetting();
+                        FillCameraValues();
                     }
                     break;
                 case "exit":
                     Close();
+                    break;
+            }
+        }
+
+        private void chbx_common_Click(object sender, RoutedEventArgs e)
+        {
+            string nm = (sender as CheckBox).Name.Substring(5);
+            int cam = nm.EndsWith("1") ? 0 : 1;
+            CameraItem item = cam == 0 ? InspecCommon.cam1 : InspecCommon.cam2;
+            if (item._handle == 0) return;
+
+            switch (nm)
+            {
+                case "aexp1":
+                case "aexp2":
+                    bool aexp = (sender as CheckBox).IsChecked == true;
+                    Appenv.main.cameraSetting(cam, "AEXP", aexp ? 1 : 0);
+                    (cam == 0 ? tbx_expo1 : tbx_expo2).IsEnabled = !aexp;
+                    break;
+                case "hori1":
+                case "vert1":
+                    Appenv.main.cameraSetting(0, "MIRR", (chbx_hori1.IsChecked == true ? 0x1 : 0) + (chbx_vert1.IsChecked == true ? 0x2 : 0));
+                    break;
+                case "hori2":
+                case "vert2":
+                    Appenv.main.cameraSetting(1, "MIRR", (chbx_hori2.IsChecked == true ? 0x1 : 0) + (chbx_vert2.IsChecked == true ? 0x2 : 0));
                     break;
             }
         }
