@@ -16,7 +16,7 @@ namespace WelraRex.Controls
     /// The holder (jig) drawing: every port at its position on the holder, coloured by its inspection state.
     /// Port states: -1 not used, 0 failed, 1 passed, 2 ready, 4 inspecting (any other value: other result).
     /// Each port keeps one state per side (0 = 2D, 1 = 3D), a TT state (the port's MT ferrule as a whole) and,
-    /// for MT holders, one state per fibre; the view shows the side INSPECTION_VIEW.
+    /// for MT holders (JigTypeID.FA_8 / SM_8), one state per fibre; the view shows the side INSPECTION_VIEW.
     /// </summary>
     public partial class JigView : UserControl, INotifyPropertyChanged
     {
@@ -142,7 +142,7 @@ namespace WelraRex.Controls
             }
 
             lbl_name.Text = jig.name;
-            _mt = jig.jigtype_id == 7 || jig.jigtype_id == 14 || InspecCommonJigMode() == 1;
+            _mt = jig.jigtype_id == JigItem.JigTypeID.FA_8 || jig.jigtype_id == JigItem.JigTypeID.SM_8;
             _fibers = _mt ? Math.Max((int)jig.dbl_spc, 1) : 0;
 
             for (int i = 0; i < jig.portList.Count; i++)
@@ -157,11 +157,6 @@ namespace WelraRex.Controls
             {
                 cvs_jig.Children.Add(_indicator);
             }
-        }
-
-        private static int InspecCommonJigMode()
-        {
-            return SolvoDor.Insp.InspecCommon._jig_mode;
         }
 
         // position of a port on the holder (mm): linear holders by column, row and X reference, the others as stored
