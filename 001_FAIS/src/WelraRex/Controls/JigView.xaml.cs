@@ -495,13 +495,15 @@ namespace WelraRex.Controls
 
             if (jig == _jig)
             {
+                bool stage = cvs_jig.Children.Contains(_indicator);
                 for (int i = 0; i < _ppos.Count && i < DataList.portcorrList.Count; i++)
                     _ppos[i] = new Point(ParseD(DataList.portcorrList[i].pos_x) + StageCommon._margin, ParseD(DataList.portcorrList[i].pos_y) + StageCommon._margin);
                 cvs_jig.Children.Clear();
                 _pshape.Clear();
                 _fshape.Clear();
                 DrawPorts();
-                cvs_jig.Children.Add(_indicator);
+                if (stage)
+                    cvs_jig.Children.Add(_indicator);
             }
         }
         #endregion
