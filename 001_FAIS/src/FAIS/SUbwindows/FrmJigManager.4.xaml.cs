@@ -570,6 +570,7 @@ namespace WelraRex.SubWindows
             root.Children.Add(jigView);
             root.Children.Add(foot);
             Content = root;
+            ButtonControl();    // the controls as the selection mode shows them
 
             // the names the code finds (Window_Loaded's FindName)
             System.Windows.NameScope.SetNameScope(this, new System.Windows.NameScope());
