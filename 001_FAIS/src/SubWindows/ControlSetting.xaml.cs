@@ -5,6 +5,7 @@ using System.Data;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using WelraRex.Controls;
 
 namespace WelraRex.SubWindows
 {
@@ -258,7 +259,6 @@ namespace WelraRex.SubWindows
             tbx_sub.IsReadOnly = !_ready;
             tbx_liq.IsReadOnly = !_ready;
             btn_write.IsEnabled = _ready;
-            btn_read.IsEnabled = _ready;
         }
     }
 }

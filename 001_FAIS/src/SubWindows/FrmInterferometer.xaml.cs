@@ -97,6 +97,17 @@ namespace WelraRex.SubWindows
                         RunChart();
                     }
                     break;
+                case "cali":        // MT calibration: the MT measurements go to it while it is open
+                    if (_page == 1 && InspecCommon._product_idx > -1)
+                    {
+                        if (Appenv.main.frmIntfCalibration == null) { Appenv.main.frmIntfCalibration = new FrmIntfCalibration(); }
+                        Appenv.main.frmIntfCalibration.Show();
+                    }
+                    else
+                    {
+                        MessageBox.Show("Select an MT holder and a product first.", "Calibration", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    }
+                    break;
                 case "save":
                     if (!int.TryParse(tbx_delay1.Text.Trim(), out int _d1) || !int.TryParse(tbx_delay2.Text.Trim(), out int _d2) || _d1 < 0 || _d2 < 0
                         || !double.TryParse(tbx_move.Text.Trim(), out double _move))
