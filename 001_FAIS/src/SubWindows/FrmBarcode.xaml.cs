@@ -69,6 +69,7 @@ namespace WelraRex.SubWindows {
             using (Stream stream = oSKImageLoader.Encode(BarcodeStandard.Type.Code128, "$T0", SKColors.Black, SKColors.White, 120, 60).Encode().AsStream()) {
                 BitmapImage bmp = new BitmapImage();
                 bmp.BeginInit();
+                bmp.CacheOption = BitmapCacheOption.OnLoad;  // the stream closes after EndInit
                 bmp.StreamSource = stream;
                 bmp.EndInit();
 
@@ -82,6 +83,7 @@ namespace WelraRex.SubWindows {
             using (Stream stream = oSKImageLoader1.Encode(BarcodeStandard.Type.Code128, "$T1", SKColors.Black, SKColors.White, 120, 60).Encode().AsStream()) {
                 BitmapImage bmp = new BitmapImage();
                 bmp.BeginInit();
+                bmp.CacheOption = BitmapCacheOption.OnLoad;
                 bmp.StreamSource = stream;
                 bmp.EndInit();
 
@@ -95,6 +97,7 @@ namespace WelraRex.SubWindows {
             using (Stream stream = oSKImageLoader2.Encode(BarcodeStandard.Type.Code128, "$T2", SKColors.Black, SKColors.White, 120, 60).Encode().AsStream()) {
                 BitmapImage bmp = new BitmapImage();
                 bmp.BeginInit();
+                bmp.CacheOption = BitmapCacheOption.OnLoad;
                 bmp.StreamSource = stream;
                 bmp.EndInit();
 
@@ -107,6 +110,7 @@ namespace WelraRex.SubWindows {
             using (Stream stream = oSKImageLoader3.Encode(BarcodeStandard.Type.Code128, "$SG", SKColors.Black, SKColors.White, 120, 60).Encode().AsStream()) {
                 BitmapImage bmp = new BitmapImage();
                 bmp.BeginInit();
+                bmp.CacheOption = BitmapCacheOption.OnLoad;
                 bmp.StreamSource = stream;
                 bmp.EndInit();
 
@@ -119,6 +123,7 @@ namespace WelraRex.SubWindows {
             using (Stream stream = oSKImageLoader4.Encode(BarcodeStandard.Type.Code128, "$MT", SKColors.Black, SKColors.White, 120, 60).Encode().AsStream()) {
                 BitmapImage bmp = new BitmapImage();
                 bmp.BeginInit();
+                bmp.CacheOption = BitmapCacheOption.OnLoad;
                 bmp.StreamSource = stream;
                 bmp.EndInit();
 
@@ -130,6 +135,7 @@ namespace WelraRex.SubWindows {
             using (Stream stream = oSKImageLoader6.Encode(BarcodeStandard.Type.Code128, "$RY", SKColors.Black, SKColors.White, 120, 60).Encode().AsStream()) {
                 BitmapImage bmp = new BitmapImage();
                 bmp.BeginInit();
+                bmp.CacheOption = BitmapCacheOption.OnLoad;
                 bmp.StreamSource = stream;
                 bmp.EndInit();
 
@@ -141,6 +147,7 @@ namespace WelraRex.SubWindows {
             using (Stream stream = oSKImageLoader7.Encode(BarcodeStandard.Type.Code128, "$SS", SKColors.Black, SKColors.White, 120, 60).Encode().AsStream()) {
                 BitmapImage bmp = new BitmapImage();
                 bmp.BeginInit();
+                bmp.CacheOption = BitmapCacheOption.OnLoad;
                 bmp.StreamSource = stream;
                 bmp.EndInit();
 
@@ -152,6 +159,7 @@ namespace WelraRex.SubWindows {
             using (Stream stream = oSKImageLoader5.Encode(BarcodeStandard.Type.Code128, "$EX", SKColors.Black, SKColors.White, 120, 60).Encode().AsStream()) {
                 BitmapImage bmp = new BitmapImage();
                 bmp.BeginInit();
+                bmp.CacheOption = BitmapCacheOption.OnLoad;
                 bmp.StreamSource = stream;
                 bmp.EndInit();
 
@@ -473,6 +481,7 @@ namespace WelraRex.SubWindows {
                         using (Stream stream = oSKImageLoader.Encode(BarcodeStandard.Type.Code128, $"$P{_idx}", SKColors.Black, SKColors.White, 120, 60).Encode().AsStream()) {
                             BitmapImage bmp = new BitmapImage();
                             bmp.BeginInit();
+                            bmp.CacheOption = BitmapCacheOption.OnLoad;
                             bmp.StreamSource = stream;
                             bmp.EndInit();
 
