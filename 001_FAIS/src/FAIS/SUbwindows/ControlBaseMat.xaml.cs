@@ -82,6 +82,7 @@ namespace WelraRex
         {
             mRGB = new Mat();
             Cv2.CvtColor(Appenv.main.imgproc.MGRAY, mRGB, ColorConversionCodes.GRAY2BGR);
+            imgReady = false;
         }
 
         void InitImage()

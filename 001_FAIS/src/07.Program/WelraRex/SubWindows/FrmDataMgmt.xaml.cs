@@ -50,6 +50,7 @@ namespace WelraRex.SubWindows
 
         private void Window_Closed(object sender, EventArgs e)
         {
+            Appenv.main.frmDataMgmt = null;
         }
 
         private void btn_common_Click(object sender, RoutedEventArgs e)
