@@ -541,8 +541,8 @@ namespace WelraRex
                 {
                     if(DataList.resolution1List.Count > _resolution_idx)
                     {
-                        if (Int32.TryParse(DataList.resolution1List[(int)_resolution_idx].getUserValue2, out iw)
-                            && Int32.TryParse(DataList.resolution1List[(int)_resolution_idx].getUserValue3, out ih))
+                        if (Int32.TryParse((string)DataList.resolution1List[(int)_resolution_idx].getUserValue2, out iw)
+                            && Int32.TryParse((string)DataList.resolution1List[(int)_resolution_idx].getUserValue3, out ih))
                         {
                             InspecCommon.cam1._width = iw;
                             InspecCommon.cam1._height = ih;
@@ -558,8 +558,8 @@ namespace WelraRex
                 {
                     if(DataList.resolution2List.Count > _resolution_idx)
                     {
-                        if (Int32.TryParse(DataList.resolution2List[(int)_resolution_idx].getUserValue2, out iw)
-                            && Int32.TryParse(DataList.resolution2List[(int)_resolution_idx].getUserValue3, out ih))
+                        if (Int32.TryParse((string)DataList.resolution2List[(int)_resolution_idx].getUserValue2, out iw)
+                            && Int32.TryParse((string)DataList.resolution2List[(int)_resolution_idx].getUserValue3, out ih))
                         {
                             InspecCommon.cam2._width = iw;
                             InspecCommon.cam2._height = ih;

@@ -300,8 +300,8 @@ namespace WelraRex
             DVPCameraType.DVPCamera.dvpSetContrastState(cam_hd, true);
             DVPCameraType.DVPCamera.dvpSetTargetFormat(cam_hd, DVPCameraType.dvpStreamFormat.S_MONO8);
             uint cam_choice;
-            if (_cam_sel == 0) cam_choice = SolvoDor.Insp.InspecCommon.cam1._resolution_idx;
-            else cam_choice = SolvoDor.Insp.InspecCommon.cam2._resolution_idx;
+            if (_cam_sel == 0) cam_choice = (uint)SolvoDor.Insp.InspecCommon.cam1._resolution_idx;
+            else cam_choice = (uint)SolvoDor.Insp.InspecCommon.cam2._resolution_idx;
 
             cameraSetting(_cam_sel, "RESOL", cam_choice);
 
