@@ -124,6 +124,7 @@ namespace WelraRex.SubWindows
             _contentLoaded = true;
 
             Loaded += Window_Loaded;
+            Unloaded += Window_Closed;
 
             grd_name = new Grid { Name = "grd_name" };
             cbx_name = NewComboBox("cbx_name", cbx_name_SelectionChanged);
@@ -569,6 +570,7 @@ namespace WelraRex.SubWindows
             root.Children.Add(jigView);
             root.Children.Add(foot);
             Content = root;
+            ButtonControl();    // the controls as the selection mode shows them
 
             // the names the code finds (Window_Loaded's FindName)
             System.Windows.NameScope.SetNameScope(this, new System.Windows.NameScope());
