@@ -141,7 +141,7 @@ public partial class ImageProcess
     private Mat histLine1; // --- histo 검사시 cladding 경계선 1
     private Mat histLine2; // --- histo 검사시 cladding 경계선 2
     private bool showHist; // --- 화면에 histo chart를 그린다.
-    private int verify; // --- 검사정보 체크
+    private int verify = -1; // --- 검사정보 체크 (프로그램이 VERIFY 로 넘겨주기 전에는 어떤 코드와도 다름)
     private readonly object syncLock = new object();
     private Mat sineImage; // --- 싸인파 image
     private Mat angleImage; // --- angle image for multi
