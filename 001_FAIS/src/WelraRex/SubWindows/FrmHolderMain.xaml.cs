@@ -1,0 +1,26 @@
+using System;
+using System.Windows;
+
+namespace WelraRex.SubWindows
+{
+    /// <summary>
+    /// FrmHolderMain.xaml에 대한 상호 작용 논리
+    /// The holder window (menu "jig"): hosts FrmJigManager (which closes it and, when unloaded, releases it from the main window).
+    /// </summary>
+    public partial class FrmHolderMain : Window
+    {
+        public FrmHolderMain()
+        {
+            InitializeComponent();
+            this.Owner = Appenv.main;
+        }
+
+        // reloads the holder list of the hosted manager, keeping the selected holder
+        public void RefreshJigList()
+        {
+            int idx = jigManager.cbx_name.SelectedIndex;
+            jigManager.RefreshJigList(string.Empty);
+            jigManager.cbx_name.SelectedIndex = Math.Min(idx, jigManager.cbx_name.Items.Count - 1);
+        }
+    }
+}
