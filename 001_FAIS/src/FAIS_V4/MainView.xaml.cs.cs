@@ -350,7 +350,7 @@ namespace WelraRex
             switch ((sender as Label).Name.Substring(4))
             {
                 case "template":
-
+                    bgw.ReportProgress(99);     // template maker on the current image
                     break;
             }
         }
