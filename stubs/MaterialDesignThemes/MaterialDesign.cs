@@ -53,6 +53,7 @@ namespace MaterialDesignThemes.Wpf
     {
         ArrowUpDown,
         CameraVideo,
+        Close,
         ImageTextOutline,
         MenuDown,
         TextureBox,
