@@ -125,7 +125,7 @@ namespace SolvoDor.Insp
                     if (tempImg1 != null) { tempImg1.Release(); }
                     tempImg1 = new Mat(mask_I2.Size(), MatType.CV_8UC1, Scalar.All(0));
                     cropplus.CopyTo(tempImg1, mask_I2);
-                    CheckHistogram(tempImg1, out maskCore, out iMin, out iMax);
+                    CheckHistogram(tempImg1, ref maskCore, ref iMin, ref iMax);
 
                     bool island_chk = false;
                     int island_jugg = 0;
@@ -330,7 +330,7 @@ namespace SolvoDor.Insp
                             //Edge
                             int maskCore_2 = 0;
                             int iMin_2 = 0, iMax_2 = 0;
-                            CheckHistogram(tempImg2, 5, out maskCore_2, out iMin_2, out iMax_2);
+                            CheckHistogram(tempImg2, 5, ref maskCore_2, ref iMin_2, ref iMax_2);
                             tempImg2 = edgeCheck(tempImg2, iMin_2, iMax_2, 1);
 
                             Mat matDest_1 = new Mat();
@@ -439,7 +439,7 @@ namespace SolvoDor.Insp
                         {
                             int maskCore_2 = 0;
                             int iMin_2=0, iMax_2 = 0;
-                            CheckHistogram(tempImg2, 5, out maskCore_2, out iMin_2, out iMax_2);
+                            CheckHistogram(tempImg2, 5, ref maskCore_2, ref iMin_2, ref iMax_2);
                             tempImg2 = edgeCheck(tempImg2, iMin_2, iMax_2, 1);
 
                             Cv2.GaussianBlur(tempImg2, tempImg2, new OpenCvSharp.Size(mask, mask), sigma, 0, BorderTypes.Default);

@@ -168,7 +168,7 @@ namespace SolvoDor.Insp
                     img_src1_a1.CopyTo(roi_all2_xor, roi_circle1_xor); //外周部分
 
                     //取得
-                    CheckHistogram(roi_all2_xor, out idx2, out idx3, out idx4);
+                    CheckHistogram(roi_all2_xor, ref idx2, ref idx3, ref idx4);
 
                     int A3_0 = 0;
                     int av2 = 0;
@@ -419,7 +419,7 @@ namespace SolvoDor.Insp
                         int bln_equalizeHist_peak = 0;
                         int bln_equalizeHist = 0;
                         int bln_equalizeHist_judge = 0;
-                        CheckHistogram(roi_all1_xor, 5, out bln_equalizeHist_peak, out bln_equalizeHist, out bln_equalizeHist_judge);
+                        CheckHistogram(roi_all1_xor, 5, ref bln_equalizeHist_peak, ref bln_equalizeHist, ref bln_equalizeHist_judge);
                         roi_all1_xor = AdjustContrast(roi_all1_xor, bln_equalizeHist, bln_equalizeHist_judge, 1f);
 
                         OpenCvSharp.Mat dst_laplacian = new OpenCvSharp.Mat();
