@@ -1,0 +1,155 @@
+using System.Reflection;
+using OpenCvSharp;
+using SolvoDor.Insp;
+using Xunit;
+using ImageProcess = SolvoDor.Insp.ImageProcess;
+
+namespace FAIS.Tests.ImageProcessTests
+{
+    // The library's 2D jobs as the program runs them, on images drawn here (no camera, no WPF).
+    [Collection("InspecCommon")]
+    public class ImageProcessJobTests
+    {
+        internal const int Code = 18509;                 // the program's device code (MainWindow)
+        internal static readonly Point Fibre = new Point(330, 250);
+
+        // What the program sets before it runs a job: the device code on both sides, camera 1, no jig.
+        internal static ImageProcess Setup(double claddingPixels = 120, int width = 640, int height = 480)
+        {
+            InspecCommon._hm_code = Code;
+            InspecCommon._jig_mode = 0;
+            InspecCommon._camera_roi = false;
+            InspecCommon._inspection_cam2 = false;
+            InspecCommon._inspection_sw_one_shot = false;
+            InspecCommon._inspection_mode = 0;
+            InspecCommon._profile_idx = -1;
+            InspecCommon.cam1._active = true;
+            InspecCommon.cam2._active = false;
+            InspecCommon.cam1._width = width;
+            InspecCommon.cam1._height = height;
+            InspecCommon._ref_cladding_pixel1 = claddingPixels;
+            var ip = new ImageProcess { VERIFY = Code };
+            ip.SetMicronsPerPixel();
+            return ip;
+        }
+
+        // A ferrule end face (bright, 230) with a 125 um fibre (cladding 90) as the camera gives it (BGRA).
+        internal static Mat Ferrule()
+        {
+            var img = new Mat(480, 640, MatType.CV_8UC4, Scalar.All(230));
+            Cv2.Circle(img, Fibre, 60, Scalar.All(90), -1, LineTypes.AntiAlias);
+            Cv2.GaussianBlur(img, img, new Size(3, 3), 1);
+            return img;
+        }
+
+        static void Near(Point expected, Point actual, int tol = 2)
+        {
+            Assert.True(Math.Abs(expected.X - actual.X) <= tol && Math.Abs(expected.Y - actual.Y) <= tol, $"expected {expected}, got {actual}");
+        }
+
+        // findAfCircle (GetCenterPt) reads the jig (JigItem holds a WPF Point) and does not load here; findAfCircle3d
+        // matches the same template.
+        [Fact]
+        public void LoadedImageIsCentredByTemplate()
+        {
+            var ip = Setup();
+            ip.CopyImage(Ferrule());
+
+            Near(Fibre, ip.findAfCircle3d());
+
+            ip.calcBlurriness();
+            Assert.InRange(ip.TT_INTENSITY.Val0, 225, 235);   // the ferrule around the fibre
+        }
+
+        [Fact]
+        public void RingSearchFindsTheFibre()
+        {
+            var ip = Setup();
+            ip.CopyImage(Ferrule());
+
+            Assert.True(ip.findCircle());
+            Assert.Single(ip.CENTERLIST);
+            Near(Fibre, ip.CENTERLIST[0].point);
+        }
+
+        [Fact]
+        public void DeviceCodeCheckRefusesAnotherCode()
+        {
+            var ip = Setup();
+            ip.VERIFY = Code + 1;
+            ip.CopyImage(Ferrule());
+
+            Assert.False(ip.findCircle());
+            for (int i = 0; i < 4; i++)
+                ip.setFringeImage(i);
+            Assert.Equal(InspectionState.PROCESS_ERROR, ip.PreInterferometer());
+        }
+
+        [Fact]
+        public void CladdingHistogramGivesCladdingAndFerruleLevels()
+        {
+            var ip = Setup();
+            ip.CopyImage(Ferrule());
+
+            ip.CalcHistogram(0);
+
+            Assert.Equal(90, ip.PCAL.clad);
+            Assert.Equal(230, ip.PCAL.max);
+        }
+
+        [Fact]
+        public void FringeFocusIsHigherOnSharpFringes()
+        {
+            var ip = Setup();
+            InspecCommon._temp_width = InspecCommon._temp_height = 120;
+            var sharp = new Mat(480, 640, MatType.CV_8UC4);
+            for (int x = 0; x < 640; x++)
+                sharp.ColRange(x, x + 1).SetTo(Scalar.All(128 + 100 * Math.Cos(2 * Math.PI * x / 24)));
+            var blurred = new Mat();
+            Cv2.GaussianBlur(sharp, blurred, new Size(0, 0), 6);
+
+            ip.CopyImage(sharp);
+            ip.checkBestFringe();
+            double focused = InspecCommon._interf_fringe_detect;
+            ip.CopyImage(blurred);
+            ip.checkBestFringe();
+
+            Assert.True(focused > 3 * InspecCommon._interf_fringe_detect, $"{focused} vs {InspecCommon._interf_fringe_detect}");
+        }
+
+        // MT: the detector hands in the fibres it saw in a row (two missing, one off by a few px); the grid puts
+        // every fibre at the pitch, and the geometry check singles out a fibre that leaves the row.
+        [Fact]
+        public void MTCentreGridFillsTheRowAndAnomalyCheckFindsTheStrayFibre()
+        {
+            var ip = Setup(claddingPixels: 40, width: 1024, height: 256);   // 0.32 px/um: 250 um pitch = 80 px
+            InspecCommon._temp_width = InspecCommon._temp_height = 40;
+            var img = new Mat(256, 1024, MatType.CV_8UC1, Scalar.All(200));
+            var drawn = Enumerable.Range(0, 12).Select(i => new Point(72 + 80 * i, 128)).ToList();
+            foreach (var p in drawn)
+                Cv2.Circle(img, p, 20, Scalar.All(90), -1, LineTypes.AntiAlias);
+            var seen = drawn.Where((p, i) => i != 3 && i != 8)
+                            .Select((p, i) => new CenterItem(i, i == 5 ? new Point(p.X + 3, p.Y - 2) : p, 20)).ToList();
+
+            var grid = (List<CenterItem>)Call(ip, "buildCenterGrid", img, seen, 12, 0);
+
+            Assert.Equal(12, grid.Count);
+            var found = grid.Select(c => c.point).OrderBy(p => p.X).ToList();
+            for (int i = 0; i < 12; i++)
+                Near(drawn[i], found[i], 3);
+
+            var row = drawn.Select(p => new Point2d(p.X, p.Y)).ToList();
+            row[6] = new Point2d(row[6].X, row[6].Y + 12);
+            var anomalies = (List<PointAnomalyResult>)Call(ip, "DetectAnomalies", row, 5.0, 3.0, 5.0);
+            Assert.Equal(6, anomalies[0].Index);
+            Assert.True(anomalies[0].IsOutlier);
+            Assert.DoesNotContain(anomalies, a => a.IsOutlier && Math.Abs(a.Index - 6) > 1);
+        }
+
+        // The MT centre search starts from an ML model the repo does not ship; its private steps are called here.
+        internal static object Call(object target, string name, params object[] args) =>
+            target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.NonPublic)
+                  .First(m => m.Name == name && m.GetParameters().Length == args.Length)
+                  .Invoke(target, args);
+    }
+}
