@@ -416,22 +416,22 @@ public partial class ImageProcess
         return coeffs;
     }
 
-    // Per fibre: (x, y) its highest point within the cladding; height that point above the ferrule around the
-    // cladding (median of the ring out to 1.25 cladding radii); highest the top of the core.
+    // Per fibre: (x, y) its highest point within the cladding and height that point above the ferrule around it
+    // (the plane fitted on the ring from just outside the cladding out to 1.25 cladding radii, so the ferrule's slope under the fibre drops out);
+    // highest the top of the core on that plane, carried to (x, y): the map at (x, y) less highest is the core dip.
     private (int x, int y, double height, double highest) FindHighestPointInMask(Mat map, Point center)
     {
         int cladR = Math.Max(1, InspecCommon.um2px(InspecCommon._ref_cladding_diameter / 2));
         int coreR = Math.Max(1, InspecCommon.um2px(InspecCommon._ref_core_diameter / 2));
         int ringR = cladR * 5 / 4;
-        int bx = center.X, by = center.Y;
-        double top = double.MinValue, coreTop = double.MinValue;
-        var ring = new List<double>();
-        int yEnd = Math.Min(map.Rows - 1, center.Y + ringR);
-        int xEnd = Math.Min(map.Cols - 1, center.X + ringR);
-        for (int y = Math.Max(0, center.Y - ringR); y <= yEnd; y++)
+        int x0 = Math.Max(0, center.X - ringR), x1 = Math.Min(map.Cols - 1, center.X + ringR);
+        int y0 = Math.Max(0, center.Y - ringR), y1 = Math.Min(map.Rows - 1, center.Y + ringR);
+        var inside = new List<(int x, int y, double z)>();
+        var ring = new List<(int x, int y, double z)>();
+        for (int y = y0; y <= y1; y++)
         {
             Span<float> row = map.RowSpan<float>(y);
-            for (int x = Math.Max(0, center.X - ringR); x <= xEnd; x++)
+            for (int x = x0; x <= x1; x++)
             {
                 float z = row[x];
                 if (z == 0 || float.IsNaN(z))
@@ -441,28 +441,60 @@ public partial class ImageProcess
                 int d2 = (x - center.X) * (x - center.X) + (y - center.Y) * (y - center.Y);
                 if (d2 <= cladR * cladR)
                 {
-                    if (z > top) { top = z; bx = x; by = y; }
-                    if (d2 <= coreR * coreR && z > coreTop) { coreTop = z; }
+                    inside.Add((x, y, z));
                 }
-                else if (d2 <= ringR * ringR)
+                else if (d2 > (cladR + 1) * (cladR + 1) && d2 <= ringR * ringR)
                 {
-                    ring.Add(z);
+                    ring.Add((x, y, z));
                 }
             }
         }
-        if (top == double.MinValue)
+        if (inside.Count == 0)
         {
             return (center.X, center.Y, 0, 0);
         }
-        double ferrule = ring.Count > 0 ? nt(ring) : 0;
-        return (bx, by, top - ferrule, coreTop == double.MinValue ? top : coreTop);
+
+        // 주변 페룰 평면 z = a*x + b*y + c
+        double a = 0, b = 0, c = 0;
+        if (ring.Count >= 3)
+        {
+            using Mat A = new Mat(ring.Count, 3, MatType.CV_64FC1);
+            using Mat B = new Mat(ring.Count, 1, MatType.CV_64FC1);
+            for (int i = 0; i < ring.Count; i++)
+            {
+                A.At<double>(i, 0) = ring[i].x - center.X;
+                A.At<double>(i, 1) = ring[i].y - center.Y;
+                A.At<double>(i, 2) = 1;
+                B.At<double>(i, 0) = ring[i].z;
+            }
+            using Mat coeffs = new Mat();
+            Cv2.Solve(A, B, coeffs, DecompTypes.SVD);
+            a = coeffs.At<double>(0);
+            b = coeffs.At<double>(1);
+            c = coeffs.At<double>(2);
+        }
+        double Plane(int x, int y) => a * (x - center.X) + b * (y - center.Y) + c;
+
+        int bx = center.X, by = center.Y;
+        double top = double.MinValue, coreTop = double.MinValue;
+        foreach (var p in inside)
+        {
+            double h = p.z - Plane(p.x, p.y);
+            if (h > top) { top = h; bx = p.x; by = p.y; }
+            if ((p.x - center.X) * (p.x - center.X) + (p.y - center.Y) * (p.y - center.Y) <= coreR * coreR && h > coreTop) { coreTop = h; }
+        }
+        if (coreTop == double.MinValue)
+        {
+            coreTop = top;
+        }
+        return (bx, by, top, coreTop + Plane(bx, by));
     }
 
-    // 코어 딥: how far the core's top lies below the fibre's highest point; 0 when the fibre does not stand above
-    // the mean of its surroundings (nothing measured).
+    // 코어 딥: how far the core's top lies below the fibre's highest point; 0 when nothing was measured around the
+    // fibre (mean 0).
     private double FindCoreDip(double _coreTop, double _fiberTop, double _mean)
     {
-        if (_mean == 0 || _fiberTop <= _mean)
+        if (_mean == 0)
         {
             return 0;
         }
