@@ -49,7 +49,7 @@ namespace SolvoDor.Insp
                     int er = InspecCommon.um2px(extRegion);  //50um
                     int ar = InspecCommon.um2px(avgRegion);  //17um
                     Mat mask = new Mat(analysisBaseMat.Size(), MatType.CV_8UC1, Scalar.All(0));
-                    InputOutputArray mat_mask = mask;
+                    Mat mat_mask = mask;
                     // 마스크 원 그리기
                     Cv2.Circle(mat_mask, ls.X + lt.X, ls.Y + lt.Y, fr, Scalar.All(1), -1);
                     Cv2.Circle(mat_mask, ls.X + lt.X, ls.Y + lt.Y, er, Scalar.All(0), -1);
