@@ -7,7 +7,7 @@ using System.Windows.Controls;
 
 namespace WelraRex
 {
-    public partial class ControlBaseMat : Window
+    public partial class ControlBaseMat : System.Windows.Window
     {
         bool isInit;
         bool _histogram;
@@ -82,6 +82,7 @@ namespace WelraRex
         {
             mRGB = new Mat();
             Cv2.CvtColor(Appenv.main.imgproc.MGRAY, mRGB, ColorConversionCodes.GRAY2BGR);
+            imgReady = false;
         }
 
         void InitImage()
@@ -348,7 +349,7 @@ namespace WelraRex
                         sli_line1.Value = 100;
                         sli_line2.Value = 100;
                     }
-                    Appenv.main.globalData._mMat = iproc.GetContrast(0, 0);
+                    Appenv.main.globalData._mMat = iproc.GetContrast((int)sli_line1.Value, (int)sli_line2.Value);
                     break;
 
                 case "cladtest":
