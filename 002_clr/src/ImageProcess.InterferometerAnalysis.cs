@@ -384,7 +384,7 @@ namespace SolvoDor.Insp
                         double maxHeight = result.FiberHeights.Max();
                         double minHeight = result.FiberHeights.Where(h => h != 0).Min();
                         result.HB = maxHeight - minHeight;
-                        result.H = $"{minHeight:0.0};{maxHeight:0.0}";
+                        result.H = $"{minHeight:0.0}~{maxHeight:0.0}";
 
                         result.CD = result.CoreDips.Max();
 

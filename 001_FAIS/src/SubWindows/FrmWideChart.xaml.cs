@@ -86,6 +86,9 @@ namespace WelraRex.SubWindows
                     return;
                 }
 
+                // the loaded MT calibration (config\intfcali{product}.txt) at the rotator's angle of this measurement
+                (mtfr.Sx, mtfr.Sy) = imgproc.MTCalibrationCorrect(mtfr.Sx, mtfr.Sy, Appenv.main.stageCon.NOW_POSITION_R);
+
                 ShowResult(mtfr);
 
                 if (InspecCommon._auto_save)
