@@ -12,7 +12,7 @@ namespace FAIS.Tests.ImageProcessTests
         const double R = 15000;   // um: the ferrule polished to a 15 mm sphere around the fibre
 
         // Four frames shifted by a quarter fringe, as the program takes them: centre the fibre, clip each frame,
-        // phase map, unwrap. Heights from the red wavelength (phase = 4 pi h / lambda).
+        // phase map, unwrap. Heights from the red wavelength (phase = 4 pi h / lambda), the apex highest (h = -sag).
         static ImageProcess Interferometer()
         {
             var ip = Setup();
@@ -26,7 +26,7 @@ namespace FAIS.Tests.ImageProcessTests
                     for (int x = 0; x < 640; x++)
                     {
                         double dx = (x - Fibre.X) * um, dy = (y - Fibre.Y) * um;
-                        byte v = (byte)Math.Round(128 + 90 * Math.Cos(k * Sag(dx, dy) + s * Math.PI / 2));
+                        byte v = (byte)Math.Round(128 + 90 * Math.Cos(-k * Sag(dx, dy) + s * Math.PI / 2));
                         frame.Set(y, x, new Vec4b(v, v, v, 255));
                     }
                 ip.CopyImage(frame);
@@ -52,7 +52,7 @@ namespace FAIS.Tests.ImageProcessTests
             Assert.Equal(Sag(160 * um, 0) / Sag(60 * um, 0), At(160) / At(60), 0.05);
         }
 
-        [Fact(Skip = "ImageProcess gaps: InterferometerAnalysis draws its mask through one InputOutputArray three times (OpenCvSharp 4.13 disposes it after the first call, so the analysis returns null); UnwrapPhaseMap leaves the height map in radians (_ref_wavelength_red/_blue are read nowhere), so the radius comes out 4 pi / lambda too small")]
+        [Fact]
         public void InterferometerAnalysisGivesTheFerruleRadius()
         {
             var fit = Interferometer().InterferometerAnalysis(0, -1, false);

@@ -410,6 +410,7 @@ public partial class ImageProcess
                 jcModulationMap = unwrapping.unwrapPhaseMap(jcFringePattern);
 
             jcModulationMap.ConvertTo(jw, MatType.CV_8U, 64.0, 128); // 해당 데이터 보정은 수동으로 해야 함 노출이 조명에 따라 자동 조절
+            jcModulationMap.ConvertTo(jcModulationMap, MatType.CV_32FC1, InspecCommon._ref_wavelength_red / (4 * Math.PI)); // 위상(rad) -> 높이(um): 반사 위상천이 h = φ·λ / 4π (적색 광원)
             jr = jcModulationMap.Clone();
             return InspectionState.HIDE_PASSFAIL;
         }
@@ -470,6 +471,7 @@ public partial class ImageProcess
             jc.computePhaseMap(inMap, phase, background, null);
             Mat unwrap = unwrapping.unwrapPhaseMap(phase);
             unwrap.ConvertTo(jw, MatType.CV_8U, 64.0, 128); // 해당 데이터 보정은 수동으로 해야 함 노출이 조명에 따라 자동 조절
+            unwrap.ConvertTo(unwrap, MatType.CV_32FC1, InspecCommon._ref_wavelength_red / (4 * Math.PI)); // 위상(rad) -> 높이(um)
 
             if (InspecCommon._jig_mode != 1)
             {
