@@ -375,3 +375,20 @@ INSERT INTO TB_FIBERTYPE (ID, NAME, DESCRIPTION, EDITABLE, CHG_ID) VALUES
     (1, 'SINGLE', 'SM', 'N', 1),
     (2, 'MULTI', 'MM', 'N', 1);
 INSERT INTO TB_LENSTYPE (ID, NAME, DESCRIPTION, EDITABLE, CHG_ID) VALUES (1, 'STANDARD', '', 'N', 1);
+-- The holder types: FrmJigManager's type page is the index of the type in this list (ORDER BY ID), its switches
+-- take the ID, and FillJigData selects the type by these names, so IDs 1-14 stand in this order (JigItem.JigTypeID).
+INSERT INTO TB_JIGTYPE (ID, NAME, DESCRIPTION, EDITABLE, CHG_ID) VALUES
+    (1, 'Linear uniform', '', 'N', 1),
+    (2, 'Linear non uniform', '', 'N', 1),
+    (3, 'Circular uniform', '', 'N', 1),
+    (4, 'Circular non uniform', '', 'N', 1),
+    (5, 'Double circular uniform', '', 'N', 1),
+    (6, 'Double circular non uniform', '', 'N', 1),
+    (7, 'Circular MT', '', 'N', 1),
+    (8, 'Circular uniform multiple', '', 'N', 1),
+    (9, 'Double circular uniform multiple', '', 'N', 1),
+    (10, 'Circular non uniform multiple', '', 'N', 1),
+    (11, 'Triple circular uniform multiple', '', 'N', 1),
+    (12, 'Irregular non uniform', '', 'N', 1),
+    (13, 'Irregular non uniform multiple', '', 'N', 1),
+    (14, 'Circular MT non uniform', '', 'N', 1);

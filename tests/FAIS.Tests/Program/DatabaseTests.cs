@@ -43,10 +43,9 @@ namespace FAIS.Tests.Program
             Assert.Null(DBConnection.ExecuteQueryRN(Login(uid, "pw"), 6));
         }
 
-        [Fact]
-        public void HolderSavedByInsertJigAndItsPortsIsReadBack()
+        // FrmJigManager.SaveJig: insert_jig, then the ports into TB_JIG_SUB.
+        static int SaveJig(string name)
         {
-            string name = TestDb.Unique("Holder");
             MySqlCommand jig = Cmd("CALL insert_jig(@NAME, @JIGTYPE_ID, @CONNECTOR_ID, @FERRULE_ID, @PORT_CNT, @POS_X, @POS_Y, @POS_X1F, " +
                                    "@POS_X2F, @POS_Y1F, @DBL_SPC, @OUT_DIAM, @OUT_CNT, @OUT_AOFF, @OUT_ALIST, @IN_DIAM, @IN_CNT, @IN_AOFF, @IN_ALIST, " +
                                    "@MARGIN, @DESCRIPTION, @EDITABLE, @CHG_ID);",
@@ -61,12 +60,60 @@ namespace FAIS.Tests.Program
                 Assert.True(DBConnection.ExecuteNonQueryTRAN(Cmd("INSERT INTO TB_JIG_SUB VALUES(@JIG_ID, @SEQ, @PORT, @POS_X, @POS_Y, @REF_VAL);",
                     ("JIG_ID", nJig), ("SEQ", i + 1), ("PORT", 2 - i), ("POS_X", $"{10 + i}.5"), ("POS_Y", "20.5"), ("REF_VAL", "0"))));
             }
+            return nJig;
+        }
+
+        [Fact]
+        public void HolderSavedByInsertJigAndItsPortsIsReadBack()
+        {
+            string name = TestDb.Unique("Holder");
+            int nJig = SaveJig(name);
 
             // Read back with DATA.refreshData's statements (DataList holds JigItem, whose System.Windows.Point does not load on Linux).
             var row = DBConnection.ExecuteQuery($"SELECT NAME, PORT_CNT, POS_X, POS_X1F, OUT_CNT, (SELECT UID FROM TB_USER WHERE ID = A.CHG_ID) CHG_USER FROM TB_JIG A WHERE USE_YN = 'Y' AND ID = {nJig};").Rows[0];
             Assert.Equal((name, "2", "1.5", "0.125", "", "admin"), ((string)row["NAME"], row["PORT_CNT"].ToString(), row["POS_X"].ToString(), row["POS_X1F"].ToString(), row["OUT_CNT"].ToString(), (string)row["CHG_USER"]));
             var ports = DBConnection.ExecuteQuery(string.Format("SELECT SEQ, PORT, POS_X, POS_Y, REF_VAL FROM TB_JIG_SUB WHERE JIG_ID = {0} ORDER BY SEQ; ", nJig)).Rows;
             Assert.Equal(new[] { "1,2,10.5,20.5,0", "2,1,11.5,20.5,0" }, ports.Cast<System.Data.DataRow>().Select(r => string.Join(",", r.ItemArray)));
+        }
+
+        [Fact]
+        public void HolderTypesStandInTheOrderOfTheHolderManagersPages()
+        {
+            // RefreshJigTypeList lists DATA.refreshData("JTY"); the page is the list index, SaveJig switches on the ID, FillJigData selects by name.
+            var types = DBConnection.ExecuteQuery("SELECT ID, NAME, DESCRIPTION, EDITABLE,  (SELECT UID FROM TB_USER WHERE ID = A.CHG_ID) CHG_USER, CHG_DATE  FROM TB_JIGTYPE A WHERE USE_YN = 'Y' ORDER BY ID; ").Rows;
+            Assert.Equal(new[] { "Linear uniform", "Linear non uniform", "Circular uniform", "Circular non uniform", "Double circular uniform",
+                "Double circular non uniform", "Circular MT", "Circular uniform multiple", "Double circular uniform multiple", "Circular non uniform multiple",
+                "Triple circular uniform multiple", "Irregular non uniform", "Irregular non uniform multiple", "Circular MT non uniform" },
+                types.Cast<System.Data.DataRow>().Take(14).Select((r, i) => r["ID"].ToString() == $"{i + 1}" && (string)r["EDITABLE"] == "N" ? (string)r["NAME"] : "?"));
+        }
+
+        [Fact]
+        public void HolderEditUpdatesItsPortsAndDeleteHidesItWithItsProducts()
+        {
+            int nJig = SaveJig(TestDb.Unique("Holder")), other = SaveJig(TestDb.Unique("Holder"));
+            string name = TestDb.Unique("Edited");
+            // FrmJigManager.UpdateJig: the holder, then each port by SEQ.
+            Assert.True(DBConnection.ExecuteNonQueryTRAN(Cmd("UPDATE TB_JIG SET NAME = @NAME, JIGTYPE_ID = @JIGTYPE_ID, CONNECTOR_ID = @CONNECTOR_ID, FERRULE_ID = @FERRULE_ID, " +
+                                    "PORT_CNT = @PORT_CNT, POS_X = @POS_X, POS_Y = @POS_Y, POS_X1F = @POS_X1F, POS_X2F = @POS_X2F, POS_Y1F = @POS_Y1F, " +
+                                    "DBL_SPC = @DBL_SPC, OUT_DIAM = @OUT_DIAM, OUT_CNT = @OUT_CNT, OUT_AOFF = @OUT_AOFF, OUT_ALIST = @OUT_ALIST, " +
+                                    "IN_DIAM = @IN_DIAM, IN_CNT = @IN_CNT, IN_AOFF = @IN_AOFF, IN_ALIST = @IN_ALIST, MARGIN = @MARGIN, " +
+                                    "DESCRIPTION = @DESCRIPTION, CHG_ID = @CHG_ID, CHG_DATE = NOW() WHERE USE_YN = 'Y' AND ID = @ID;",
+                ("ID", nJig), ("NAME", name), ("JIGTYPE_ID", 1), ("CONNECTOR_ID", 1), ("FERRULE_ID", 1), ("PORT_CNT", 2), ("POS_X", "1.60"), ("POS_Y", "2.50"),
+                ("POS_X1F", "0.000"), ("POS_X2F", "0.000"), ("POS_Y1F", "0.000"), ("DBL_SPC", "0.000"), ("OUT_DIAM", "0.000"), ("OUT_CNT", 0), ("OUT_AOFF", "0.00"),
+                ("OUT_ALIST", null), ("IN_DIAM", "0.000"), ("IN_CNT", 0), ("IN_AOFF", "0.00"), ("IN_ALIST", null), ("MARGIN", "1.46"), ("DESCRIPTION", "edited"), ("CHG_ID", "1"))));
+            Assert.True(DBConnection.ExecuteNonQueryTRAN(Cmd("UPDATE TB_JIG_SUB SET PORT = @PORT, POS_X = @POS_X, POS_Y = @POS_Y, REF_VAL = @REF_VAL WHERE JIG_ID = @JIG_ID AND SEQ = @SEQ;",
+                ("JIG_ID", nJig), ("SEQ", 2), ("PORT", 1), ("POS_X", 12.5), ("POS_Y", 21.5), ("REF_VAL", 1))));
+            Assert.Equal($"{name},1.6", string.Join(",", DBConnection.ExecuteQuery($"SELECT NAME, POS_X FROM TB_JIG A WHERE USE_YN = 'Y' AND ID = {nJig};").Rows[0].ItemArray));
+            Assert.Equal(new[] { "1,2,10.5,20.5,0", "2,1,12.5,21.5,1" }, DBConnection.ExecuteQuery($"SELECT SEQ, PORT, POS_X, POS_Y, REF_VAL FROM TB_JIG_SUB WHERE JIG_ID = {nJig} ORDER BY SEQ; ")
+                .Rows.Cast<System.Data.DataRow>().Select(r => string.Join(",", r.ItemArray)));
+
+            // FrmJigManager.DeleteJig: the holder and the products under it, no other holder's.
+            DBConnection.ExecuteNonQuery($"INSERT INTO TB_PRODUCT (NAME, JIG_ID, VENDOR_ID) VALUES ('P', {nJig}, 1), ('P', {other}, 1);");
+            MySqlCommand delete = Cmd("UPDATE TB_JIG SET USE_YN = 'N' WHERE USE_YN = 'Y' AND ID = @ID; " +
+                                      "UPDATE TB_PRODUCT SET USE_YN = 'N' WHERE USE_YN = 'Y' AND JIG_ID = @ID;", ("ID", nJig));
+            Assert.True(DBConnection.ExecuteNonQueryTRAN(delete));
+            string live = $"SELECT (SELECT COUNT(*) FROM TB_JIG WHERE USE_YN = 'Y' AND ID IN ({nJig}, {other})), (SELECT GROUP_CONCAT(JIG_ID) FROM TB_PRODUCT WHERE USE_YN = 'Y' AND JIG_ID IN ({nJig}, {other}));";
+            Assert.Equal($"1,{other}", string.Join(",", DBConnection.ExecuteQuery(live).Rows[0].ItemArray));
         }
 
         static MySqlCommand ProfileSub(int id, int zone) => Cmd(
@@ -137,6 +184,16 @@ namespace FAIS.Tests.Program
             var rows = DBConnection.ExecuteQuery($"SELECT (SELECT COUNT(*) FROM TB_HISTORY WHERE DEVICE_ID = {device}) H, " +
                 $"(SELECT COUNT(*) FROM TB_HISTORY_SUB WHERE DEVICE_ID = {device}) S, (SELECT COUNT(*) FROM TB_HISTORY_SUB_INTF WHERE DEVICE_ID = {device}) I;").Rows[0];
             Assert.Equal(("1", "1", "1"), (rows["H"].ToString(), rows["S"].ToString(), rows["I"].ToString()));
+
+            // FrmHistory: the day's measurements of the device, and a 3D one's (LENSTYPE_ID >= 10) ports from TB_HISTORY_SUB_INTF.
+            var found = DBConnection.ExecuteQuery(Cmd("SELECT SDT, DEVICE_ID, (SELECT NAME FROM TB_PRODUCT WHERE ID = A.PN) PN_NAME, SN, PROFILE_ID, LENSTYPE_ID, WN, DESCRIPTION, " +
+                         " (SELECT UID FROM TB_USER WHERE ID = A.CHG_ID) CHG_USER, CHG_DATE " +
+                         " FROM TB_HISTORY A WHERE SDT BETWEEN @SDT_FROM AND @SDT_TO  AND DEVICE_ID = @DEVICE_ID  AND SN LIKE @SN  ORDER BY SDT DESC, DEVICE_ID LIMIT 1000;",
+                ("SDT_FROM", sdt[..8] + "000000"), ("SDT_TO", sdt[..8] + "235959"), ("DEVICE_ID", device), ("SN", "%N00%"))).Rows;
+            Assert.Equal(($"{sdt},11,admin", 1), ($"{found[0]["SDT"]},{found[0]["LENSTYPE_ID"]},{found[0]["CHG_USER"]}", found.Count));
+            var ports = DBConnection.ExecuteQuery(Cmd("SELECT SDT, DEVICE_ID, PN, SLOT, PORT, RETRY, VAL, PF, WN FROM TB_HISTORY_SUB_INTF  WHERE SDT = @SDT AND DEVICE_ID = @DEVICE_ID ORDER BY SLOT, PORT;",
+                ("SDT", sdt), ("DEVICE_ID", device))).Rows;
+            Assert.Equal("1,3,P", $"{ports[0]["SLOT"]},{ports[0]["PORT"]},{ports[0]["PF"]}");
         }
     }
 }
