@@ -1,5 +1,6 @@
 // Stand-in for OpenCvSharp4.WpfExtensions (namespace OpenCvSharp.WpfExtensions; not served by the package registry):
-// pixel copies between Mat and WPF bitmaps for 8-bit gray, BGR and BGRA (and 16-bit gray).
+// pixel copies between Mat and WPF bitmaps for 8-bit gray, BGR and BGRA (and 16-bit gray; Mat to bitmap also 32-bit float
+// gray, the unwrapped phase map and the height map the program shows, as Gray32Float).
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
@@ -61,6 +62,7 @@ namespace OpenCvSharp.WpfExtensions
             if (type == MatType.CV_16UC1) return PixelFormats.Gray16;
             if (type == MatType.CV_8UC3) return PixelFormats.Bgr24;
             if (type == MatType.CV_8UC4) return PixelFormats.Bgra32;
+            if (type == MatType.CV_32FC1) return PixelFormats.Gray32Float;
             throw new ArgumentException($"Mat type {type} has no WPF pixel format.", nameof(src));
         }
 
