@@ -17,6 +17,7 @@ namespace WelraRex.Controls
     /// Port states: -1 not used, 0 failed, 1 passed, 2 ready, 4 inspecting (any other value: other result).
     /// Each port keeps one state per side (0 = 2D, 1 = 3D), a TT state (the port's MT ferrule as a whole) and,
     /// for MT holders (JigTypeID.FA_8 / SM_8), one state per fibre; the view shows the side INSPECTION_VIEW.
+    /// MT holders' ports are TestMTCore cells, their fibres the dots of the cell's tooltip (TestMPO12).
     /// </summary>
     public partial class JigView : UserControl, INotifyPropertyChanged
     {
@@ -28,8 +29,7 @@ namespace WelraRex.Controls
         private bool _mt = false;
         private int _fibers = 0;
         private readonly List<Point> _ppos = new List<Point>();          // holder position of each port (mm)
-        private readonly List<Shape> _pshape = new List<Shape>();
-        private readonly List<Ellipse[]> _fshape = new List<Ellipse[]>();
+        private readonly List<FrameworkElement> _pshape = new List<FrameworkElement>();  // Ellipse, or TestMTCore for MT
         private int[,] _state = new int[0, 2];
         private bool[,] _critical = new bool[0, 2];
         private int[] _state_tt = new int[0];
@@ -127,7 +127,6 @@ namespace WelraRex.Controls
             cvs_jig.Children.Clear();
             _ppos.Clear();
             _pshape.Clear();
-            _fshape.Clear();
 
             if (jig == null)
             {
@@ -234,32 +233,33 @@ namespace WelraRex.Controls
             for (int i = 0; i < _ppos.Count; i++)
             {
                 Point c = ToCanvas(_ppos[i]);
-                Shape s;
                 if (_mt)
                 {
-                    s = new Rectangle { Width = rad * 2.4, Height = rad * 1.2, RadiusX = 2, RadiusY = 2 };
+                    TestMTCore cell = new TestMTCore(1)
+                    {
+                        Width = rad * 2.4,
+                        Height = rad * 1.2,
+                        INDEX = i,
+                        PORT = string.Format("{0}", _jig.portList[i].port),
+                        FontSize = Math.Max(6.0, Math.Min(12.0, rad * 0.8))
+                    };
+                    cell.ShowToolTip(true);
+                    cell.OnStateChangeHandler += Cell_OnStateChangeHandler;
+                    Canvas.SetLeft(cell, c.X - cell.Width / 2);
+                    Canvas.SetTop(cell, c.Y - cell.Height / 2);
+                    cvs_jig.Children.Add(cell);
+                    _pshape.Add(cell);
+                    PaintPort(i);
+                    continue;
                 }
-                else
-                {
-                    s = new Ellipse { Width = rad * 2, Height = rad * 2 };
-                }
+
+                Shape s = new Ellipse { Width = rad * 2, Height = rad * 2 };
                 s.StrokeThickness = 1.5;
                 s.ToolTip = string.Format("PORT {0}", _jig.portList[i].port);
                 Canvas.SetLeft(s, c.X - s.Width / 2);
                 Canvas.SetTop(s, c.Y - s.Height / 2);
                 cvs_jig.Children.Add(s);
                 _pshape.Add(s);
-
-                Ellipse[] fibers = new Ellipse[_fibers];
-                for (int f = 0; f < _fibers; f++)
-                {
-                    double fd = Math.Max(1.5, s.Width / (_fibers + 1) * 0.7);
-                    fibers[f] = new Ellipse { Width = fd, Height = fd, IsHitTestVisible = false };
-                    Canvas.SetLeft(fibers[f], c.X - s.Width / 2 + s.Width * (f + 1) / (_fibers + 1) - fd / 2);
-                    Canvas.SetTop(fibers[f], c.Y - fd / 2);
-                    cvs_jig.Children.Add(fibers[f]);
-                }
-                _fshape.Add(fibers);
 
                 TextBlock tb = new TextBlock
                 {
@@ -270,9 +270,7 @@ namespace WelraRex.Controls
                 };
                 tb.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
                 Canvas.SetLeft(tb, c.X - tb.DesiredSize.Width / 2);
-                Canvas.SetTop(tb, _mt ? c.Y - s.Height / 2 - tb.DesiredSize.Height : c.Y - tb.DesiredSize.Height / 2);
-                if (_mt)
-                    tb.Foreground = Brushes.White;
+                Canvas.SetTop(tb, c.Y - tb.DesiredSize.Height / 2);
                 cvs_jig.Children.Add(tb);
 
                 PaintPort(i);
@@ -303,15 +301,41 @@ namespace WelraRex.Controls
                 return;
 
             int v = _inspection_view;
-            Shape s = _pshape[i];
-            s.Fill = _mt && _state_tt[i] != 2 && v == 0 ? StateBrush(_state_tt[i]) : StateBrush(_state[i, v]);
+            Brush fill = _mt && _state_tt[i] != 2 && v == 0 ? StateBrush(_state_tt[i]) : StateBrush(_state[i, v]);
+            TestMTCore cell = _pshape[i] as TestMTCore;
+            if (cell != null)
+            {
+                // the cell holds the port's 2D, 3D and whole-ferrule states, and its fibres' (2D, 3D) in its tooltip
+                cell.STATE = _state[i, 0];
+                cell.STATE_2 = _state[i, 1];
+                cell.STATE_3 = _state_tt[i];
+                cell.TT_STATE = FiberStates(i, 0);
+                cell.TT_STATE_2 = FiberStates(i, 1);
+                cell.grd_port.Background = fill;
+                cell.BorderBrush = _critical[i, v] ? Brushes.DarkRed : Brushes.Gray;
+                cell.BorderThickness = new Thickness(_critical[i, v] ? 3.0 : 1.5);
+                return;
+            }
+            Shape s = (Shape)_pshape[i];
+            s.Fill = fill;
             s.Stroke = _critical[i, v] ? Brushes.DarkRed : Brushes.Gray;
             s.StrokeThickness = _critical[i, v] ? 3.0 : 1.5;
-            for (int f = 0; f < _fshape[i].Length; f++)
-            {
-                _fshape[i][f].Fill = StateBrush(_fstate[i, f, v]);
-                _fshape[i][f].Stroke = _fscratch[i, f, v] ? Brushes.Magenta : Brushes.DimGray;
-            }
+        }
+
+        // an MT port's fibres on one side as TestMPO12 reads them, a digit each (TestMTOne): 1 passed, 2 failed, 0 not yet
+        private string FiberStates(int i, int side)
+        {
+            char[] d = new char[_fibers];
+            for (int f = 0; f < _fibers; f++)
+                d[f] = _fstate[i, f, side] == 1 ? '1' : (_fstate[i, f, side] == 0 ? '2' : '0');
+            return new string(d);
+        }
+
+        // a click on an MT port cell (21) selects its MPO port, in the view that follows the stage, when not inspecting
+        private void Cell_OnStateChangeHandler(object sender, SolvoDor.Comm.SlmEventArgs e)
+        {
+            if (e.State == 21 && !_inspection && cvs_jig.Children.Contains(_indicator))
+                Appenv.main.stageCon.SEL_MPO = e.No + 1;
         }
 
         private void RepaintAll()
@@ -500,7 +524,6 @@ namespace WelraRex.Controls
                     _ppos[i] = new Point(ParseD(DataList.portcorrList[i].pos_x) + StageCommon._margin, ParseD(DataList.portcorrList[i].pos_y) + StageCommon._margin);
                 cvs_jig.Children.Clear();
                 _pshape.Clear();
-                _fshape.Clear();
                 DrawPorts();
                 if (stage)
                     cvs_jig.Children.Add(_indicator);
