@@ -331,10 +331,10 @@ namespace WelraRex.Controls
             return new string(d);
         }
 
-        // a click on an MT port cell (21) selects its MPO port, in the view that follows the stage, when not inspecting
+        // a click on an MT port cell (21) selects its MPO port, in the view that follows the stage
         private void Cell_OnStateChangeHandler(object sender, SolvoDor.Comm.SlmEventArgs e)
         {
-            if (e.State == 21 && !_inspection && cvs_jig.Children.Contains(_indicator))
+            if (e.State == 21 && cvs_jig.Children.Contains(_indicator))
                 Appenv.main.stageCon.SEL_MPO = e.No + 1;
         }
 
