@@ -82,6 +82,15 @@ namespace DVPCameraType
             return OK;
         }
 
+        // Reads a value off an open camera; an unknown or closed handle is invalid and leaves the value as it was.
+        private static dvpStatus Get<T>(uint handle, ref T value, Func<StandInCamera, T> read)
+        {
+            StandInCamera camera = StandInCamera.Opened(handle);
+            if (camera == null) return dvpStatus.DVP_STATUS_INVALID_HANDLE;
+            lock (camera) value = read(camera);
+            return OK;
+        }
+
         public static dvpStatus dvpRefresh(ref uint count)
         {
             count = (uint)StandInCamera.All.Count;
@@ -122,10 +131,8 @@ namespace DVPCameraType
 
         public static dvpStatus dvpGetStreamState(uint handle, ref dvpStreamState state)
         {
-            dvpStreamState s = dvpStreamState.STREAM_STOP;
-            dvpStatus status = With(handle, c => s = c.IsStarted ? dvpStreamState.STREAM_START : dvpStreamState.STREAM_STOP);
-            state = s;
-            return status;
+            state = dvpStreamState.STREAM_STOP;
+            return Get(handle, ref state, c => c.IsStarted ? dvpStreamState.STREAM_START : dvpStreamState.STREAM_STOP);
         }
 
         public static dvpStatus dvpGetFrame(uint handle, ref dvpFrame frame, ref nint pBuffer, uint timeout)
@@ -141,10 +148,8 @@ namespace DVPCameraType
 
         public static dvpStatus dvpGetTriggerState(uint handle, ref bool state)
         {
-            bool s = false;
-            dvpStatus status = With(handle, c => s = c.TriggerState);
-            state = s;
-            return status;
+            state = false;
+            return Get(handle, ref state, c => c.TriggerState);
         }
 
         // The stand-in has no soft trigger loop.
@@ -186,37 +191,19 @@ namespace DVPCameraType
 
         public static dvpStatus dvpSetAeOperation(uint handle, dvpAeOperation operation) => With(handle, c => c.AeOperation = operation);
 
-        public static dvpStatus dvpGetAeOperation(uint handle, ref dvpAeOperation operation)
-        {
-            dvpAeOperation o = operation;
-            dvpStatus status = With(handle, c => o = c.AeOperation);
-            operation = o;
-            return status;
-        }
+        public static dvpStatus dvpGetAeOperation(uint handle, ref dvpAeOperation operation) => Get(handle, ref operation, c => c.AeOperation);
 
         public static dvpStatus dvpSetAeMode(uint handle, dvpAeMode mode) => With(handle, c => c.AeMode = mode);
 
         public static dvpStatus dvpSetAeConfig(uint handle, dvpAeConfig config) => With(handle, c => c.AeConfig = config);
 
-        public static dvpStatus dvpGetAeConfig(uint handle, ref dvpAeConfig config)
-        {
-            dvpAeConfig a = config;
-            dvpStatus status = With(handle, c => a = c.AeConfig);
-            config = a;
-            return status;
-        }
+        public static dvpStatus dvpGetAeConfig(uint handle, ref dvpAeConfig config) => Get(handle, ref config, c => c.AeConfig);
 
         public static dvpStatus dvpSetAeTarget(uint handle, int target) => With(handle, c => c.AeTarget = target);
 
         public static dvpStatus dvpSetExposure(uint handle, double exposure) => With(handle, c => c.Exposure = exposure);
 
-        public static dvpStatus dvpGetExposure(uint handle, ref double exposure)
-        {
-            double e = exposure;
-            dvpStatus status = With(handle, c => e = c.Exposure);
-            exposure = e;
-            return status;
-        }
+        public static dvpStatus dvpGetExposure(uint handle, ref double exposure) => Get(handle, ref exposure, c => c.Exposure);
 
         public static dvpStatus dvpSetAnalogGain(uint handle, float gain) => With(handle, c => c.AnalogGain = gain);
 
@@ -224,25 +211,13 @@ namespace DVPCameraType
 
         public static dvpStatus dvpSetGamma(uint handle, int gamma) => With(handle, c => c.Gamma = gamma);
 
-        public static dvpStatus dvpGetGamma(uint handle, ref int gamma)
-        {
-            int g = gamma;
-            dvpStatus status = With(handle, c => g = c.Gamma);
-            gamma = g;
-            return status;
-        }
+        public static dvpStatus dvpGetGamma(uint handle, ref int gamma) => Get(handle, ref gamma, c => c.Gamma);
 
         public static dvpStatus dvpSetContrastState(uint handle, bool state) => With(handle, c => c.ContrastState = state);
 
         public static dvpStatus dvpSetContrast(uint handle, int contrast) => With(handle, c => c.Contrast = contrast);
 
-        public static dvpStatus dvpGetContrast(uint handle, ref int contrast)
-        {
-            int v = contrast;
-            dvpStatus status = With(handle, c => v = c.Contrast);
-            contrast = v;
-            return status;
-        }
+        public static dvpStatus dvpGetContrast(uint handle, ref int contrast) => Get(handle, ref contrast, c => c.Contrast);
 
         public static dvpStatus dvpSetNoiseReduct2dState(uint handle, bool state) => With(handle, c => c.NoiseReduct2dState = state);
 
@@ -250,23 +225,11 @@ namespace DVPCameraType
 
         public static dvpStatus dvpSetFlipHorizontalState(uint handle, bool state) => With(handle, c => c.FlipHorizontal = state);
 
-        public static dvpStatus dvpGetFlipHorizontalState(uint handle, ref bool state)
-        {
-            bool s = state;
-            dvpStatus status = With(handle, c => s = c.FlipHorizontal);
-            state = s;
-            return status;
-        }
+        public static dvpStatus dvpGetFlipHorizontalState(uint handle, ref bool state) => Get(handle, ref state, c => c.FlipHorizontal);
 
         public static dvpStatus dvpSetFlipVerticalState(uint handle, bool state) => With(handle, c => c.FlipVertical = state);
 
-        public static dvpStatus dvpGetFlipVerticalState(uint handle, ref bool state)
-        {
-            bool s = state;
-            dvpStatus status = With(handle, c => s = c.FlipVertical);
-            state = s;
-            return status;
-        }
+        public static dvpStatus dvpGetFlipVerticalState(uint handle, ref bool state) => Get(handle, ref state, c => c.FlipVertical);
 
         public static dvpStatus dvpSetUserSet(uint handle, dvpUserSet userSet) => With(handle, c => c.UserSet = userSet);
 
