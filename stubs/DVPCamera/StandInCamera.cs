@@ -148,12 +148,9 @@ namespace DVPCameraType
                 bufferSize = width * height;
                 buffer = Marshal.AllocHGlobal(bufferSize);
             }
-            byte[] row = new byte[width];
-            for (int y = 0; y < height; y++)
-            {
-                Marshal.Copy(image.Ptr(y), row, 0, width);
-                Marshal.Copy(row, 0, buffer + y * width, width);
-            }
+            using (OpenCvSharp.Mat packed = OpenCvSharp.Mat.FromPixelData(height, width, OpenCvSharp.MatType.CV_8UC1, buffer))
+            using (OpenCvSharp.Mat cut = new OpenCvSharp.Mat(image, new OpenCvSharp.Rect(0, 0, width, height)))
+                cut.CopyTo(packed);
 
             frame.format = dvpImageFormat.FORMAT_MONO;
             frame.iWidth = width;
