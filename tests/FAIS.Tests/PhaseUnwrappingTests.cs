@@ -68,6 +68,13 @@ namespace FAIS.Tests
             var unwrapping = Unwrapping();
             unwrapping.VERIFY = InspecCommon._hm_code + 1;
             Assert.Throws<InvalidOperationException>(() => unwrapping.unwrapPhaseMap(new Mat(H, W, MatType.CV_32FC1, Scalar.All(0))));
+
+            // neither side handed in: the program has not set its code and the caller gave none
+            InspecCommon._hm_code = 0;
+            Assert.Throws<InvalidOperationException>(() => new SinusoidalPattern(new SinusoidalPattern.Params { width = W, height = H, methodId = 3 })
+                .computePhaseMap(Fringes(), new Mat(), new Mat(), null));
+            Assert.Throws<InvalidOperationException>(() => new HistogramPhaseUnwrapping(new HistogramPhaseUnwrapping.Params { width = W, height = H })
+                .unwrapPhaseMap(new Mat(H, W, MatType.CV_32FC1, Scalar.All(0))));
         }
     }
 }

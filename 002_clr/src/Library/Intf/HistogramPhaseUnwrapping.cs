@@ -29,7 +29,7 @@ namespace SolvoDor.Intf
         private float smallWidth;
         private float largeWidth;
 
-        public int VERIFY { get; set; }     // ImageProcess 가 넘기는 장치 코드 (InspecCommon._hm_code 와 같아야 함)
+        public int VERIFY { get; set; } = -1;   // ImageProcess 가 넘기는 장치 코드 (InspecCommon._hm_code 와 같아야 함; 넘기기 전에는 어떤 코드와도 다름)
 
         public HistogramPhaseUnwrapping(Params parameters)
         {
