@@ -101,12 +101,7 @@ public partial class ImageProcess
 
     #region 거리 / 선분
 
-    private double calcDistance(Point2d p1, Point2d p2)
-    {
-        double dx = p2.X - p1.X;
-        double dy = p2.Y - p1.Y;
-        return Math.Sqrt(dx * dx + dy * dy);
-    }
+    private double calcDistance(Point2d p1, Point2d p2) => p1.DistanceTo(p2);
 
     // 선분 길이
     private double calcDistance(Vec4f line) => calcDistance(new Point2d(line.Item0, line.Item1), new Point2d(line.Item2, line.Item3));
