@@ -104,7 +104,7 @@ namespace WelraRex.SubWindows
                     foreach (DataRow dr in dt.Rows)
                     {
                         HistoryItem item = new HistoryItem();
-                        item.sdt = FormatSdt(dr["SDT"].ToString());
+                        item.sdt = Common.GetStrToDateView(dr["SDT"].ToString());
                         item.device_id = int.Parse(dr["DEVICE_ID"].ToString());
                         item.pn = dr["PN_NAME"].ToString();
                         item.sn = dr["SN"].ToString();
@@ -144,7 +144,7 @@ namespace WelraRex.SubWindows
                                             " WHERE SDT = @SDT AND DEVICE_ID = @DEVICE_ID ORDER BY SLOT, PORT;",
                                             hi.lenstype_id >= 10 ? "TB_HISTORY_SUB_INTF" : "TB_HISTORY_SUB")
             };
-            msc.Parameters.AddWithValue("SDT", hi.sdt.Replace("-", string.Empty).Replace(" ", string.Empty).Replace(":", string.Empty));
+            msc.Parameters.AddWithValue("SDT", Common.GetDateViewToStr(hi.sdt));
             msc.Parameters.AddWithValue("DEVICE_ID", hi.device_id);
 
             List<HistoryItemNew> list = new List<HistoryItemNew>();
@@ -177,13 +177,6 @@ namespace WelraRex.SubWindows
             }
 
             lv_detail.ItemsSource = list;
-        }
-
-        private static string FormatSdt(string sdt)
-        {
-            if (DateTime.TryParseExact(sdt, "yyyyMMddHHmmss", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime dt))
-                return dt.ToString("yyyy-MM-dd HH:mm:ss");
-            return sdt;
         }
     }
 
