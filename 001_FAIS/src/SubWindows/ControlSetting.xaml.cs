@@ -36,7 +36,6 @@ namespace WelraRex.SubWindows
         }
 
         private string _command_res = string.Empty;
-        private bool _ctrl_setting = false;
         private DataTable _params = new DataTable();
         private Dictionary<string, string> _read_values = new Dictionary<string, string>();
 
@@ -54,10 +53,9 @@ namespace WelraRex.SubWindows
         /// </summary>
         public bool CTRL_SETTING
         {
-            get { return _ctrl_setting; }
+            get { return Appenv.main.CTRL_SETTING; }
             set
             {
-                _ctrl_setting = value;
                 Appenv.main.CTRL_SETTING = value;
                 tb_state.Text = value ? "Reading..." : string.Empty;
             }
