@@ -5,7 +5,6 @@ using SolvoDor.Insp;
 using SolvoDor.Intf;
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -16,18 +15,11 @@ namespace WelraRex.SubWindows
     /// while the fringe is searched, the height map and its values against the profile's interferometer limits,
     /// and the fringe-phase replies of the stage. PAGE is the holder mode (0 single fibre, 1 MT).
     /// </summary>
-    public partial class FrmInterferometer : System.Windows.Window, INotifyPropertyChanged
+    public partial class FrmInterferometer : System.Windows.Window
     {
-        public event PropertyChangedEventHandler? PropertyChanged;
-        protected virtual void RaisePropertyChanged(string propertyName)
-        {
-            if (this.PropertyChanged != null)
-                this.PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
-        }
-
         private int _page = 0;
         private double?[] _values = new double?[12];     // last measured value of each item (seq - 1)
-        private string _fiber_height = null;             // MT fiber height [H], "min;max"
+        private string _fiber_height = null;             // MT fiber height [H], "min~max"
 
         public int PAGE
         {
@@ -41,7 +33,6 @@ namespace WelraRex.SubWindows
                     _fiber_height = null;
                 }
                 tb_mode.Text = _page == 0 ? "SINGLE FIBER" : "MT";
-                RaisePropertyChanged("PAGE");
                 refreshProfile(false);
             }
         }
@@ -50,7 +41,6 @@ namespace WelraRex.SubWindows
         {
             InitializeComponent();
             this.Owner = Appenv.main;
-            this.DataContext = this;
             tb_mode.Text = "SINGLE FIBER";
         }
 
