@@ -124,7 +124,6 @@ namespace WelraRex.SubWindows
             _contentLoaded = true;
 
             Loaded += Window_Loaded;
-            Unloaded += Window_Closed;
 
             grd_name = new Grid { Name = "grd_name" };
             cbx_name = NewComboBox("cbx_name", cbx_name_SelectionChanged);

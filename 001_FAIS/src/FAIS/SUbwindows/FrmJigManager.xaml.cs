@@ -215,7 +215,6 @@ namespace WelraRex.SubWindows
 
 		private void Window_Closed(object sender, EventArgs e)
 		{
-			Appenv.main.frmHolderMain = null;
 		}
 
 		private void lv_point_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)

@@ -5,7 +5,7 @@ namespace WelraRex.SubWindows
 {
     /// <summary>
     /// FrmHolderMain.xaml에 대한 상호 작용 논리
-    /// The holder window (menu "jig"): hosts FrmJigManager (which closes it and, when unloaded, releases it from the main window).
+    /// The holder window (menu "jig"): hosts FrmJigManager (which closes it).
     /// </summary>
     public partial class FrmHolderMain : Window
     {
@@ -13,6 +13,11 @@ namespace WelraRex.SubWindows
         {
             InitializeComponent();
             this.Owner = Appenv.main;
+        }
+
+        private void Window_Closed(object sender, EventArgs e)
+        {
+            Appenv.main.frmHolderMain = null;
         }
 
         // reloads the holder list of the hosted manager, keeping the selected holder
