@@ -14,7 +14,7 @@ namespace WelraRex
                 public bool REQ_WAIT { get; set; } = false;
 
                 public CSprotocol pMessage { get; } = new CSprotocol();
-                public HmSock hmSock { get; private set; }
+                private HmSock hmSock;
 
                 // Connects anew (an earlier link is closed); isReq: HmSock reports the outcome. No address: no link.
                 public void Start(bool isReq)
@@ -40,12 +40,9 @@ namespace WelraRex
         // reply (0); nothing but padding and line ends is none (-1).
         public class CSprotocol
         {
-                public string Message { get; private set; } = string.Empty;
-
                 public int Parse(SeControl sc, byte[] data)
                 {
-                        Message = Encoding.UTF8.GetString(data).TrimEnd('\0', '\r', '\n');
-                        return Message.Length > 0 ? 0 : -1;
+                        return Encoding.UTF8.GetString(data).TrimEnd('\0', '\r', '\n').Length > 0 ? 0 : -1;
                 }
         }
 }
