@@ -868,6 +868,19 @@ namespace WelraRex
             }
         }
 
+        // the result view's buttons: their Tag is the DetailControl command
+        private void btn_detail_Click(object sender, RoutedEventArgs e)
+        {
+            DetailControl((string)(sender as Button).Tag, 0, 0);
+        }
+
+        // WM_DEVICECHANGE: a USB device came or went, the DEVICE mode checks the cameras again
+        private IntPtr UsbDeviceChanged(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
+        {
+            if (msg == 0x0219 && _smode.Length == 0) { SMODE = "DEVICE"; }
+            return IntPtr.Zero;
+        }
+
         /// <summary>
         /// 실행 조건 : 스테이지 연결, 대기 상태 (+ 검사 : 템플릿, 프로파일, 제품, 측정 모드)
         /// </summary>

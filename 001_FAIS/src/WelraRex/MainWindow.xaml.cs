@@ -36,6 +36,7 @@ namespace WelraRex
             usbFilter.Add(new UsbDeviceItem(Senum.DNAME.EMPTY, Senum.DTYPE.WINUSB, 0x04B4, 0xE13A));
 
             bgw.RunWorkerAsync();
+            System.Windows.Interop.HwndSource.FromHwnd(new System.Windows.Interop.WindowInteropHelper(this).Handle).AddHook(UsbDeviceChanged);
 
             try
             {
