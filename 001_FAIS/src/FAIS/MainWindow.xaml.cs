@@ -732,7 +732,8 @@ namespace WelraRex
                         switch (_inspection_mode)
                         {
                             case 0:
-                                SMODE = _jig_mode == 0 ? "ALL23" : (_inspection_cam2 == true ? "ALLM2" : "ALLM");
+                                // one-shot check setting (System/Rsv13 "C"): the MT ports are checked (ALLCHK) instead of inspected
+                                SMODE = _jig_mode == 0 ? "ALL23" : (InspecCommon._inspection_sw_one_shot_check ? "ALLCHK" : (_inspection_cam2 == true ? "ALLM2" : "ALLM"));
                                 break;
                             case 1:
                             case 2:

@@ -68,6 +68,12 @@ namespace WelraRex.SubWindows
         {
             switch (((Button)sender).Name.Substring(4))
             {
+                case "findrib":     // MT: the worker finds the fibres' centres (RIBBONLIST) that the MT analysis reads
+                    if (_page == 1 && Appenv.main.SMODE.Length == 0)
+                    {
+                        Appenv.main.SMODE = "FINDRIBCEN";
+                    }
+                    break;
                 case "capture":     // the worker takes the phase-shifted fringe images; each comes back through SetImage
                     if (Appenv.main.SMODE.Length == 0)
                     {
