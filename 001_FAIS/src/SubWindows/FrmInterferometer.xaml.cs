@@ -81,17 +81,7 @@ namespace WelraRex.SubWindows
                     }
                     break;
                 case "run":
-                    {
-                        ImageProcess imgproc = Appenv.main.imgproc;
-                        chart3dView.WaitMessage("WAITING");
-                        if (imgproc.PreInterferometer() == InspectionState.PROCESS_ERROR
-                            || (_page == 0 ? imgproc.StartInterferometer(imgproc.PRELIST) : imgproc.StartMTInterferometer(imgproc.PRELIST)) == InspectionState.PROCESS_ERROR)
-                        {
-                            chart3dView.WaitMessage("ERROR");
-                            break;
-                        }
-                        RunChart();
-                    }
+                    RunChart();
                     break;
                 case "cali":        // MT calibration: the MT measurements go to it while it is open
                     if (_page == 1 && InspecCommon._product_idx > -1)
@@ -125,13 +115,21 @@ namespace WelraRex.SubWindows
         }
 
         /// <summary>
-        /// Analyses the current height map (single fibre: sphere fit; MT: ferrule and fibres) and shows it.
+        /// Makes the height map from the captured fringe images, analyses it (single fibre: sphere fit; MT: ferrule and fibres)
+        /// and shows it; the worker asks for it (progress 106) when a capture is done.
         /// </summary>
         public void RunChart()
         {
             ImageProcess imgproc = Appenv.main.imgproc;
             _values = new double?[12];
             _fiber_height = null;
+            chart3dView.WaitMessage("WAITING");
+            if (imgproc.PreInterferometer() == InspectionState.PROCESS_ERROR
+                || (_page == 0 ? imgproc.StartInterferometer(imgproc.PRELIST) : imgproc.StartMTInterferometer(imgproc.PRELIST)) == InspectionState.PROCESS_ERROR)
+            {
+                chart3dView.WaitMessage("ERROR");
+                return;
+            }
 
             if (imgproc.MUNWRAP == null || imgproc.MUNWRAP.Empty())
             {

@@ -136,6 +136,7 @@ namespace WelraRex
                             }
                         }
                         stageCon.SetPiezo(0, 0);
+                        bgw.ReportProgress(106);
                         SMODE = string.Empty;
                         break;
                     case "AFOCUS":
