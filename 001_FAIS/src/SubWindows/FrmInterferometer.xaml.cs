@@ -176,46 +176,7 @@ namespace WelraRex.SubWindows
         /// </summary>
         public void refreshProfile(bool _evaluate)
         {
-            bool _multi = _page == 1;
-            List<IntfItem> items = new List<IntfItem>();
-            if (InspecCommon._profile_idx > -1 && InspecCommon._profile_idx < DataList.profileList.Count
-                && DataList.profileList[InspecCommon._profile_idx].intfList != null)
-            {
-                foreach (IntfItem pi in DataList.profileList[InspecCommon._profile_idx].intfList)
-                {
-                    items.Add(new IntfItem { seq = pi.seq, item = DATA.InterProfile(pi.seq, _multi), min = pi.min, max = pi.max, use_yn = pi.use_yn, res = -1 });
-                }
-            }
-            if (items.Count == 0)
-            {
-                for (int i = 0; i < (_multi ? 12 : 9); i++)
-                {
-                    items.Add(new IntfItem { seq = i + 1, item = DATA.InterProfile(i + 1, _multi), res = -1 });
-                }
-            }
-
-            if (_evaluate)
-            {
-                foreach (IntfItem item in items)
-                {
-                    if (_multi && item.seq == 5)
-                    {
-                        if (_fiber_height != null)
-                        {
-                            DATA.setInterProfileFiberHeight(items, 5, _fiber_height);
-                            item.val = _fiber_height;
-                        }
-                    }
-                    else if (item.seq > 0 && item.seq <= _values.Length && _values[item.seq - 1].HasValue)
-                    {
-                        double v = _values[item.seq - 1].Value;
-                        DATA.setInterProfileResult(items, item.seq, v);
-                        item.val = DATA.getInterProfileVal(item.seq, v, _multi);
-                    }
-                }
-            }
-
-            lv_result.ItemsSource = items;
+            lv_result.ItemsSource = DATA.JudgeInterProfile(_page == 1, _evaluate ? _values : null, _fiber_height);
         }
 
         /// <summary>

@@ -104,40 +104,7 @@ namespace WelraRex.SubWindows
 
         private void ShowResult(MTFerruleResult mtfr)
         {
-            List<IntfItem> items = new List<IntfItem>();
-            if (InspecCommon._profile_idx > -1)
-            {
-                foreach (IntfItem pi in DataList.profileList[InspecCommon._profile_idx].intfList)
-                {
-                    items.Add(new IntfItem { seq = pi.seq, item = DATA.InterProfile(pi.seq, true), min = pi.min, max = pi.max, use_yn = pi.use_yn, res = -1 });
-                }
-            }
-            if (items.Count == 0)
-            {
-                for (int i = 0; i < 12; i++)
-                {
-                    items.Add(new IntfItem { seq = i + 1, item = DATA.InterProfile(i + 1, true), res = -1 });
-                }
-            }
-
-            double[] values = { mtfr.Sx, mtfr.Sy, mtfr.Rx, mtfr.Ry, 0, mtfr.HA, mtfr.HB, mtfr.CD, 0, 0, mtfr.GeometryLimit, 0 };
-            foreach (IntfItem item in items)
-            {
-                if (item.seq < 1 || item.seq > values.Length)
-                    continue;
-
-                if (item.seq == 5)
-                {
-                    DATA.setInterProfileFiberHeight(items, 5, mtfr.H);
-                    item.val = mtfr.H;
-                }
-                else
-                {
-                    DATA.setInterProfileResult(items, item.seq, values[item.seq - 1]);
-                    item.val = DATA.getInterProfileVal(item.seq, values[item.seq - 1], true);
-                }
-            }
-            lv_result.ItemsSource = items;
+            lv_result.ItemsSource = DATA.JudgeInterProfile(true, new double?[] { mtfr.Sx, mtfr.Sy, mtfr.Rx, mtfr.Ry, null, mtfr.HA, mtfr.HB, mtfr.CD, 0, 0, mtfr.GeometryLimit, 0 }, mtfr.H);
 
             var fibers = new List<object>();
             for (int i = 0; i < mtfr.FiberHeights.Count; i++)

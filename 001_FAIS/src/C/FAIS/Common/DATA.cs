@@ -1227,6 +1227,53 @@ namespace WelraRex
             }
         }
 
+        /// <summary>
+        /// The selected profile's interferometer items (every item, unlimited, when it has none), judged against
+        /// values[seq - 1] where one is given; an MT item 5 takes the fibre heights' form "min~max" instead.
+        /// </summary>
+        public static List<IntfItem> JudgeInterProfile(bool _multiFiber, double?[] values, string _fiber_height)
+        {
+            List<IntfItem> items = new List<IntfItem>();
+            if (InspecCommon._profile_idx > -1 && InspecCommon._profile_idx < DataList.profileList.Count
+                && DataList.profileList[InspecCommon._profile_idx].intfList != null)
+            {
+                foreach (IntfItem pi in DataList.profileList[InspecCommon._profile_idx].intfList)
+                {
+                    items.Add(new IntfItem { seq = pi.seq, item = InterProfile(pi.seq, _multiFiber), min = pi.min, max = pi.max, use_yn = pi.use_yn, res = -1 });
+                }
+            }
+            if (items.Count == 0)
+            {
+                for (int i = 0; i < (_multiFiber ? 12 : 9); i++)
+                {
+                    items.Add(new IntfItem { seq = i + 1, item = InterProfile(i + 1, _multiFiber), res = -1 });
+                }
+            }
+
+            if (values == null)
+            {
+                return items;
+            }
+            foreach (IntfItem item in items)
+            {
+                if (_multiFiber && item.seq == 5)
+                {
+                    if (_fiber_height != null)
+                    {
+                        setInterProfileFiberHeight(items, 5, _fiber_height);
+                        item.val = _fiber_height;
+                    }
+                }
+                else if (item.seq > 0 && item.seq <= values.Length && values[item.seq - 1].HasValue)
+                {
+                    double v = values[item.seq - 1].Value;
+                    setInterProfileResult(items, item.seq, v);
+                    item.val = getInterProfileVal(item.seq, v, _multiFiber);
+                }
+            }
+            return items;
+        }
+
         public static List<int> GetSampleWithExclusions(int n, double percentage, List<int> excludeList, bool isRandom = false)
         {
             var sequence = Enumerable.Range(0, n);
