@@ -292,8 +292,10 @@ public partial class MainWindow : Window, INotifyPropertyChanged
 				{
 					frmIntfCalibration.setIntfData((List<OpenCvSharp.Mat>)e.UserState, stageCon.PORT_ORDER);
 				}
-				else if (frmWideChart != null)
+				else
 				{
+					if (frmWideChart == null) { frmWideChart = new FrmWideChart(); }
+					frmWideChart.Show();
 					frmWideChart.TestMTInterferometer((List<OpenCvSharp.Mat>)e.UserState, stageCon.PORT_ORDER);
 				}
 				break;
@@ -304,10 +306,9 @@ public partial class MainWindow : Window, INotifyPropertyChanged
 				}
 				break;
 			case 109:
-				if (frmWideInspection != null)
-				{
-					frmWideInspection.TestMTInspection(stageCon.PORT_ORDER);
-				}
+				if (frmWideInspection == null) { frmWideInspection = new FrmWideInspection(); }
+				frmWideInspection.Show();
+				frmWideInspection.TestMTInspection(stageCon.PORT_ORDER);
 				break;
 			case 110:
 				mviewListResetPort((int)e.UserState);

@@ -61,6 +61,44 @@ namespace FAIS.Tests.ImageProcessTests
             Assert.InRange(ip.TT_INTENSITY.Val0, 225, 235);   // the ferrule around the fibre
         }
 
+        // Full inspection starts with the cladding and background levels reset (StartFullInspection); the live view's
+        // measure of the frame (calcBlurriness) takes them from the face again, so its centre template is found.
+        [Fact]
+        public void FullInspectionStartTakesTheLevelsFromTheFrameAndFindsTheFibre()
+        {
+            var ip = Setup();
+            ip.CAL_BACKGROUND = 0;
+            ip.CAL_CLADDING = 0;
+            ip.CopyImage(Ferrule());
+            ip.findAfCircle3d();
+            ip.calcBlurriness();
+
+            Assert.InRange(ip.CAL_CLADDING, 85, 95);
+            Assert.InRange(ip.CAL_BACKGROUND, 225, 235);
+            Near(Fibre, ip.findAfCircle3d());
+        }
+
+        // Auto focus reads the cladding edge steps (HIS_EDGEL/R/T/B) that the same measure gives.
+        [Fact]
+        public void FocusEdgesAreHigherOnASharpFace()
+        {
+            var ip = Setup();
+            var sharp = Ferrule();
+            var blurred = new Mat();
+            Cv2.GaussianBlur(sharp, blurred, new Size(0, 0), 4);
+            int[] Edges(Mat face)
+            {
+                ip.CopyImage(face);
+                ip.findAfCircle3d();
+                ip.calcBlurriness();
+                return new[] { ip.HIS_EDGEL, ip.HIS_EDGER, ip.HIS_EDGET, ip.HIS_EDGEB };
+            }
+
+            int[] focused = Edges(sharp), soft = Edges(blurred);
+            for (int i = 0; i < 4; i++)
+                Assert.True(focused[i] > soft[i], $"edge {i}: {focused[i]} vs {soft[i]}");
+        }
+
         [Fact]
         public void RingSearchFindsTheFibre()
         {

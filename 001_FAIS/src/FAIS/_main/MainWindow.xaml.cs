@@ -438,7 +438,9 @@ namespace WelraRex
         }
         private bool InsertResults(int _port_order)
         {
-            if (_jig_mode == 0)
+            // ALLM (PortInspectMPO): one fibre a frame, the fibre at stageCon.MPO_INDEX
+            bool _allm = _jig_mode == 1 && SMODE.Equals("ALLM");
+            if (_jig_mode == 0 || _allm)
             {
                 imgproc.SaveResultImage(DataList.profileList[_profile_idx], _port_order);
             }
@@ -460,7 +462,7 @@ namespace WelraRex
 
                 if (_jig_mode == 1)
                 {
-                    j = _port_order * spc + spc - 1 - k;
+                    j = _port_order * spc + (_allm ? stageCon.MPO_INDEX : spc - 1 - k);
                     port = SELJIG.portList[j].port - 1;
                 }
                 msc.Parameters.Clear();
@@ -553,7 +555,7 @@ namespace WelraRex
                 } else
                 {
                     msc.Parameters.AddWithValue("SLOT", _port_order + 1);
-                    msc.Parameters.AddWithValue("PORT", (spc - k));
+                    msc.Parameters.AddWithValue("PORT", _allm ? stageCon.MPO_INDEX + 1 : (spc - k));
                 }
                 msc.Parameters.AddWithValue("RETRY", DataList.productList[_product_idx].portList[_port_order].retry); // productList dropdown retry value.
                 msc.Parameters.AddWithValue("VAL", sbhisto.ToString());
@@ -573,7 +575,7 @@ namespace WelraRex
                     }
                 }
             } // for port
-            if (_jig_mode == 1)
+            if (_jig_mode == 1 && !_allm)
             {
                 imgproc.SaveMTResultImage(DataList.profileList[_profile_idx], _port_order, _mresult);
             }

@@ -18,6 +18,7 @@ namespace WelraRex.Controls
         /// <summary>
         /// Defects (with pits) and scratches of each zone of the profile; a zone fails when it fails on any fiber found.
         /// No profile or no result: nothing was found.
+        /// The verdict goes to the main window: PASSES (1 pass, 0 fail) and FIND_CRITICAL (the core, the first zone, failed).
         /// </summary>
         public void SetPassFail(ProfileItem _profile, List<MultiResult> _multi)
         {
@@ -61,6 +62,8 @@ namespace WelraRex.Controls
 
             txt_result.Text = passes ? "PASS" : "FAIL";
             ic_zone.ItemsSource = zones;
+            Appenv.main.PASSES = passes ? 1 : 0;
+            Appenv.main.FIND_CRITICAL = zones.Count > 0 && (zones[0].defects == "FAIL" || zones[0].scratches == "FAIL");
         }
 
         public class ZoneResult

@@ -223,6 +223,7 @@ public partial class ImageProcess
             {
                 CalcMeanZScoreInChip(temp);
             }
+            CalcInfo(temp);
         }
         catch { }
     }

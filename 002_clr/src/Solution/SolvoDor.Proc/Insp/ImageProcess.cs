@@ -470,6 +470,7 @@ public partial class ImageProcess
         intfReliImage = new Mat();
         intfBackImage = new Mat();
         mtInspImage = new Mat();
+        cropCladImage = new Mat();
         intfBaseImages = new Mat[InspecCommon._interf_image_count];
         multiImages = new Mat[InspecCommon._interf_bimage_count];
         centerList = new List<CenterItem>();

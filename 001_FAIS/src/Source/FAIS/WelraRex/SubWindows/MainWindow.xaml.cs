@@ -68,15 +68,13 @@ public partial class MainWindow : System.Windows.Window, INotifyPropertyChanged
                 {
                     if (PASSES > -1)
                     {
-                        if (PASSES == 0 && !InspecCommon._fail_save)
+                        if (PASSES == 1 || InspecCommon._fail_save)
                         {
-                            return;
-                        }
-
-                        InspecCommon._success = Insert2Database(stageCon.PORT_ORDER);
-                        if (InspecCommon._frameCount == 1 && !InspecCommon._success)
-                        {
-                            MessageBox.Show("Error occurred during measurement.", "Inspection and save result", MessageBoxButton.OK, MessageBoxImage.Error);
+                            InspecCommon._success = Insert2Database(stageCon.PORT_ORDER);
+                            if (InspecCommon._frameCount == 1 && !InspecCommon._success)
+                            {
+                                MessageBox.Show("Error occurred during measurement.", "Inspection and save result", MessageBoxButton.OK, MessageBoxImage.Error);
+                            }
                         }
                     }
                     else
@@ -99,12 +97,10 @@ public partial class MainWindow : System.Windows.Window, INotifyPropertyChanged
                 {
                     if (PASSES > -1)
                     {
-                        if (PASSES == 0 && !InspecCommon._fail_save)
+                        if (PASSES == 1 || InspecCommon._fail_save)
                         {
-                            return;
+                            InspecCommon._success = Insert2Database(stageCon.PORT_ORDER);
                         }
-
-                        InspecCommon._success = Insert2Database(stageCon.PORT_ORDER);
                     }
                     else
                     {
@@ -157,6 +153,7 @@ public partial class MainWindow : System.Windows.Window, INotifyPropertyChanged
 
                 InspecCommon._scratches_origin = InspecCommon._scratches_origin == 0 ? 1 : 0;
                 globalData._mMat = imgproc.DisplayInspection(DataList.profileList[InspecCommon._profile_idx]);
+                globalData._isMainFrameReady = true;
                 break;
             case "REALTIME":
                 Animation_PassFail(0, false);
@@ -201,6 +198,7 @@ public partial class MainWindow : System.Windows.Window, INotifyPropertyChanged
                 }
 
                 globalData._mMat = imgproc.DisplayInspection(DataList.profileList[InspecCommon._profile_idx]);
+                globalData._isMainFrameReady = true;
                 break;
             case "OVERLAY":
                 if (mCaptureImage1.Source == null)
