@@ -226,6 +226,7 @@ END //
 CREATE PROCEDURE delete_device(IN P_ID INT)
 BEGIN
     DECLARE EXIT HANDLER FOR SQLEXCEPTION SELECT -1 AS RVAL1;
+    DELETE FROM TB_PRODUCT_COR WHERE DEVICE_ID = P_ID;
     UPDATE TB_DEVICE SET USE_YN = 'N' WHERE ID = P_ID AND USE_YN = 'Y';
     SELECT ROW_COUNT() AS RVAL1;
 END //
@@ -233,6 +234,7 @@ END //
 CREATE PROCEDURE delete_vendor(IN P_ID INT)
 BEGIN
     DECLARE EXIT HANDLER FOR SQLEXCEPTION SELECT -1 AS RVAL1;
+    UPDATE TB_PRODUCT SET USE_YN = 'N' WHERE VENDOR_ID = P_ID AND USE_YN = 'Y';
     UPDATE TB_VENDOR SET USE_YN = 'N' WHERE ID = P_ID AND USE_YN = 'Y';
     SELECT ROW_COUNT() AS RVAL1;
 END //
@@ -392,3 +394,13 @@ INSERT INTO TB_JIGTYPE (ID, NAME, DESCRIPTION, EDITABLE, CHG_ID) VALUES
     (12, 'Irregular non uniform', '', 'N', 1),
     (13, 'Irregular non uniform multiple', '', 'N', 1),
     (14, 'Circular MT non uniform', '', 'N', 1);
+-- Connectors and ferrules for the holder manager's combos: NEW takes connector 4 and ferrule 1, and a holder's FERRULE_ID
+-- is the ferrule plus the APC direction (1 PC, 2 and up APC), so ferrules 1 and 2 stand as PC and APC.
+INSERT INTO TB_CONNECTOR (ID, NAME, DESCRIPTION, EDITABLE, CHG_ID) VALUES
+    (1, 'SC', '', 'N', 1),
+    (2, 'LC', '', 'N', 1),
+    (3, 'FC', '', 'N', 1),
+    (4, 'MPO', '', 'N', 1);
+INSERT INTO TB_FERRULE (ID, NAME, DESCRIPTION, EDITABLE, CHG_ID) VALUES
+    (1, 'PC', '', 'N', 1),
+    (2, 'APC', '', 'N', 1);

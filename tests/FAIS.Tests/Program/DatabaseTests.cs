@@ -88,6 +88,17 @@ namespace FAIS.Tests.Program
         }
 
         [Fact]
+        public void ConnectorsAndFerrulesFillTheHolderManagersCombos()
+        {
+            // DATA.refreshData("CON") / ("FER") fill cbx_connector / cbx_ferrule; NEW selects connector 4 and ferrule 1, FERRULE_ID 1 is PC, 2 and up APC.
+            string combo(string table) => string.Join(",", DBConnection.ExecuteQuery("SELECT ID, NAME, DESCRIPTION, EDITABLE, " +
+                " (SELECT UID FROM TB_USER WHERE ID = A.CHG_ID) CHG_USER, CHG_DATE " +
+                $" FROM {table} A WHERE USE_YN = 'Y' ORDER BY ID; ").Rows.Cast<System.Data.DataRow>().Select(r => $"{r["ID"]}{r["NAME"]}{r["EDITABLE"]}"));
+            Assert.StartsWith("1SCN,2LCN,3FCN,4MPON", combo("TB_CONNECTOR"));
+            Assert.StartsWith("1PCN,2APCN", combo("TB_FERRULE"));
+        }
+
+        [Fact]
         public void HolderEditUpdatesItsPortsAndDeleteHidesItWithItsProducts()
         {
             int nJig = SaveJig(TestDb.Unique("Holder")), other = SaveJig(TestDb.Unique("Holder"));
@@ -114,6 +125,31 @@ namespace FAIS.Tests.Program
             Assert.True(DBConnection.ExecuteNonQueryTRAN(delete));
             string live = $"SELECT (SELECT COUNT(*) FROM TB_JIG WHERE USE_YN = 'Y' AND ID IN ({nJig}, {other})), (SELECT GROUP_CONCAT(JIG_ID) FROM TB_PRODUCT WHERE USE_YN = 'Y' AND JIG_ID IN ({nJig}, {other}));";
             Assert.Equal($"1,{other}", string.Join(",", DBConnection.ExecuteQuery(live).Rows[0].ItemArray));
+        }
+
+        [Fact]
+        public void VendorDeleteHidesItsProductsAndDeviceDeleteRemovesItsCorrections()
+        {
+            // FrmVendorMgmt: the vendor as SaveSetting adds it, then DeleteSetting's delete_vendor.
+            string vendor = TestDb.Unique("Vendor");
+            Assert.True(DBConnection.ExecuteNonQueryTRAN(Cmd("INSERT INTO TB_VENDOR (NAME, DESCRIPTION, CHG_ID, USE_YN) VALUES(@NAME, @DESCRIPTION, @CHG_ID, 'Y'); ",
+                ("NAME", vendor), ("DESCRIPTION", "test"), ("CHG_ID", 1))));
+            int nVen = int.Parse(DBConnection.ExecuteQueryR1(Cmd("SELECT ID AS RVAL1 FROM TB_VENDOR WHERE NAME = @NAME;", ("NAME", vendor))));
+            DBConnection.ExecuteNonQuery($"INSERT INTO TB_PRODUCT (NAME, JIG_ID, VENDOR_ID) VALUES ('{vendor}', 1, {nVen}), ('{vendor}', 1, {nVen}), ('{vendor}', 1, {nVen + 1000000});");
+            Assert.Equal("1", DBConnection.ExecuteQueryR1(Cmd("CALL delete_vendor(@ID);", ("ID", nVen))));
+            Assert.Equal($"{nVen + 1000000}", DBConnection.ExecuteQueryR1(Cmd("SELECT GROUP_CONCAT(VENDOR_ID) AS RVAL1 FROM TB_PRODUCT WHERE USE_YN = 'Y' AND NAME = @NAME;", ("NAME", vendor))));
+
+            // FrmDeviceMgmt.DeleteSetting: delete_device, then the corrections (PRC) are read again.
+            int[] devices = Enumerable.Range(0, 2).Select(_ => int.Parse(DBConnection.ExecuteQueryR1(Cmd("CALL insert_device(@NAME, @DESCRIPTION, @CHG_ID); ",
+                ("NAME", TestDb.Unique("Device")), ("DESCRIPTION", "test"), ("CHG_ID", 1))))).ToArray();
+            foreach (int device in devices)
+            {
+                Assert.Equal("1", DBConnection.ExecuteQueryR1(Cmd("CALL insert_product_cor(@PRODUCT_ID, @DEVICE_ID, @CORR_X, @CORR_Y, @CORR_Z, @LED); ",
+                    ("PRODUCT_ID", 1), ("DEVICE_ID", device), ("CORR_X", "0.1"), ("CORR_Y", "0.2"), ("CORR_Z", "0.3"), ("LED", 50))));
+            }
+            Assert.Equal("1", DBConnection.ExecuteQueryR1(Cmd("CALL delete_device(@ID);", ("ID", devices[0]))));
+            string prc = $"SELECT PRODUCT_ID, DEVICE_ID, CORR_X, CORR_Y, CORR_Z, LED  FROM TB_PRODUCT_COR WHERE DEVICE_ID IN ({devices[0]}, {devices[1]}) ORDER BY PRODUCT_ID, DEVICE_ID; ";
+            Assert.Equal(new[] { devices[1].ToString() }, DBConnection.ExecuteQuery(prc).Rows.Cast<System.Data.DataRow>().Select(r => r["DEVICE_ID"].ToString()));
         }
 
         static MySqlCommand ProfileSub(int id, int zone) => Cmd(

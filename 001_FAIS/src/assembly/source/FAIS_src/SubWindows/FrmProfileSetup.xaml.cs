@@ -624,7 +624,9 @@ namespace WelraRex {
                     if (_smode.Length > 0) {
                         if (!_multiFiber) {
                             intfList.Clear();
-                            intfList = new List<IntfItem>(DataList.profileList[_pre_idx].intfList);
+                            if (_pre_idx > -1) {
+                                intfList = new List<IntfItem>(DataList.profileList[_pre_idx].intfList);
+                            }
                             FillInterList();
                         }
                     }
