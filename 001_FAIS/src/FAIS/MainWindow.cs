@@ -233,7 +233,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
         set
         {
             this._brightness = value;
-            lbl_brightness.Text = string.Format("{0}", (_brightness > 0) ? _brightness : 0);
+            Dispatcher.Invoke(() => lbl_brightness.Text = string.Format("{0}", (_brightness > 0) ? _brightness : 0));
         }
     }
 

@@ -262,6 +262,7 @@ namespace WelraRex
                     stageCon.SendCommand("E0\n", "DISABLE MOTOR", string.Empty, false);
                 }
                 if (StopCamera()) { CloseCamera(); }
+                DATA.SaveBrightnessList();
                 Application.Current.Shutdown();
             }
         }

@@ -215,7 +215,7 @@ namespace WelraRex.SubWindows
             {
                 for (int i = 1; i < _cols.Length && i < _params.Columns.Count; i++)
                 {
-                    _params.Columns[i].ColumnName = string.Format("SLOT{0} [{1}]", i, _cols[i].Trim());
+                    _params.Columns[i].ColumnName = string.Format("SLOT{0}_{1}", i, _cols[i].Trim());
                 }
                 dg_param.ItemsSource = null;
                 dg_param.ItemsSource = _params.DefaultView;

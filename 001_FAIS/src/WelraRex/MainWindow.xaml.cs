@@ -587,6 +587,22 @@ namespace WelraRex
                     {
                         _fringe_show_dist = !_fringe_show_dist;
                     }
+                    else if ((Keyboard.GetKeyStates(Key.Z) & KeyStates.Down) > 0) // calibration stage height
+                    {
+                        if (frmCorrectionHeightDlg != null)
+                            return;
+
+                        if (Appenv._device_id > 0)
+                        {
+                            stageCon.EDIT_MODE = true;
+                            jigView.ResetPortState();
+                            jigView.INSPECTION = true;
+                            _pre_focus = false;
+                            SMODE = "HTCORR";
+                        }
+                        else
+                            MessageBox.Show($"There is no selected device.", "NO DEVICE SELECTED", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    }
                 }
                 else if ((Keyboard.GetKeyStates(Key.T) & KeyStates.Down) > 0)
                 {

@@ -432,7 +432,7 @@ namespace WelraRex
 
                 case "msf":
                     if (InspecCommon._profile_idx > -1)
-                        Appenv.main.globalData._mMat = iproc.Test(DataList.profileList[InspecCommon._profile_idx]);
+                        Appenv.main.globalData._mMat = iproc.MeanShiftFilter();
                     else
                         MessageBox.Show("Select a profile.", "Profile", MessageBoxButton.OK, MessageBoxImage.Warning);
                     break;

@@ -412,9 +412,7 @@ namespace WelraRex
 
         public Mat FindCenterCircle(ProfileItem _profile)
         {
-
-
-
+            drawCircle(Appenv.main.imgproc.findAfCircle(1), _profile);
             return mBase;
         }
         private void drawCircle(OpenCvSharp.Point _center, ProfileItem _profile)
@@ -737,7 +735,10 @@ namespace WelraRex
         }
         public Mat EqualHist()
         {
-            return new Mat();
+            Mat dst = new Mat();
+
+            Cv2.EqualizeHist(mGray, dst);
+            return dst;
         }
         private Mat CreateGrayLevel(Mat ori, int _black, int _white, float _gamma)
         {

@@ -2414,6 +2414,11 @@ namespace WelraRex.Controls
                 }
                 else
                 {
+                    if (_reqMsg.Equals("ILC"))
+                    {
+                        return 0;
+                    }
+
                     if (Appenv.main.CTRL_SETTING)
                     {
                         switch (_reqMsg)
