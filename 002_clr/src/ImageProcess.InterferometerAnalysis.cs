@@ -325,8 +325,8 @@ namespace SolvoDor.Insp
                     double tc = sum.At<double>(2);
 
                     // concor 보정...1234...sx0, sx2 : y테스트 , sy0, sy2 : x테스트
-                    double sx = tx / InspecCommon._img_ratio;
-                    double sy = ty / InspecCommon._img_ratio;
+                    double sx = tx * InspecCommon._img_ratio;
+                    double sy = ty * InspecCommon._img_ratio;
 
                     result.Sx = Math.Atan(sx) * 180 / Math.PI;
                     result.Sy = Math.Atan(sy) * 180 / Math.PI;

@@ -278,10 +278,11 @@ public partial class MainWindow : Window, INotifyPropertyChanged
 				frmUnwrapped.chart3dView.WaitMessage((string)e.UserState);
 				break;
 			case 106:
-				if (frmInterferometer != null)
-				{
-					frmInterferometer.RunChart();
-				}
+				if (frmInterferometer == null) { frmInterferometer = new FrmInterferometer(); }
+				imgproc.refreshFringeSize();
+				frmInterferometer.PAGE = InspecCommon._jig_mode;
+				frmInterferometer.Show();
+				frmInterferometer.RunChart();
 				break;
 			case 107:
 				if (InspecCommon._jig_mode == 0)

@@ -88,11 +88,13 @@ namespace WelraRex.SubWindows
 
                 // the loaded MT calibration (config\intfcali{product}.txt) at the rotator's angle of this measurement
                 (mtfr.Sx, mtfr.Sy) = imgproc.MTCalibrationCorrect(mtfr.Sx, mtfr.Sy, Appenv.main.stageCon.NOW_POSITION_R);
+                imgproc.rviewList[_port_order * (int)InspecCommon._sel_jig.dbl_spc].mt_result = mtfr;
 
                 ShowResult(mtfr);
 
                 if (InspecCommon._auto_save)
                 {
+                    InspecCommon._inspection_2d3d = 1;
                     Appenv.main.Insert2Database(mtfr, _port_order);
                 }
             }

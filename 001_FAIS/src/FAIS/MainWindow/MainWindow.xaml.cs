@@ -725,7 +725,7 @@ namespace WelraRex
                             });
                         }
                         
-                        if (_fringe_done)
+                        if (_zimage_done)
                         {
                             _zimage_frame = -1;
                         }

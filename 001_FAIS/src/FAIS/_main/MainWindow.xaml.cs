@@ -690,6 +690,7 @@ namespace WelraRex
                 MessageBox.Show(string.Format("Error at saving.{0}", msc.CommandText));
                 return false;
             }
+            MakeInterferometerSummary(sfr, port.ToString());
             return true;
         }
     }

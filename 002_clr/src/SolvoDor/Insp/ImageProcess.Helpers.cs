@@ -507,13 +507,13 @@ public partial class ImageProcess
         return Cv2.CountNonZero(mask) > 0 ? Cv2.Mean(map, mask).Val0 : 0;
     }
 
-    // 인접 높이 차: |h[i+1] - h[i]| of neighbouring fibres.
+    // 인접 높이 차: per fibre, the larger of |h[i] - h[i-1]| and |h[i+1] - h[i]| (its neighbours' height differences).
     private List<double> CalcNeighborDelta(List<double> _heights)
     {
         var deltas = new List<double>();
-        for (int i = 0; i + 1 < _heights.Count; i++)
+        for (int i = 0; i < _heights.Count; i++)
         {
-            deltas.Add(Math.Abs(_heights[i + 1] - _heights[i]));
+            deltas.Add(Math.Max(i > 0 ? Math.Abs(_heights[i] - _heights[i - 1]) : 0, i + 1 < _heights.Count ? Math.Abs(_heights[i + 1] - _heights[i]) : 0));
         }
         return deltas;
     }

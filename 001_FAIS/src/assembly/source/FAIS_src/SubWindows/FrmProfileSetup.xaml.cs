@@ -834,8 +834,8 @@ namespace WelraRex {
                             _cmd.CommandText = "CALL insert_profile_intf(@PROFILE_ID, @SEQ, @VMIN, @VMAX, @USE_YN); ";
                             _cmd.Parameters.AddWithValue("PROFILE_ID", _pr_id);
                             _cmd.Parameters.AddWithValue("SEQ", intfList[i].seq);
-                            _cmd.Parameters.AddWithValue("VMIN", string.Format("{0:F1}", intfList[i].min));
-                            _cmd.Parameters.AddWithValue("VMAX", string.Format("{0:F1}", intfList[i].max));
+                            _cmd.Parameters.AddWithValue("VMIN", DATA.getInterProfileStr(intfList[i], 0, _multiFiber));
+                            _cmd.Parameters.AddWithValue("VMAX", DATA.getInterProfileStr(intfList[i], 1, _multiFiber));
                             _cmd.Parameters.AddWithValue("USE_YN", intfList[i].use_yn ? "Y" : "N");
 
                             if (int.Parse(DBConnection.ExecuteQueryR1(_cmd)) == -1) {
@@ -1091,6 +1091,8 @@ namespace WelraRex {
 
             this.cbx_conntype.SelectedIndex = pi.conectorType;
             this.cbx_apctype.SelectedIndex = pi.apcType;
+            _multiFiber = pi.multiFiber;
+            this.chbx_multi.IsChecked = _multiFiber;
 
             FitRegion = string.Format("{0}", pi.fitRegion);
             ExtRegion = string.Format("{0}", pi.extRegion);
