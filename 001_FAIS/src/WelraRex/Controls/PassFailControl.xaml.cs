@@ -18,7 +18,7 @@ namespace WelraRex.Controls
         /// <summary>
         /// Defects (with pits) and scratches of each zone of the profile; a zone fails when it fails on any fiber found.
         /// No profile or no result: nothing was found.
-        /// The verdict goes to the main window: PASSES (1 pass, 0 fail) and FIND_CRITICAL (the core, the first zone, failed).
+        /// The verdict goes to the main window: PASSES (1 pass, 0 fail, -1 nothing found) and FIND_CRITICAL (the core, the first zone, failed).
         /// </summary>
         public void SetPassFail(ProfileItem _profile, List<MultiResult> _multi)
         {
@@ -28,6 +28,7 @@ namespace WelraRex.Controls
             {
                 txt_result.Text = "NOT FOUND";
                 ic_zone.ItemsSource = zones;
+                Appenv.main.PASSES = -1;
                 return;
             }
 
