@@ -1,4 +1,6 @@
 using System.Reflection;
+using Microsoft.ML;
+using Microsoft.ML.Data;
 using OpenCvSharp;
 using SolvoDor.Insp;
 using Xunit;
@@ -146,10 +148,64 @@ namespace FAIS.Tests.ImageProcessTests
             Assert.DoesNotContain(anomalies, a => a.IsOutlier && Math.Abs(a.Index - 6) > 1);
         }
 
-        // The MT centre search starts from an ML model the repo does not ship; its private steps are called here.
+        // INITML's initTouchSharp loads the MT centre detector (the stand-in of stubs/MtDetector) from beside the program, and the
+        // MT centre search (_centering_buffer_search) hands it the image and undoes its boxes. That method names
+        // InspecCommon._sel_jig (a WPF Point) and does not load here, so Centres takes its model steps as it does.
+        [Fact]
+        public void MTCentreModelFindsTheFibresLeftToRight()
+        {
+            var ip = Setup();
+            try
+            {
+                ip.initTouchSharp();
+            }
+            catch (TypeInitializationException e) when (e.TypeName == "TorchSharp.torch")
+            {
+                // LibTorch does not load on Debian 12 (see README): the model is loaded as initTouchSharp's last lines do.
+                var ml = new MLContext();
+                Set(ip, "mlContext", ml);
+                Set(ip, "mtsModel", ml.Model.Load(Path.GetFullPath(SolvoDor.Data.US.US_MVIT_TN_10_FULL_PATH), out _));
+            }
+            var img = new Mat(256, 1024, MatType.CV_8UC1, Scalar.All(80));
+            for (int i = 0; i < 12; i++)
+                Cv2.Circle(img, new Point(72 + 80 * i, 128), 20, Scalar.All(220), -1, LineTypes.AntiAlias);
+
+            var found = Centres(ip, img);
+
+            Assert.Equal(12, found.Count);
+            for (int i = 0; i < 12; i++)
+                Near(new Point(72 + 80 * i, 128), found[i]);
+            Assert.Empty(Centres(ip, new Mat(256, 1024, MatType.CV_8UC1, Scalar.All(0))));
+        }
+
+        // The image as png, the model's boxes of class UpCl (score 0.7 up), each back from the 800 x 600 frame to its centre.
+        static List<Point> Centres(ImageProcess ip, Mat img)
+        {
+            var ml = (MLContext)Get(ip, "mlContext");
+            using var stream = img.ToMemoryStream(".png");
+            var input = new WelraRex.ModelInput { Image = MLImage.CreateFromStream(stream) };
+            var pred = ((ITransformer)Get(ip, "mtsModel")).Transform(ml.Data.LoadFromEnumerable(new[] { input }));
+            var res = ml.Data.CreateEnumerable<WelraRex.ModelOutput>(pred, false).First();
+            var frame = new object[] { (float)input.Image.Width, (float)input.Image.Height, 800f, 600f, 0f, 0f, 0f };
+            Call(ip, "_centering_pre_transform", frame);
+            float padX = (float)frame[4], padY = (float)frame[5], ratio = (float)frame[6];
+            var b = res.PredictedBoundingBoxes;
+            return Enumerable.Range(0, res.Score?.Length ?? 0)
+                             .Where(k => res.PredictedLabel[k] == Global.CnsMgr.Model.UpCl && res.Score[k] >= 0.7f)
+                             .Select(k => new Point(((b[4 * k] + b[4 * k + 2]) / 2 - padX) / ratio, ((b[4 * k + 1] + b[4 * k + 3]) / 2 - padY) / ratio))
+                             .ToList();
+        }
+
+        // The MT centre search's private steps are called here.
         internal static object Call(object target, string name, params object[] args) =>
             target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.NonPublic)
                   .First(m => m.Name == name && m.GetParameters().Length == args.Length)
                   .Invoke(target, args);
+
+        static object Get(object target, string name) =>
+            target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
+
+        static void Set(object target, string name, object value) =>
+            target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
     }
 }
