@@ -488,7 +488,9 @@ namespace WelraRex.SubWindows
                 }
 
                 jig = js.jig;
-                jig.port_cnt = jig.portList.Count;
+                // MT holders count their ferrules, their port list holds one entry per fibre
+                bool mt = jig.jigtype_id == JigItem.JigTypeID.FA_8 || jig.jigtype_id == JigItem.JigTypeID.SM_8;
+                jig.port_cnt = mt ? jig.portList.Count / Math.Max((int)jig.dbl_spc, 1) : jig.portList.Count;
                 SaveJig();
 
                 DATA.refreshData("JIG");

@@ -615,7 +615,7 @@ namespace WelraRex.SubWindows
                         if (DataList.jigList[_pre_idx].editable)
                         {
                             SMODE = "EDT";
-                            _pre_port_cnt = DataList.jigList[_pre_idx].port_cnt;
+                            _pre_port_cnt = DataList.jigList[_pre_idx].portList.Count;
                         }
                         else
                             MessageBox.Show("Cannot edit this item. (Readonly)", "HOLDER", MessageBoxButton.OK, MessageBoxImage.Warning);
@@ -722,7 +722,8 @@ namespace WelraRex.SubWindows
                                             break;
 
                                         case "EDT":
-                                            if (_pre_port_cnt != jig.port_cnt)
+                                            // the stored port rows change in number (an MT holder's port_cnt counts its ferrules, its rows its fibres)
+                                            if (_pre_port_cnt != jig.portList.Count)
                                             {
                                                 if (MessageBox.Show($"[{cbx_name.Text}] Holder profile changed.\nWill be deleted all product related with this holder.\nWould you like to continue?",
                                                     "HOLDER change", MessageBoxButton.YesNo, MessageBoxImage.Information) == MessageBoxResult.Yes)

@@ -24,6 +24,7 @@ namespace WelraRex.Controls
         private const double CANVAS = 400.0;
         private const double BORDER = 28.0;
         private const double STAGE_ORIGIN = 174.0;  // StageControl moves to (174 - holder position)
+        private const double MT_PITCH = 0.25;       // fibre pitch of an MT ferrule (mm)
 
         private JigItem _jig = null;
         private bool _mt = false;
@@ -144,9 +145,11 @@ namespace WelraRex.Controls
             _mt = jig.jigtype_id == JigItem.JigTypeID.FA_8 || jig.jigtype_id == JigItem.JigTypeID.SM_8;
             _fibers = _mt ? Math.Max((int)jig.dbl_spc, 1) : 0;
 
-            for (int i = 0; i < jig.portList.Count; i++)
+            // MT: one cell per ferrule (port_cnt), at the middle of its fibres, the entries k * fibres to k * fibres + fibres - 1
+            for (int i = 0; i < (_mt ? jig.port_cnt : jig.portList.Count); i++)
             {
-                _ppos.Add(PortPosition(jig, i));
+                Point a = PortPosition(jig, _mt ? i * _fibers : i), b = PortPosition(jig, _mt ? i * _fibers + _fibers - 1 : i);
+                _ppos.Add(new Point((a.X + b.X) / 2, (a.Y + b.Y) / 2));
             }
             ResizeStates(_ppos.Count);
             DrawPorts();
@@ -536,6 +539,10 @@ namespace WelraRex.Controls
         /// Makes the ports of a circular or irregular holder from its geometry (FrmJigManager's pages 3 to 14): circles of
         /// ports (diameter, count and starting angle of the topmost port, clockwise; or a list of angles), repeated for the
         /// "multiple" types; irregular types list X and Y offsets from the centre. Sets port_cnt (and the counts of the lists).
+        /// MT types: each ferrule gets one entry per fibre (dbl_spc), entry k * dbl_spc + f, MT_PITCH apart along the ferrule's
+        /// row (the X axis turned by the ferrule's angle, clockwise from the top), fibre 1 first (left on a level row: the
+        /// image's fibre order, sortCentersByAngle, reads the last fibre first, where ALLM2 starts); ref_val is the ferrule's
+        /// angle in degrees, and port_cnt counts the ferrules.
         /// </summary>
         private static void MakePorts(JigItem jig)
         {
@@ -599,19 +606,27 @@ namespace WelraRex.Controls
                     break;
             }
 
+            bool mt = jig.jigtype_id == JigItem.JigTypeID.FA_8 || jig.jigtype_id == JigItem.JigTypeID.SM_8;
+            int fibers = mt ? Math.Max((int)jig.dbl_spc, 1) : 1;
             jig.portList.Clear();
             for (int i = 0; i < pts.Count; i++)
             {
-                jig.portList.Add(new JigPortItem
+                double a = mt ? (Math.Round(Math.Atan2(pts[i].X - c.X, c.Y - pts[i].Y) * 180.0 / Math.PI, 6) + 360.0) % 360.0 : 0.0;
+                for (int f = 0; f < fibers; f++)
                 {
-                    seq = i + 1,
-                    port = i + 1,
-                    pos_x = string.Format("{0:F3}", pts[i].X),
-                    pos_y = string.Format("{0:F3}", pts[i].Y),
-                    ref_val = $"{ring[i]}"
-                });
+                    double d = mt ? (f - (fibers - 1) / 2.0) * MT_PITCH : 0.0;
+                    int j = jig.portList.Count;
+                    jig.portList.Add(new JigPortItem
+                    {
+                        seq = j + 1,
+                        port = j + 1,
+                        pos_x = string.Format(mt ? "{0:F4}" : "{0:F3}", pts[i].X + d * Math.Cos(a * Math.PI / 180.0)),
+                        pos_y = string.Format(mt ? "{0:F4}" : "{0:F3}", pts[i].Y + d * Math.Sin(a * Math.PI / 180.0)),
+                        ref_val = mt ? string.Format("{0:F2}", a) : $"{ring[i]}"
+                    });
+                }
             }
-            jig.port_cnt = jig.portList.Count;
+            jig.port_cnt = pts.Count;
         }
 
         private static Point OnCircle(Point c, double diam, double angle)
