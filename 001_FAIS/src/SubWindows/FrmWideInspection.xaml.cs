@@ -2,6 +2,7 @@ using OpenCvSharp;
 using OpenCvSharp.WpfExtensions;
 using SolvoDor.Data;
 using SolvoDor.Insp;
+using SolvoDor.Result;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -11,7 +12,7 @@ namespace WelraRex.SubWindows
 {
     /// <summary>
     /// Super-wide MT inspection view: runs the MT 2D inspection of one slot on the image the stage has just taken,
-    /// shows the marked image and the result of each fibre, and saves the result.
+    /// shows the marked image and the result of each fibre, and saves the result when auto save is on.
     /// </summary>
     public partial class FrmWideInspection : System.Windows.Window, INotifyPropertyChanged
     {
@@ -80,8 +81,24 @@ namespace WelraRex.SubWindows
                 Mat result = imgproc.DisplayMTInspection(profile);
                 img_result.Source = (result != null && !result.Empty()) ? result.ToWriteableBitmap() : null;
 
-                InspecCommon._inspection_2d3d = 0;
-                Appenv.main.Insert2Database(_port_order);
+                // the slot's verdict from its fibres: 1 all pass, 0 one fails (or is not found), -1 none found
+                int found = 0, failed = 0;
+                foreach (MultiResult mr in imgproc.MULTILIST)
+                {
+                    if (mr.status == DefectsJudgment.X1F)
+                        continue;
+                    if (mr.status != DefectsJudgment.NONE)
+                        found++;
+                    if (mr.status == DefectsJudgment.NONE || !mr.zoneList.TrueForAll(z => z.passesDefects && z.passesPits && z.passesScratches))
+                        failed++;
+                }
+                Appenv.main.PASSES = found == 0 ? -1 : (failed == 0 ? 1 : 0);
+
+                if (InspecCommon._auto_save)
+                {
+                    InspecCommon._inspection_2d3d = 0;
+                    Appenv.main.Insert2Database(_port_order);
+                }
 
                 int _mpo_count = (int)InspecCommon._sel_jig.dbl_spc;
                 int idx_st = _port_order * _mpo_count;

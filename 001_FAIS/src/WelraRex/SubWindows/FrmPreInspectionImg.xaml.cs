@@ -12,7 +12,8 @@ namespace WelraRex.SubWindows
     /// FrmPreInspectionImg.xaml에 대한 상호 작용 논리
     /// The result of an inspection run as images: the result image of every port of the holder, read from where
     /// ImageProcess.SaveResultImage writes it ({report folder}\{yyyyMMddHHmmss}_{product}_{serial}_{slot:D2}_RESULT.png;
-    /// an MT holder's fibres as LayoutReport writes them, {port:D2}_{fibre:D2}_RESULT.png).
+    /// an MT holder's fibres as LayoutReport writes them after ALLM2, {port:D2}_{fibre:D2}_RESULT.png, or after the one-camera
+    /// ALLM as SaveResultImage writes them, by the slot dbl_spc * (port - 1) + fibre).
     /// </summary>
     public partial class FrmPreInspectionImg : Window
     {
@@ -37,12 +38,13 @@ namespace WelraRex.SubWindows
                 for (int m = 0; m < fibers; m++)
                 {
                     int slot = InspecCommon._jig_mode == 0 ? jig.portList[c].port : (int)jig.dbl_spc * c + m + 1;
-                    // MT: as ImageProcess.LayoutReport saves them, by the port and the fibre (MyFileHelper.tempPath1)
-                    string path = InspecCommon._jig_mode == 0
-                        ? string.Format(@"{0}\{1}_{2}_{3}_{4:D2}_RESULT.png", InspecCommon._report_folder, InspecCommon._msr_datetime.ToString("yyyyMMddHHmmss"),
-                            InspecCommon._product_name, InspecCommon._serial_no, slot)
-                        : string.Format(SolvoDor.UI.MyFileHelper.tempPath1(), InspecCommon._report_folder, InspecCommon._msr_datetime.ToString("yyyyMMddHHmmss"),
+                    string path = string.Format(@"{0}\{1}_{2}_{3}_{4:D2}_RESULT.png", InspecCommon._report_folder, InspecCommon._msr_datetime.ToString("yyyyMMddHHmmss"),
+                            InspecCommon._product_name, InspecCommon._serial_no, slot);
+                    // MT: as ImageProcess.LayoutReport saves them, by the port and the fibre (MyFileHelper.tempPath1), or else by the slot
+                    string mpath = string.Format(SolvoDor.UI.MyFileHelper.tempPath1(), InspecCommon._report_folder, InspecCommon._msr_datetime.ToString("yyyyMMddHHmmss"),
                             InspecCommon._product_name, InspecCommon._serial_no, jig.portList[c].port, m + 1);
+                    if (InspecCommon._jig_mode == 1 && (File.Exists(mpath) || !File.Exists(path)))
+                        path = mpath;
                     wpnl_images.Children.Add(MakeCell(slot, path));
                 }
             }
