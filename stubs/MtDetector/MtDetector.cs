@@ -46,7 +46,15 @@ namespace FAIS.Stubs.MtDetector
             using (var gray = new Mat())
             {
                 Cv2.CvtColor(bgra, gray, ColorConversionCodes.BGRA2GRAY);
-                Cv2.Threshold(gray, gray, 0, 255, ThresholdTypes.Binary | ThresholdTypes.Otsu);
+                // Otsu's level over the frame; where that level takes a lit part on a dark surround (a masked frame) whole, so that
+                // under half of it lies above the level of its own pixels, the spots are those above that level.
+                gray.GetArray(out byte[] px);
+                double level = Otsu(px);
+                var lit = px.Where(v => v > level).ToArray();
+                double inLit = lit.Length > 0 ? Otsu(lit) : level;
+                if (lit.Count(v => v > inLit) * 2 < lit.Length)
+                    level = inLit;
+                Cv2.Threshold(gray, gray, level, 255, ThresholdTypes.Binary);
                 Cv2.FindContours(gray, out OpenCvSharp.Point[][] spots, out _, RetrievalModes.External, ContourApproximationModes.ApproxSimple);
                 foreach (var r in spots.Select(Cv2.BoundingRect).OrderBy(r => r.X).ThenBy(r => r.Y))
                 {
@@ -63,6 +71,13 @@ namespace FAIS.Stubs.MtDetector
             output.PredictedLabel = labels.ToArray();
             output.Score = scores.ToArray();
             output.PredictedBoundingBoxes = boxes.ToArray();
+        }
+
+        static double Otsu(byte[] values)
+        {
+            using (var row = Mat.FromPixelData(1, values.Length, MatType.CV_8UC1, values))
+            using (var bin = new Mat())
+                return Cv2.Threshold(row, bin, 0, 255, ThresholdTypes.Binary | ThresholdTypes.Otsu);
         }
     }
 }

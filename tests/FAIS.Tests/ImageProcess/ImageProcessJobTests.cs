@@ -213,6 +213,18 @@ namespace FAIS.Tests.ImageProcessTests
             Assert.Equal(12, found.Count);
             for (int i = 0; i < 12; i++)
                 Near(new Point(72 + 80 * i, 128), found[i]);
+
+            // The same face as a band on a dark surround, under GetCenterPt's circle mask (radius half the rows).
+            var dark = new Mat(1024, 1024, MatType.CV_8UC1, Scalar.All(0));
+            img.CopyTo(dark[new Rect(0, 384, 1024, 256)]);
+            var circle = new Mat(1024, 1024, MatType.CV_8UC1, Scalar.All(0));
+            Cv2.Circle(circle, new Point(512, 512), 512, Scalar.All(255), -1);
+            var masked = new Mat(1024, 1024, MatType.CV_8UC1, Scalar.All(0));
+            dark.CopyTo(masked, circle);
+            found = Centres(ip, masked);
+            Assert.Equal(12, found.Count);
+            for (int i = 0; i < 12; i++)
+                Near(new Point(72 + 80 * i, 512), found[i]);
             Assert.Empty(Centres(ip, new Mat(256, 1024, MatType.CV_8UC1, Scalar.All(0))));
         }
 
