@@ -340,10 +340,10 @@ namespace SolvoDor.Insp {
 									ld.Add(adjItem);
 								}
 							} else if (bMiddle) {
-								//FINDRIBCEN: 간섭계 프레임 좌표 (UnwrapPhaseMap과 같이 프레임 좌상단 기준)
+								//FINDRIBCEN: 간섭계 프레임 좌표 (UnwrapPhaseMap과 같이 프레임 좌상단 기준), 행을 따른 순서 (rsIndex, Y 정렬 전)
 								Point refPoint = new Point();
 								CalcUm2Pxs(ref refPoint);
-								ld.Add(new CenterItem(i, new Point(rsList[i].point.X - refPoint.X, rsList[i].point.Y - refPoint.Y), rsList[i].radius));
+								ld.Add(new CenterItem(i, new Point(rsIndex[i].point.X - refPoint.X, rsIndex[i].point.Y - refPoint.Y), rsIndex[i].radius));
 							}
 						}
 
