@@ -64,7 +64,9 @@ namespace FAIS.Tests.ImageProcessTests
         }
 
         // Full inspection starts with the cladding and background levels reset (StartFullInspection); the live view's
-        // measure of the frame (calcBlurriness) takes them from the face again, so its centre template is found.
+        // measure of the frame (calcBlurriness) takes them from the face again, so its centre template is found. On a
+        // camera-size face with camera noise (the corner holds only ferrule) the frames after the reset find the
+        // scratched fibre and measure it as a single inspection does (the defect verdict itself needs WPF geometry).
         [Fact]
         public void FullInspectionStartTakesTheLevelsFromTheFrameAndFindsTheFibre()
         {
@@ -78,6 +80,31 @@ namespace FAIS.Tests.ImageProcessTests
             Assert.InRange(ip.CAL_CLADDING, 85, 95);
             Assert.InRange(ip.CAL_BACKGROUND, 225, 235);
             Near(Fibre, ip.findAfCircle3d());
+
+            var face = new Mat(960, 1280, MatType.CV_8UC4, Scalar.All(230));
+            var fibre = new Point(650, 470);
+            Cv2.Circle(face, fibre, 60, Scalar.All(90), -1, LineTypes.AntiAlias);
+            Cv2.Line(face, new Point(610, 440), new Point(690, 500), Scalar.All(170), 2, LineTypes.AntiAlias);
+            var noise = new Mat(face.Size(), MatType.CV_16SC4);
+            new RNG(7).Fill(noise, DistributionType.Normal, Scalar.All(0), Scalar.All(2));
+            face.ConvertTo(face, MatType.CV_16SC4);
+            Cv2.Add(face, noise, face);
+            face.ConvertTo(face, MatType.CV_8UC4);
+            var single = Setup(width: 1280, height: 960);
+            single.CopyImage(face);
+            Near(fibre, single.findAfCircle3d());
+            single.calcBlurriness();
+            ip = Setup(width: 1280, height: 960);
+            ip.CAL_BACKGROUND = 0;
+            ip.CAL_CLADDING = 0;
+            for (int frame = 0; frame < 3; frame++)
+            {
+                ip.CopyImage(face);
+                Near(fibre, ip.findAfCircle3d());
+                ip.calcBlurriness();
+            }
+            Assert.Equal(single.CAL_CLADDING, ip.CAL_CLADDING);
+            Assert.Equal(single.CAL_BACKGROUND, ip.CAL_BACKGROUND);
         }
 
         // Auto focus reads the cladding edge steps (HIS_EDGEL/R/T/B) that the same measure gives.
