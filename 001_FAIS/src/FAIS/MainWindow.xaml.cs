@@ -261,8 +261,7 @@ namespace WelraRex
                 {
                     stageCon.SendCommand("E0\n", "DISABLE MOTOR", string.Empty, false);
                 }
-                if (StopCamera()) { CloseCamera(); }
-                DATA.SaveBrightnessList();
+                if (StopCamera()) { CloseCamera(); DATA.SaveBrightnessList(); }
                 Application.Current.Shutdown();
             }
         }
