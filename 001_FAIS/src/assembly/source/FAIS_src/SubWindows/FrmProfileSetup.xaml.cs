@@ -571,8 +571,10 @@ namespace WelraRex {
                     break;
                 case "cancel":              // cancel save or update
                     _show = true;
-                    FillProfileData();
-                    FillInterProfile();
+                    if (_pre_idx > -1) {
+                        FillProfileData();
+                        FillInterProfile();
+                    }
                     this.SMODE = string.Empty;
                     break;
                 case "close":               // close window
