@@ -29,6 +29,7 @@ namespace WelraRex.Controls
                 txt_result.Text = "NOT FOUND";
                 ic_zone.ItemsSource = zones;
                 Appenv.main.PASSES = -1;
+                Appenv.main.FIND_CRITICAL = false;
                 return;
             }
 
