@@ -12,7 +12,7 @@ namespace WelraRex.SubWindows
 {
     /// <summary>
     /// Super-wide MT inspection view: runs the MT 2D inspection of one slot on the image the stage has just taken,
-    /// shows the marked image and the result of each fibre, and saves the result when auto save is on.
+    /// shows the marked image and the result of each fibre, and saves the result as a 2D result is saved.
     /// </summary>
     public partial class FrmWideInspection : System.Windows.Window, INotifyPropertyChanged
     {
@@ -94,28 +94,38 @@ namespace WelraRex.SubWindows
                 }
                 Appenv.main.PASSES = found == 0 ? -1 : (failed == 0 ? 1 : 0);
 
-                if (InspecCommon._auto_save)
+                // saved as SHOWPF saves a 2D result: auto save on, and a pass, or a fail with fail save on
+                if (InspecCommon._auto_save && Appenv.main.PASSES > -1 && (Appenv.main.PASSES == 1 || InspecCommon._fail_save))
                 {
                     InspecCommon._inspection_2d3d = 0;
                     Appenv.main.Insert2Database(_port_order);
                 }
 
+                // this inspection's own fibre results, fibre i from MULTILIST[spc - 1 - i] as InsertResults maps them
                 int _mpo_count = (int)InspecCommon._sel_jig.dbl_spc;
-                int idx_st = _port_order * _mpo_count;
                 var fibers = new List<object>();
-                for (int i = 0; i < _mpo_count && idx_st + i < imgproc.rviewList.Count; i++)
+                for (int i = 0; i < _mpo_count && _mpo_count - 1 - i < imgproc.MULTILIST.Count; i++)
                 {
-                    var rv = imgproc.rviewList[idx_st + i];
-                    bool _defect = rv.defects == 1 && rv.scratches == 1;
-                    bool _scratch = rv.scratches == 0 || rv.defects == 2;
+                    MultiResult mr = imgproc.MULTILIST[_mpo_count - 1 - i];
+                    int defects = -1, scratches = -1;
+                    if (mr.status != DefectsJudgment.X1F)
+                    {
+                        bool none = mr.status == DefectsJudgment.NONE;
+                        bool insp_defects = !none && mr.zoneList.TrueForAll(z => z.passesDefects);
+                        bool insp_pits = !none && mr.zoneList.TrueForAll(z => z.passesPits);
+                        defects = insp_defects & insp_pits ? 1 : insp_pits ? 0 : 2;
+                        scratches = !none && mr.zoneList.TrueForAll(z => z.passesScratches) ? 1 : 0;
+                    }
+                    bool _defect = defects == 1 && scratches == 1;
+                    bool _scratch = scratches == 0 || defects == 2;
                     Appenv.main.jigView.SetMTPortState(_port_order, i, _defect ? 1 : 0, _scratch, 0);
 
                     fibers.Add(new
                     {
                         fiber = i + 1,
-                        defects = rv.defects == 1 ? "PASS" : rv.defects == -1 ? "-" : "FAIL",
-                        scratches = rv.scratches == 1 ? "PASS" : rv.scratches == -1 ? "-" : "FAIL",
-                        pass = rv.defects == -1 && rv.scratches == -1 ? "-" : (_defect ? "PASS" : "FAIL")
+                        defects = defects == 1 ? "PASS" : defects == -1 ? "-" : "FAIL",
+                        scratches = scratches == 1 ? "PASS" : scratches == -1 ? "-" : "FAIL",
+                        pass = defects == -1 && scratches == -1 ? "-" : (_defect ? "PASS" : "FAIL")
                     });
                 }
                 lv_fiber.ItemsSource = fibers;
