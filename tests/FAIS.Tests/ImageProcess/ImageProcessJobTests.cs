@@ -85,7 +85,11 @@ namespace FAIS.Tests.ImageProcessTests
             var fibre = new Point(650, 470);
             Cv2.Circle(face, fibre, 60, Scalar.All(90), -1, LineTypes.AntiAlias);
             Cv2.Line(face, new Point(610, 440), new Point(690, 500), Scalar.All(170), 2, LineTypes.AntiAlias);
-            face = Noisy(face);
+            var noise = new Mat(face.Size(), MatType.CV_16SC4);
+            new RNG(7).Fill(noise, DistributionType.Normal, Scalar.All(0), Scalar.All(2));
+            face.ConvertTo(face, MatType.CV_16SC4);
+            Cv2.Add(face, noise, face);
+            face.ConvertTo(face, MatType.CV_8UC4);
             var single = Setup(width: 1280, height: 960);
             single.CopyImage(face);
             Near(fibre, single.findAfCircle3d());
@@ -101,36 +105,6 @@ namespace FAIS.Tests.ImageProcessTests
             }
             Assert.Equal(single.CAL_CLADDING, ip.CAL_CLADDING);
             Assert.Equal(single.CAL_BACKGROUND, ip.CAL_BACKGROUND);
-        }
-
-        // Camera noise (sigma 2) on a BGRA frame.
-        static Mat Noisy(Mat face)
-        {
-            var noise = new Mat(face.Size(), MatType.CV_16SC4);
-            new RNG(7).Fill(noise, DistributionType.Normal, Scalar.All(0), Scalar.All(2));
-            face.ConvertTo(face, MatType.CV_16SC4);
-            Cv2.Add(face, noise, face);
-            face.ConvertTo(face, MatType.CV_8UC4);
-            return face;
-        }
-
-        // An empty port (a black frame with camera noise): once its levels are measured (cladding 0, background above
-        // 0) the centre template is drawn at those levels, and the search finds nothing to inspect.
-        [Fact]
-        public void EmptyPortIsNotFoundOnceItsLevelsAreMeasured()
-        {
-            var ip = Setup(width: 1280, height: 960);
-            ip.CAL_BACKGROUND = 0;
-            ip.CAL_CLADDING = 0;
-            var black = Noisy(new Mat(960, 1280, MatType.CV_8UC4, Scalar.All(0)));
-            ip.CopyImage(black);
-            ip.findAfCircle3d();
-            ip.calcBlurriness();
-
-            Assert.Equal(0, ip.CAL_CLADDING);
-            Assert.True(ip.CAL_BACKGROUND > 0);
-            ip.CopyImage(black);
-            Assert.Equal(new Point(0, 0), ip.findAfCircle3d());
         }
 
         // Auto focus reads the cladding edge steps (HIS_EDGEL/R/T/B) that the same measure gives.

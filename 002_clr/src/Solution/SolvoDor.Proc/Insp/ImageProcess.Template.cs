@@ -6,8 +6,7 @@ namespace SolvoDor.Insp;
 // A template is the end face as the camera sees it: a circle of the product's cladding diameter (px, from the
 // reference cladding pixels as in CorrectDiameter) at the CAL_CLADDING level on the background level, Gaussian
 // filtered like the images it is matched with (gaussImage). Its size is the template size _temp_width/_temp_height.
-// Levels not yet measured (both 0, as StartFullInspection leaves them) are taken as the maker's 90 on 230; a measured
-// level, 0 included (a dark frame), is drawn as measured.
+// A level not yet measured (0, as StartFullInspection leaves it) is taken as the maker's 90 on 230.
 public partial class ImageProcess
 {
     private void nr(ushort _focus, int _background) // --- jig가 없을 때: 측정한 배경 밝기
@@ -35,10 +34,9 @@ public partial class ImageProcess
         {
             return;
         }
-        bool reset = calCladding == 0 && calBackground == 0;
         _template?.Dispose();
-        _template = new Mat(size, size, MatType.CV_8UC1, Scalar.All(reset ? 230 : _background));
-        Cv2.Circle(_template, new Point(size / 2, size / 2), size / 2, Scalar.All(reset ? 90 : calCladding), -1, LineTypes.AntiAlias);
+        _template = new Mat(size, size, MatType.CV_8UC1, Scalar.All(_background > 0 ? _background : 230));
+        Cv2.Circle(_template, new Point(size / 2, size / 2), size / 2, Scalar.All(calCladding > 0 ? calCladding : 90), -1, LineTypes.AntiAlias);
         Cv2.GaussianBlur(_template, _template, new Size(InspecCommon._gaus_val1, InspecCommon._gaus_val1), InspecCommon._gaus_val2, InspecCommon._gaus_val2);
     }
 }
