@@ -107,15 +107,12 @@ namespace WelraRex.SubWindows
                 for (int i = 0; i < _mpo_count && _mpo_count - 1 - i < imgproc.MULTILIST.Count; i++)
                 {
                     MultiResult mr = imgproc.MULTILIST[_mpo_count - 1 - i];
-                    int defects = -1, scratches = -1;
-                    if (mr.status != DefectsJudgment.X1F)
-                    {
-                        bool none = mr.status == DefectsJudgment.NONE;
-                        bool insp_defects = !none && mr.zoneList.TrueForAll(z => z.passesDefects);
-                        bool insp_pits = !none && mr.zoneList.TrueForAll(z => z.passesPits);
-                        defects = insp_defects & insp_pits ? 1 : insp_pits ? 0 : 2;
-                        scratches = !none && mr.zoneList.TrueForAll(z => z.passesScratches) ? 1 : 0;
-                    }
+                    // judged by its zones as InsertResults judges it (an X1F fibre too)
+                    bool none = mr.status == DefectsJudgment.NONE;
+                    bool insp_defects = !none && mr.zoneList.TrueForAll(z => z.passesDefects);
+                    bool insp_pits = !none && mr.zoneList.TrueForAll(z => z.passesPits);
+                    int defects = insp_defects & insp_pits ? 1 : insp_pits ? 0 : 2;
+                    int scratches = !none && mr.zoneList.TrueForAll(z => z.passesScratches) ? 1 : 0;
                     bool _defect = defects == 1 && scratches == 1;
                     bool _scratch = scratches == 0 || defects == 2;
                     Appenv.main.jigView.SetMTPortState(_port_order, i, _defect ? 1 : 0, _scratch, 0);
@@ -123,9 +120,9 @@ namespace WelraRex.SubWindows
                     fibers.Add(new
                     {
                         fiber = i + 1,
-                        defects = defects == 1 ? "PASS" : defects == -1 ? "-" : "FAIL",
-                        scratches = scratches == 1 ? "PASS" : scratches == -1 ? "-" : "FAIL",
-                        pass = defects == -1 && scratches == -1 ? "-" : (_defect ? "PASS" : "FAIL")
+                        defects = defects == 1 ? "PASS" : "FAIL",
+                        scratches = scratches == 1 ? "PASS" : "FAIL",
+                        pass = _defect ? "PASS" : "FAIL"
                     });
                 }
                 lv_fiber.ItemsSource = fibers;

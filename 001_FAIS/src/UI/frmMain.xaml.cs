@@ -748,6 +748,7 @@ namespace WelraRex
                                             break;
                                     }
                                     stageCon.FOCUS = SolvoDor.Insp.InspecCommon._default_focus;
+                                    stageCon.MPO_INDEX = 0;
                                     Thread.Sleep(200);
                                     if (_isCancel || _system_error > 0)
                                     {
