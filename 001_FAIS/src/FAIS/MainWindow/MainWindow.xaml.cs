@@ -648,8 +648,8 @@ namespace WelraRex
             globalData._isMainFrameReady = true;
 
             // 확대 Overlay용 카메라 실제 크기 전달
-            SolvoDor.Insp.InspecCommon._img_actual_width = mCaptureImage1.ActualWidth;
-            SolvoDor.Insp.InspecCommon._img_actual_height = mCaptureImage1.ActualHeight;
+            SolvoDor.Insp.InspecCommon._img_actual_width = this.Dispatcher.Invoke(() => mCaptureImage1.ActualWidth);
+            SolvoDor.Insp.InspecCommon._img_actual_height = this.Dispatcher.Invoke(() => mCaptureImage1.ActualHeight);
             TEST_CLADDING = SolvoDor.Insp.InspecCommon._corr_cladding_diameter * (SolvoDor.Insp.InspecCommon._img_actual_width / (SolvoDor.Insp.InspecCommon._inspection_cam2 == false ? SolvoDor.Insp.InspecCommon.cam1._width : SolvoDor.Insp.InspecCommon.cam2._width)) * _test_cladding_scale;
 
             if (_capture_frame)
