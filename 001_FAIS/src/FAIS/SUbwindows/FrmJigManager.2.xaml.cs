@@ -717,7 +717,10 @@ namespace WelraRex.SubWindows
                                             if (DataList.findListIndexByName("JIG", jig.name) == -1)
                                                 SaveJig();
                                             else
+                                            {
                                                 MessageBox.Show("Existed holder profile.", "Add holder", MessageBoxButton.OK, MessageBoxImage.Warning);
+                                                return;
+                                            }
 
                                             break;
 
