@@ -559,6 +559,7 @@ namespace WelraRex
         {
             Mat[] mDbg = new Mat[3];
             mDbg = Cv2.Split(mBase);
+            if (mDbg.Length < 3) return mBase;
 
             switch (_ch)
             {
@@ -999,7 +1000,8 @@ namespace WelraRex
                 BmpBitmapEncoder enc = new BmpBitmapEncoder();
                 enc.Frames.Add(BitmapFrame.Create(bitmapsource));
                 enc.Save(outStream);
-                bitmap = new System.Drawing.Bitmap(outStream);
+                using (var tmp = new System.Drawing.Bitmap(outStream))
+                    bitmap = new System.Drawing.Bitmap(tmp);
             }
             return bitmap;
         }
@@ -1013,6 +1015,7 @@ namespace WelraRex
                 PngBitmapEncoder enc = new PngBitmapEncoder();
                 enc.Frames.Add(BitmapFrame.Create(wbm));
                 enc.Save(outStream);
+                outStream.Position = 0;
                 bitmapImage.BeginInit();
                 bitmapImage.CacheOption = BitmapCacheOption.OnLoad;
                 bitmapImage.StreamSource = outStream;
