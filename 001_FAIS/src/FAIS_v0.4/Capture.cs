@@ -408,7 +408,7 @@ namespace WelraRex
                 {
                     if (DVPCamera.dvpGetQuickRoiSelDetail(uHandle, i, ref quickroi) == dvpStatus.DVP_STATUS_OK)
                     {
-                        DataList.resolution1List.Add(new UserComboObject(string.Format("{0} {1} x {2}", quickroi.selection._string, quickroi.roi.W, quickroi.roi.H), i.ToString(), quickroi.roi.W.ToString(), quickroi.roi.H.ToString()));
+                        DataList.resolution1List.Add(new UserComboObject(string.Format("{0} {1} x {2}", quickroi.selection._string, quickroi.roi.W, quickroi.roi.H), i.ToString(), quickroi.roi.W.ToString(), quickroi.roi.H.ToString(), quickroi.selection._string.Equals("user") ? "1" : "0"));
                     }
                 }
             }
