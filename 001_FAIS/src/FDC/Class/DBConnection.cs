@@ -279,7 +279,7 @@ namespace WelraRex
 
                 public static string getSysDate()
                 {
-                        string SQL = " SELECT TO_CHAR(SYSDATE,'YYYYMMDDHH24MISS') AS RVAL1 FROM DUAL ";
+                        string SQL = " SELECT DATE_FORMAT(SYSDATE(),'%Y%m%d%H%i%s') AS RVAL1 FROM DUAL ";
                         return ExecuteQueryR1(SQL);
                 }
 
