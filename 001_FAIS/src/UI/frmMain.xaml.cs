@@ -840,6 +840,7 @@ namespace WelraRex
                                             {
                                                 bgw.ReportProgress(24);
                                                 SMODE = string.Empty;
+                                                _system_error = 1;
                                                 break;
                                             }
                                         }
@@ -865,7 +866,7 @@ namespace WelraRex
                                         }
                                     }
                                     stageCon.MPO_INDEX = 0;
-                                    if (_isCancel)
+                                    if (_isCancel || _error_code > 0)
                                     {
                                         break;
                                     }
@@ -963,6 +964,7 @@ namespace WelraRex
                                             {
                                                 bgw.ReportProgress(24);
                                                 SMODE = string.Empty;
+                                                _system_error = 1;
                                                 break;
                                             }
                                         }
@@ -988,7 +990,7 @@ namespace WelraRex
                                         }
                                     }
                                     stageCon.MPO_INDEX = 0;
-                                    if (_isCancel)
+                                    if (_isCancel || _error_code > 0)
                                     {
                                         break;
                                     }
@@ -1075,6 +1077,7 @@ namespace WelraRex
                                             {
                                                 bgw.ReportProgress(24);
                                                 SMODE = string.Empty;
+                                                _system_error = 1;
                                                 break;
                                             }
                                         }
@@ -1108,7 +1111,7 @@ namespace WelraRex
                                     }
                                     Thread.Sleep(300);
                                     stageCon.MPO_INDEX = 0;
-                                    if (_isCancel)
+                                    if (_isCancel || _error_code > 0)
                                     {
                                         break;
                                     }
