@@ -307,6 +307,7 @@ namespace WelraRex
                         if (totIP[i] > 255) return null;
                     }
                 }
+                else return null;
             }
             catch
             {
@@ -416,6 +417,7 @@ namespace WelraRex
 
         public static System.Data.DataTable ResetHeaders(DataGrid gv, string columnHeader, int[] columnWidths, string fieldName)
         {
+            gv.ItemsSource = null;
             gv.Items.Clear();
             gv.Columns.Clear();
 
