@@ -417,7 +417,8 @@ namespace WelraRex.Controls
                 if (fs == 0) { tt = 0; break; }
                 if (fs != 1) tt = fs;
             }
-            _state_tt[i] = tt;
+            if (Side(side) == 0)
+                _state_tt[i] = tt;
             PaintPort(i);
         }
 
@@ -523,8 +524,11 @@ namespace WelraRex.Controls
             if (jig == _jig)
             {
                 bool stage = cvs_jig.Children.Contains(_indicator);
-                for (int i = 0; i < _ppos.Count && i < DataList.portcorrList.Count; i++)
-                    _ppos[i] = new Point(ParseD(DataList.portcorrList[i].pos_x) + StageCommon._margin, ParseD(DataList.portcorrList[i].pos_y) + StageCommon._margin);
+                for (int i = 0; i < _ppos.Count && (_mt ? i * _fibers + _fibers - 1 : i) < DataList.portcorrList.Count; i++)
+                {
+                    JigPortItem a = DataList.portcorrList[_mt ? i * _fibers : i], b = DataList.portcorrList[_mt ? i * _fibers + _fibers - 1 : i];
+                    _ppos[i] = new Point((ParseD(a.pos_x) + ParseD(b.pos_x)) / 2 + StageCommon._margin, (ParseD(a.pos_y) + ParseD(b.pos_y)) / 2 + StageCommon._margin);
+                }
                 cvs_jig.Children.Clear();
                 _pshape.Clear();
                 DrawPorts();
