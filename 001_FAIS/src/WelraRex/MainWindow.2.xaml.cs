@@ -133,7 +133,7 @@ namespace WelraRex
                         msb.Append(string.Format("8,{0}|{1}/", DATA.getInterProfileVal(8, mtfr.CD, true), subList[0].res));
                         msb.Append(string.Format("9,{0}|{1}/", 0, subList[1].res));
                         msb.Append(string.Format("10,{0}|{1}/", 0, subList[2].res));
-                        msb.Append(string.Format("11,{0}|{1}/", DATA.getInterProfileVal(10, mtfr.GeometryLimit, true), subList[3].res));
+                        msb.Append(string.Format("11,{0}|{1}/", DATA.getInterProfileVal(11, mtfr.GeometryLimit, true), subList[3].res));
                         msb.Append(string.Format("12,{0}|{1}/", 0, subList[4].res));
                     }
 
@@ -379,7 +379,7 @@ namespace WelraRex
                     }
 
                     #endregion
-                    ws.Cell(9, 12).Value = string.Empty;
+                    if (PASSES != 1 && PASSES != -1) ws.Cell(9, 12).Value = string.Empty;
 
                     string _filename = $"{Common.MakeValidFileName(dt.ToString("yyyyMMddHHmmss"))}.xlsx";
                     _excelPath = $"{_folder}\\{_filename}";
