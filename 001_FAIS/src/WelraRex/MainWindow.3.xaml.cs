@@ -246,6 +246,8 @@ namespace WelraRex
                         vdist = vmax - vmin;
                         if (vmax < 10.0 && vmin < 10.0)
                         {
+                            _fringe_frame = false;
+                            _fringe_check = false;
                             return 0;
                         }
                     }
@@ -846,7 +848,7 @@ namespace WelraRex
                         if (af_center.X < _img_width1_div2 - _start_cc_out || af_center.X > _img_width1_div2 + _start_cc_out || af_center.Y < _img_height1_div2 - _start_cc_out || af_center.Y > _img_height1_div2 + _start_cc_out)
                         {
                             int w = 200;
-                            if (af_center.X > _img_width1_div2 - w || af_center.X < _img_width1_div2 + w || af_center.Y > _img_height1_div2 - w || af_center.Y < _img_height1_div2 + w)
+                            if (af_center.X > _img_width1_div2 - w && af_center.X < _img_width1_div2 + w && af_center.Y > _img_height1_div2 - w && af_center.Y < _img_height1_div2 + w)
                             {
                                 _start_ac = true;
                                 runAutoCenter();
