@@ -285,7 +285,7 @@ namespace WelraRex
             //LEFT END
 
             //RIGHT START
-            dist = 0; limitDist = 0;
+            dist = 0; limitDist = 0; edge = 0;
 
             it = new LineIterator(source, center, new OpenCvSharp.Point(source.Cols, center.Y));
             foreach (var pix in it)
@@ -314,7 +314,7 @@ namespace WelraRex
             //RIGHT END
 
             //TOP START
-            dist = 0; limitDist = 0;
+            dist = 0; limitDist = 0; edge = 0;
 
             it = new LineIterator(source, center, new OpenCvSharp.Point(center.X, 0));
             foreach (var pix in it)
@@ -343,7 +343,7 @@ namespace WelraRex
             //TOP END
 
             //BOTTOM START
-            dist = 0; limitDist = 0;
+            dist = 0; limitDist = 0; edge = 0;
 
             it = new LineIterator(source, center, new OpenCvSharp.Point(center.X, source.Rows));
             foreach (var pix in it)
