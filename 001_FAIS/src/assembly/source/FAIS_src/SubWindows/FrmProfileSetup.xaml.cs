@@ -992,7 +992,13 @@ namespace WelraRex {
 
                 if (_ofd.ShowDialog() == true) {
                     ProfileItem _objData = new ProfileItem(0, string.Empty);
-                    _objData = JsonConvert.DeserializeObject<ProfileItem>(File.ReadAllText(_ofd.FileName));
+                    try {
+                        _objData = JsonConvert.DeserializeObject<ProfileItem>(File.ReadAllText(_ofd.FileName));
+                    }
+                    catch {
+                        MessageBox.Show("Error occured..");
+                        return;
+                    }
 
                     if (_objData == null) {
                         MessageBox.Show("No data.");
