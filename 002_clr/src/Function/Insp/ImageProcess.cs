@@ -603,7 +603,7 @@ namespace SolvoDor.Insp
 
                         for (int col = 0; col < cols; col++)
                         {
-                            if (span[col] < avgval + core_peek)
+                            if (span[col] < avgval - core_peek)
                             {
                                 mz = true;
                                 br = true;
