@@ -262,7 +262,7 @@ namespace SolvoDor.Insp
                     }
                     if (tempImg1 != null) { tempImg1.Release(); }
                     tempImg1 = new Mat(island_I2.Size(), MatType.CV_8UC1, Scalar.All(0));
-                    tempImg1[cropRect] = mask3_I2;
+                    tempImg1[InspecCommon._coating_type != 3 ? cropRect : extendRect] = mask3_I2;
                     mask3_I2 = tempImg1.Clone();
 
                     if (_recipe_value.detect_scratches)
@@ -642,7 +642,7 @@ namespace SolvoDor.Insp
                         {
                             if (tempImg1 != null) { tempImg1.Release(); }
                             tempImg1 = new Mat();
-                            if (_recipe_value.zoneList[i].innerDiameter <= _recipe_value.claddingDiameter)
+                            if ((i < _recipe_value.zoneCount ? _recipe_value.zoneList[i].innerDiameter : _recipe_value.zoneList[i - 1].outerDiameter) <= _recipe_value.claddingDiameter)
                             {
                                 Cv2.BitwiseNot(island2_I2, tempImg1, plusMask);
                             }
