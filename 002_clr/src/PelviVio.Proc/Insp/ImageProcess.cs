@@ -967,7 +967,7 @@ namespace SolvoDor.Insp
                             if (roi_all1_xor != null) roi_all1_xor.Release();
                             roi_all1_xor = new Mat();
 
-                            if (ws.zoneList[z].innerDiameter <= ws.claddingDiameter)
+                            if ((z < ws.zoneCount ? ws.zoneList[z].innerDiameter : ws.zoneList[z - 1].outerDiameter) <= ws.claddingDiameter)
                             {
                                 //二値化後の画像を反転してゾーン円で合成
                                 OpenCvSharp.Cv2.BitwiseNot(thresh_img_gray_c, roi_all1_xor, roi_circle1_xor);
