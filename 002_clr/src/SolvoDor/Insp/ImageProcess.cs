@@ -610,6 +610,8 @@ namespace SolvoDor.Insp
             if (src.Channels() > 1)
             {
                 Cv2.CvtColor(src, mask, ColorConversionCodes.BGR2GRAY);
+                mask.ConvertTo(im32f, MatType.CV_32F, 1.0 / 255.0, 0);
+                Cv2.Pow(im32f, 2.2, im7);
             }
             else
             {
