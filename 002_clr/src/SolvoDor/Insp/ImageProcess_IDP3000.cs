@@ -169,6 +169,7 @@ namespace SolvoDor.Insp
                     int coreRadius = 0;
                     int coreCut = 0;
                     bool isCoreBright = false;
+                    _useCoreSpot = false;
 
                     if (IsCoreBright(fiberImage, cladMin) && Math.Abs(cladMin - coreMean) > 15)
                     {
@@ -817,7 +818,7 @@ namespace SolvoDor.Insp
                                 workImage.Release();
                             }
                             workImage = new Mat();
-                            if (_profile.zoneList[abch].innerDiameter <= _profile.claddingDiameter)
+                            if ((abch < _profile.zoneCount ? _profile.zoneList[abch].innerDiameter : _profile.zoneList[abch - 1].outerDiameter) <= _profile.claddingDiameter)
                             {
                                 Cv2.BitwiseNot(adst, workImage, maskTemp);
 
