@@ -277,6 +277,8 @@ namespace SolvoDor.Insp {
                 meanValue = GetMeanValue(line);
 
                 segment = 1;
+                riseSegment = new PeakItem();
+                fallSegment = new PeakItem();
 
                 OpenCvSharp.Point previousPoint = new OpenCvSharp.Point();
 
@@ -474,6 +476,8 @@ namespace SolvoDor.Insp {
                 meanValue = GetMeanValue(line);
 
                 segment = 2;
+                riseSegment = new PeakItem();
+                fallSegment = new PeakItem();
 
                 for (int y = 0; y < line.Rows; y++) {
                     int value = line.At<byte>(y, 0);
@@ -652,6 +656,8 @@ namespace SolvoDor.Insp {
                 meanValue = GetMeanValue(line);
 
                 segment = 3;
+                riseSegment = new PeakItem();
+                fallSegment = new PeakItem();
 
                 for (int y = 0; y < line.Rows; y++) {
                     int value = line.At<byte>(y, 0);
