@@ -177,7 +177,7 @@ namespace SolvoDor.Insp
 
             dst = Limit((dst - srcMat) / (dstMat - srcMat), 0, 255);
             Mat tmp = new Mat();
-            Cv2.Pow(dst, 1d, tmp);
+            Cv2.Pow(dst, gamma, tmp);
 
             Mat dd = new Mat();
             Cv2.Multiply(tmp, (fMat - tMat), dd, 1, -1);
@@ -267,7 +267,7 @@ namespace SolvoDor.Insp
                 var enc = new BmpBitmapEncoder();
                 enc.Frames.Add(BitmapFrame.Create(bitmapsource));
                 enc.Save(outStream);
-                bitmap = new Bitmap(outStream);
+                bitmap = new Bitmap(new MemoryStream(outStream.ToArray()));
             }
 
             return bitmap;
@@ -280,6 +280,7 @@ namespace SolvoDor.Insp
                 var enc = new PngBitmapEncoder();
                 enc.Frames.Add(BitmapFrame.Create(wbm));
                 enc.Save(outStream);
+                outStream.Seek(0, SeekOrigin.Begin);
                 bitmap.BeginInit();
                 bitmap.CacheOption = BitmapCacheOption.OnLoad;
                 bitmap.StreamSource = outStream;
