@@ -445,7 +445,7 @@ namespace SolvoDor.Insp
                     int rightmostIdx = _calcitem[maxCount - 1].index;
 
                     if (_grid_f > 1 && _grid_f < 11)
-                    { lookupKey = rightmostIdx + 1; appendIndex = res.Count; noLeftMirrorNeeded = true; }
+                    { lookupKey = rightmostIdx - 1; appendIndex = res.Count; noLeftMirrorNeeded = true; }
                     else if (_grid_f > 10 && _grid_f < 21)
                     { lookupKey = leftmostIdx + 1; appendIndex = -1; noLeftMirrorNeeded = true; }
 
