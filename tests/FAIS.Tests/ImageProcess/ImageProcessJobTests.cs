@@ -205,6 +205,13 @@ namespace FAIS.Tests.ImageProcessTests
             for (int i = 0; i < 12; i++)
                 Near(drawn[i], found[i], 3);
 
+            // grid extension mode 2: the eight fibres around the middle, then the next one beyond the last (fibre 1)
+            var extended = ((List<CenterItem>)Call(ip, "buildCenterGrid", img, drawn.Select((p, i) => new CenterItem(i, p, 20)).ToList(), 8, 2))
+                           .Select(c => c.point).OrderBy(p => p.X).ToList();
+            Assert.Equal(9, extended.Count);
+            for (int i = 0; i < 9; i++)
+                Near(drawn[i + 1], extended[i], 3);
+
             var row = drawn.Select(p => new Point2d(p.X, p.Y)).ToList();
             row[6] = new Point2d(row[6].X, row[6].Y + 12);
             var anomalies = (List<PointAnomalyResult>)Call(ip, "DetectAnomalies", row, 5.0, 3.0, 5.0);
