@@ -571,7 +571,7 @@ namespace WelraRex.Controls
                 _corr_position_x = 0.0f;
                 _corr_position_y = 0.0f;
 
-                int _último_port = PORT_ORDER * _dblSpc + _chkIndex;
+                int _last_port = PORT_ORDER * _dblSpc + _chkIndex;
                 int _actual_port = PORT_ORDER * _dblSpc + _mpoIndex;
 
                 double _x = 174F;
@@ -585,13 +585,13 @@ namespace WelraRex.Controls
 
                 if (!_isPCorrNotNone)
                 {
-                    _x1_pos = (_x - (double.Parse(Appenv.main.SELJIG.portList[_último_port].pos_x) + 18.5)) + StageCommon._correction_x;
-                    _y1_pos = (_y - (double.Parse(Appenv.main.SELJIG.portList[_último_port].pos_y) + 18.5)) + StageCommon._correction_y;
+                    _x1_pos = (_x - (double.Parse(Appenv.main.SELJIG.portList[_last_port].pos_x) + 18.5)) + StageCommon._correction_x;
+                    _y1_pos = (_y - (double.Parse(Appenv.main.SELJIG.portList[_last_port].pos_y) + 18.5)) + StageCommon._correction_y;
                 }
                 else
                 {
-                    _x1_pos = (_x - (double.Parse(DataList.portcorrList[_último_port].pos_x) + 18.5)) + StageCommon._correction_x;
-                    _y1_pos = (_y - (double.Parse(DataList.portcorrList[_último_port].pos_y) + 18.5)) + StageCommon._correction_y;
+                    _x1_pos = (_x - (double.Parse(DataList.portcorrList[_last_port].pos_x) + 18.5)) + StageCommon._correction_x;
+                    _y1_pos = (_y - (double.Parse(DataList.portcorrList[_last_port].pos_y) + 18.5)) + StageCommon._correction_y;
                 }
 
                 if (InspecCommon._jig_mode == 1 && _actual_port != _portCnt * _dblSpc)
@@ -669,7 +669,7 @@ namespace WelraRex.Controls
                 _corr_position_x = 0.0f;
                 _corr_position_y = 0.0f;
 
-                int _último_port = PORT_ORDER * _dblSpc + _chkIndex;
+                int _last_port = PORT_ORDER * _dblSpc + _chkIndex;
                 int _actual_port = PORT_ORDER * _dblSpc + _mpoIndex;
 
                 double _x = 174F;
@@ -683,13 +683,13 @@ namespace WelraRex.Controls
 
                 if (!_isPCorrNotNone)
                 {
-                    _x1_pos = (_x - (double.Parse(Appenv.main.SELJIG.portList[_último_port].pos_x) + 18.5)) + StageCommon._correction_x;
-                    _y1_pos = (_y - (double.Parse(Appenv.main.SELJIG.portList[_último_port].pos_y) + 18.5)) + StageCommon._correction_y;
+                    _x1_pos = (_x - (double.Parse(Appenv.main.SELJIG.portList[_last_port].pos_x) + 18.5)) + StageCommon._correction_x;
+                    _y1_pos = (_y - (double.Parse(Appenv.main.SELJIG.portList[_last_port].pos_y) + 18.5)) + StageCommon._correction_y;
                 }
                 else
                 {
-                    _x1_pos = (_x - (double.Parse(DataList.portcorrList[_último_port].pos_x) + 18.5)) + StageCommon._correction_x;
-                    _y1_pos = (_y - (double.Parse(DataList.portcorrList[_último_port].pos_y) + 18.5)) + StageCommon._correction_y;
+                    _x1_pos = (_x - (double.Parse(DataList.portcorrList[_last_port].pos_x) + 18.5)) + StageCommon._correction_x;
+                    _y1_pos = (_y - (double.Parse(DataList.portcorrList[_last_port].pos_y) + 18.5)) + StageCommon._correction_y;
                 }
 
                 if (InspecCommon._jig_mode == 1 && _actual_port != _portCnt * _dblSpc)
@@ -783,7 +783,7 @@ namespace WelraRex.Controls
                 _corr_position_x = 0.0f;
                 _corr_position_y = 0.0f;
 
-                int _último_port = PORT_ORDER * _dblSpc + _mpoIndex;
+                int _last_port = PORT_ORDER * _dblSpc + _mpoIndex;
                 int _actual_port = PORT_ORDER * _dblSpc + _chkIndex;
 
                 double _x = 174F;
@@ -797,13 +797,13 @@ namespace WelraRex.Controls
 
                 if (!_isPCorrNotNone)
                 {
-                    _x1_pos = (_x - (double.Parse(Appenv.main.SELJIG.portList[_último_port].pos_x) + 18.5)) + StageCommon._correction_x;
-                    _y1_pos = (_y - (double.Parse(Appenv.main.SELJIG.portList[_último_port].pos_y) + 18.5)) + StageCommon._correction_y;
+                    _x1_pos = (_x - (double.Parse(Appenv.main.SELJIG.portList[_last_port].pos_x) + 18.5)) + StageCommon._correction_x;
+                    _y1_pos = (_y - (double.Parse(Appenv.main.SELJIG.portList[_last_port].pos_y) + 18.5)) + StageCommon._correction_y;
                 }
                 else
                 {
-                    _x1_pos = (_x - (double.Parse(DataList.portcorrList[_último_port].pos_x) + 18.5)) + StageCommon._correction_x;
-                    _y1_pos = (_y - (double.Parse(DataList.portcorrList[_último_port].pos_y) + 18.5)) + StageCommon._correction_y;
+                    _x1_pos = (_x - (double.Parse(DataList.portcorrList[_last_port].pos_x) + 18.5)) + StageCommon._correction_x;
+                    _y1_pos = (_y - (double.Parse(DataList.portcorrList[_last_port].pos_y) + 18.5)) + StageCommon._correction_y;
                 }
 
                 if (InspecCommon._jig_mode == 1 && _actual_port != _portCnt * _dblSpc)
