@@ -12,9 +12,9 @@ namespace SolvoDor.Insp
     {
         public SphereFitResult InterferometerAnalysis(int apcDir, int cali_idx, bool cali_proc)
         {
-            if (ls.X <= 0) return null;
+            if (intfCenterPoint.X <= 0) return null;
 
-            if (jr != null)
+            if (unwrappedImage != null)
             {
                 try
                 {
@@ -22,7 +22,7 @@ namespace SolvoDor.Insp
                     int conType = 0;
                     double apcAngle = 0.0;
 
-                    Mat analysisBaseMat = jr.Clone();
+                    Mat analysisBaseMat = unwrappedImage.Clone();
                     if (InspecCommon._profile_idx > -1)
                     {
                         conType = SolvoDor.Data.DataList.profileList[InspecCommon._profile_idx].conectorType;
@@ -51,14 +51,14 @@ namespace SolvoDor.Insp
                     Mat mask = new Mat(analysisBaseMat.Size(), MatType.CV_8UC1, Scalar.All(0));
                     Mat mat_mask = mask;
                     // 마스크 원 그리기
-                    Cv2.Circle(mat_mask, ls.X + lt.X, ls.Y + lt.Y, fr, Scalar.All(1), -1);
-                    Cv2.Circle(mat_mask, ls.X + lt.X, ls.Y + lt.Y, er, Scalar.All(0), -1);
-                    Cv2.Circle(mat_mask, ls.X + lt.X, ls.Y + lt.Y, ar, Scalar.All(2), -1);
-                    int maskRadius = fr + Math.Max(Math.Abs(lt.X), Math.Abs(lt.Y));  //88um + GW Offset
-                    int xmin = Math.Max(0, ls.X - maskRadius);
-                    int xmax = Math.Min(mask.Cols - 1, ls.X + maskRadius);
-                    int ymin = Math.Max(0, ls.Y - maskRadius);
-                    int ymax = Math.Min(mask.Rows - 1, ls.Y + maskRadius);
+                    Cv2.Circle(mat_mask, intfCenterPoint.X + intfCorrPoint.X, intfCenterPoint.Y + intfCorrPoint.Y, fr, Scalar.All(1), -1);
+                    Cv2.Circle(mat_mask, intfCenterPoint.X + intfCorrPoint.X, intfCenterPoint.Y + intfCorrPoint.Y, er, Scalar.All(0), -1);
+                    Cv2.Circle(mat_mask, intfCenterPoint.X + intfCorrPoint.X, intfCenterPoint.Y + intfCorrPoint.Y, ar, Scalar.All(2), -1);
+                    int maskRadius = fr + Math.Max(Math.Abs(intfCorrPoint.X), Math.Abs(intfCorrPoint.Y));  //88um + GW Offset
+                    int xmin = Math.Max(0, intfCenterPoint.X - maskRadius);
+                    int xmax = Math.Min(mask.Cols - 1, intfCenterPoint.X + maskRadius);
+                    int ymin = Math.Max(0, intfCenterPoint.Y - maskRadius);
+                    int ymax = Math.Min(mask.Rows - 1, intfCenterPoint.Y + maskRadius);
                     for (int y = ymin; y <= ymax; y++)
                     {
                         Span<byte> mrow = mask.RowSpan<byte>(y);
@@ -67,9 +67,9 @@ namespace SolvoDor.Insp
                         {
                             byte mpixel = mrow[x];
                             if (mpixel == 1)
-                                data.Add(new Point3D() { X = InspecCommon.px2um(x - ls.X), Y = InspecCommon.px2um(y - ls.Y), Z = hrow[x] }); //마스킹된 높이값 추출
+                                data.Add(new Point3D() { X = InspecCommon.px2um(x - intfCenterPoint.X), Y = InspecCommon.px2um(y - intfCenterPoint.Y), Z = hrow[x] }); //마스킹된 높이값 추출
                             else if (mpixel == 2)
-                                data2.Add(new Point3D() { X = InspecCommon.px2um(x - ls.X), Y = InspecCommon.px2um(y - ls.Y), Z = hrow[x] }); //마스킹된 높이값 추출
+                                data2.Add(new Point3D() { X = InspecCommon.px2um(x - intfCenterPoint.X), Y = InspecCommon.px2um(y - intfCenterPoint.Y), Z = hrow[x] }); //마스킹된 높이값 추출
                         }
                     }
 
@@ -83,8 +83,8 @@ namespace SolvoDor.Insp
                     result.Result.ferrule_roc = result.Radius / 1000;
 
                     //apex offset
-                    double sx = InspecCommon.px2um(lt.X);
-                    double sy = InspecCommon.px2um(lt.Y);
+                    double sx = InspecCommon.px2um(intfCorrPoint.X);
+                    double sy = InspecCommon.px2um(intfCorrPoint.Y);
                     if ((cali_idx > -1 && (rviewList[cali_idx].intfcali.X != 0 || rviewList[cali_idx].intfcali.Y != 0)) && cali_proc)
                     {
                         double cx = rviewList[cali_idx].intfcali.X - result.Center.X;
@@ -170,7 +170,7 @@ namespace SolvoDor.Insp
         {
             if (idx == 0)
             {
-                ly.Clear();
+                mtCalList.Clear();
                 refSxSy = (0, 0);
                 sxCosSin = (0, 0);
                 syCosSin = (0, 0);
@@ -184,12 +184,12 @@ namespace SolvoDor.Insp
                 item.angle = angle;
                 item.xoff = sx;
                 item.yoff = sy;
-                ly.Add(item);
+                mtCalList.Add(item);
 
                 if (idx == cnt - 1)
                 {
-                    refSxSy.Item1 = ly.Average(i => i.xoff);  //Sx편평도
-                    refSxSy.Item2 = ly.Average(i => i.yoff);  //Sy편평도
+                    refSxSy.Item1 = mtCalList.Average(i => i.xoff);  //Sx편평도
+                    refSxSy.Item2 = mtCalList.Average(i => i.yoff);  //Sy편평도
                     isComc = true;
                 }
             }
@@ -205,24 +205,24 @@ namespace SolvoDor.Insp
                 //Apex 보정오프셋 계산
                 for (int i = 0; i < cnt; i++)
                 {
-                    ly[i].xapex = ly[i].xoff - refSxSy.Item1;
-                    ly[i].yapex = ly[i].yoff - refSxSy.Item2;
+                    mtCalList[i].xapex = mtCalList[i].xoff - refSxSy.Item1;
+                    mtCalList[i].yapex = mtCalList[i].yoff - refSxSy.Item2;
                 }
 
                 if (cnt == 4)
                 {
                     //4Spot 이심 보정계산
-                    sxCosSin.Item1 = (ly[0].xapex - ly[2].xapex) / 2; //Sx0 0deg, Sx2 180deg
-                    sxCosSin.Item2 = (ly[1].xapex - ly[3].xapex) / 2; //Sx1 90deg, Sx3 270deg
-                    syCosSin.Item1 = (ly[0].yapex - ly[2].yapex) / 2; //Sy0 0deg, Sy2 180deg
-                    syCosSin.Item2 = (ly[1].yapex - ly[3].yapex) / 2; //Sy1 90deg, Sy3 270deg
+                    sxCosSin.Item1 = (mtCalList[0].xapex - mtCalList[2].xapex) / 2; //Sx0 0deg, Sx2 180deg
+                    sxCosSin.Item2 = (mtCalList[1].xapex - mtCalList[3].xapex) / 2; //Sx1 90deg, Sx3 270deg
+                    syCosSin.Item1 = (mtCalList[0].yapex - mtCalList[2].yapex) / 2; //Sy0 0deg, Sy2 180deg
+                    syCosSin.Item2 = (mtCalList[1].yapex - mtCalList[3].yapex) / 2; //Sy1 90deg, Sy3 270deg
                 }
             }
         }
 
         public (double, double) MTCalibrationCorrect(double rawSx, double rawSy, double angle)
         {
-            if (ly.Count == 4)
+            if (mtCalList.Count == 4)
             {
                 // 보정Sx = 측정Sx - （(Sx0-Sx2)/2 * cos(각도) ） +（ (Sx1-Sx3)/2 * sin(각도) ）
                 // cosAngle = X*cos(angle, radian)...X  sinAngle = X*sin(angle, radian)...Y
@@ -232,7 +232,7 @@ namespace SolvoDor.Insp
                 var sinAngle = syCosSin.Item1 * Math.Cos(correctangle) + syCosSin.Item2 * Math.Sin(correctangle);   //sin 회전값
                 return (rawSx - cosAngle, rawSy - sinAngle);
             }
-            else if (ly.Count == 8)
+            else if (mtCalList.Count == 8)
             {
                 var correct = CalibrationCorrect(angle);
                 var correctSx = correct.Item1;
@@ -247,7 +247,7 @@ namespace SolvoDor.Insp
         {
             angle %= 360; // 각도 정규화
             if (angle < 0) angle += 360;
-            var sortedItems = new List<IntfCalibrationItem>(ly);
+            var sortedItems = new List<IntfCalibrationItem>(mtCalList);
             sortedItems = sortedItems.OrderBy(item => double.Parse(item.angle)).ToList();
             for (int i = 0; i < sortedItems.Count; i++)
             {
@@ -343,11 +343,11 @@ namespace SolvoDor.Insp
                     resMat.CopyTo(sumMat, mask);
 
                     if (!InspecCommon._interf_outside_correction)
-                        js = CalcQuadSurfaceFitZMask(sumMat, tx, ty, tc);
+                        diffMapImage = CalcQuadSurfaceFitZMask(sumMat, tx, ty, tc);
                     else if (InspecCommon._inspection_super_wide)
-                        js = EstimateOuterCoreSurface(sumMat, tx, ty, tc);
+                        diffMapImage = EstimateOuterCoreSurface(sumMat, tx, ty, tc);
                     else
-                        js = CalcQuadSurfaceFitEstMatrix(sumMat, tx, ty, tc, ribList);
+                        diffMapImage = CalcQuadSurfaceFitEstMatrix(sumMat, tx, ty, tc, ribList);
 
                     double dx = InspecCommon.px2um(1);
                     Mat H = CalcMatrixFitZHessian(innerVal);
@@ -355,7 +355,7 @@ namespace SolvoDor.Insp
                     result.Ry = Math.Abs(dx * dx / (2 * H.At<double>(1))) / 1000;
 
                     var results = new System.Collections.Concurrent.ConcurrentBag<(int, double, double, double, double)>();
-                    Mat regionMat = js.Clone();
+                    Mat regionMat = diffMapImage.Clone();
 
                     // 병렬화
                     Parallel.For(0, ribList.Count, i =>
@@ -363,7 +363,7 @@ namespace SolvoDor.Insp
                         var currentHeight = FindHighestPointInMask(regionMat, ribList[i].point);
                         var coreDip = FindCoreDip(currentHeight.highest, regionMat.At<float>(currentHeight.y, currentHeight.x), GetMaskedMean(regionMat, ribList[i].point, fr));
                         var sphereFitter = new SphereFitter();
-                        var sphereResult = sphereFitter.FitSphereLeastSquaresMask(js, new Point(currentHeight.x, currentHeight.y), fr);
+                        var sphereResult = sphereFitter.FitSphereLeastSquaresMask(diffMapImage, new Point(currentHeight.x, currentHeight.y), fr);
 
                         results.Add((i, currentHeight.height, coreDip, sphereResult.Radius, sphereResult.Result.fiber_roc));
                     });

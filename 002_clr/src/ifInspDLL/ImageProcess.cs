@@ -20,16 +20,16 @@ namespace SolvoDor.Insp
         public void CalcHistogram(double _height)
         {
             Point pos = default;
-            pos.X = jh.Cols / 2;
-            pos.Y = jh.Rows / 2;
+            pos.X = grayImage.Cols / 2;
+            pos.Y = grayImage.Rows / 2;
 
-            var mask = new Mat(jh.Rows, jh.Cols, MatType.CV_8UC1, new Scalar(0));
+            var mask = new Mat(grayImage.Rows, grayImage.Cols, MatType.CV_8UC1, new Scalar(0));
             Cv2.Circle(mask, pos.X, pos.Y, 350, new Scalar(255), -1);
 
             Mat hist = new Mat();
             int[] hisSize = { 256 };
             Rangef[] hisRange = { new Rangef(0, 256) };
-            Cv2.CalcHist(new[] { jh }, new[] { 0 }, mask, hist, 1, hisSize, hisRange);
+            Cv2.CalcHist(new[] { grayImage }, new[] { 0 }, mask, hist, 1, hisSize, hisRange);
 
 
             Cv2.MinMaxLoc(hist, out _, out double maxVal);
@@ -63,18 +63,18 @@ namespace SolvoDor.Insp
 
 
                 Scalar _mean, _sd;
-                Cv2.MeanStdDev(jh, out _mean, out _sd);
+                Cv2.MeanStdDev(grayImage, out _mean, out _sd);
 
-                na.height = _height;
-                na.mean = _mean.Val0;
-                na.sd = _sd.Val0;
-                na.clad = min_val;
-                na.min = min;
-                na.max = max;
+                productCal.height = _height;
+                productCal.mean = _mean.Val0;
+                productCal.sd = _sd.Val0;
+                productCal.clad = min_val;
+                productCal.min = min;
+                productCal.max = max;
                 return;
             }
             var templateRoi = new Rect((int)Math.Round(pos.X - InspecCommon._temp_width - InspecCommon._temp_width / 2.0), (int)Math.Round(pos.Y - InspecCommon._temp_height), (int)Math.Round(InspecCommon._temp_width * 3.0), (int)Math.Round(InspecCommon._temp_height * 2.0));
-            using (var crop = new Mat(jh, templateRoi))
+            using (var crop = new Mat(grayImage, templateRoi))
             {
                 Mat lapCanny = new Mat();
 
@@ -93,12 +93,12 @@ namespace SolvoDor.Insp
                 Cv2.MeanStdDev(crop, out _mean, out _sd);
 
 
-                na.height = _height;
-                na.mean = magnitude.Mean().Val0;
-                na.sd = _sd.Val0;
-                na.clad = min_val;
-                na.min = min;
-                na.max = max;
+                productCal.height = _height;
+                productCal.mean = magnitude.Mean().Val0;
+                productCal.sd = _sd.Val0;
+                productCal.clad = min_val;
+                productCal.min = min;
+                productCal.max = max;
 
 
             }
@@ -110,11 +110,11 @@ namespace SolvoDor.Insp
         #region CvtGray3CH 설정값 적용
         public void CopyImage(Mat src)
         {
-            jf = src.Clone();
-            jg = jf.Clone();
+            colorImage = src.Clone();
+            baseImage = colorImage.Clone();
 
-            Cv2.CvtColor(jg, jh, ColorConversionCodes.BGRA2GRAY);
-            Cv2.GaussianBlur(jh, jj, new Size(InspecCommon._gaus_val1, InspecCommon._gaus_val1), InspecCommon._gaus_val2, InspecCommon._gaus_val2, BorderTypes.Reflect101);
+            Cv2.CvtColor(baseImage, grayImage, ColorConversionCodes.BGRA2GRAY);
+            Cv2.GaussianBlur(grayImage, gaussImage, new Size(InspecCommon._gaus_val1, InspecCommon._gaus_val1), InspecCommon._gaus_val2, InspecCommon._gaus_val2, BorderTypes.Reflect101);
 
             CvtGray3CH();
 
@@ -130,12 +130,12 @@ namespace SolvoDor.Insp
             {
                 using (var tempMat = BitmapConverter.ToMat(src))
                 {
-                    lock (nm)
+                    lock (syncLock)
                     {
-                        if (jh == null || jh.IsDisposed)
-                            jh = new Mat();
+                        if (grayImage == null || grayImage.IsDisposed)
+                            grayImage = new Mat();
 
-                        tempMat.CopyTo(jh);
+                        tempMat.CopyTo(grayImage);
                     }
                 }
             }
@@ -153,12 +153,12 @@ namespace SolvoDor.Insp
             using (var clahe = Cv2.CreateCLAHE(2.0, new OpenCvSharp.Size(8, 8)))
             using (var lab = new Mat())
             {
-                Cv2.CvtColor(jg, lab, ColorConversionCodes.BGR2Lab);
+                Cv2.CvtColor(baseImage, lab, ColorConversionCodes.BGR2Lab);
                 var labSplit = Cv2.Split(lab);
                 clahe.Apply(labSplit[0], labSplit[0]);
                 Cv2.Merge(labSplit, lab);
                 Cv2.CvtColor(lab, lab, ColorConversionCodes.Lab2BGR);
-                Cv2.CvtColor(lab, ji, ColorConversionCodes.BGR2GRAY);
+                Cv2.CvtColor(lab, afImage, ColorConversionCodes.BGR2GRAY);
             }
         }
         #endregion

@@ -17,14 +17,14 @@ namespace SolvoDor.Insp
         /// <param name="src">분석할 원본 Mat 이미지</param>
         private void CalcInfo(Mat src)
         {
-            mm = -1;
-            mn = -1;
-            mo = 0;
-            if (nk)
+            histLeftValue = -1;
+            histRightValue = -1;
+            histLrDiff = 0;
+            if (showHist)
             {
-                this.ng = new Mat(new Size(260, 260), MatType.CV_8UC3, Scalar.All(255));
-                this.ni = new Mat(new Size(InspecCommon._temp_width + 100, 260), MatType.CV_8UC3, Scalar.All(255));
-                this.nj = new Mat(new Size(260, InspecCommon._temp_height + 100), MatType.CV_8UC3, Scalar.All(255));
+                this.histoMat = new Mat(new Size(260, 260), MatType.CV_8UC3, Scalar.All(255));
+                this.histLine1 = new Mat(new Size(InspecCommon._temp_width + 100, 260), MatType.CV_8UC3, Scalar.All(255));
+                this.histLine2 = new Mat(new Size(260, InspecCommon._temp_height + 100), MatType.CV_8UC3, Scalar.All(255));
             }
 
             Mat hists = new Mat();
@@ -40,45 +40,45 @@ namespace SolvoDor.Insp
             for (int x = 0; x < histSize[0]; x++)
             {
                 int value = (int)Math.Round(hists.At<float>(x));
-                if (nk) Cv2.Rectangle(this.ng, new OpenCvSharp.Point(x, 260 - value), new OpenCvSharp.Point(x + 1, 260), color, -1);
+                if (showHist) Cv2.Rectangle(this.histoMat, new OpenCvSharp.Point(x, 260 - value), new OpenCvSharp.Point(x + 1, 260), color, -1);
 
-                if (value > 0 && mm == -1)
+                if (value > 0 && histLeftValue == -1)
                 {
-                    mm = x;
+                    histLeftValue = x;
                 }
 
-                if (x > mm && value > 0)
+                if (x > histLeftValue && value > 0)
                 {
-                    mn = x;
+                    histRightValue = x;
                 }
             }
 
-            mr = 230;
-            mq = 90;
+            calBackground = 230;
+            calCladding = 90;
             int max_left = 0;
             int max_right = 0;
-            if (mm > -1 && mn > -1)
+            if (histLeftValue > -1 && histRightValue > -1)
             {
-                mo = mn - mm; // 이미지 상 코어 길이
-                int mid = (mn + mm) / 2;
+                histLrDiff = histRightValue - histLeftValue; // 이미지 상 코어 길이
+                int mid = (histRightValue + histLeftValue) / 2;
 
                 for (int x = 0; x < histSize[0]; x++)
                 {
                     int value = (int)Math.Round(hists.At<float>(x));
-                    if (x >= mm && x < mid)
+                    if (x >= histLeftValue && x < mid)
                     {
                         if (value > 0 && max_right < value)
                         {
                             max_right = value;
-                            mq = x;
+                            calCladding = x;
                         }
                     }
-                    else if (x >= mid && x <= mn)
+                    else if (x >= mid && x <= histRightValue)
                     {
                         if (value > 0 && max_left < value)
                         {
                             max_left = value;
-                            mr = x;
+                            calBackground = x;
                         }
                     }
                 }
@@ -91,7 +91,7 @@ namespace SolvoDor.Insp
             int right_boundry_dead = 0;
             int top_boundry = 0;
             int bottom_boundry = 0;
-            mg = 0;
+            histEdgeLeft = 0;
 
             int cur_pixel_GV = 0;
             int pre_pixel_GV = 255;
@@ -109,12 +109,12 @@ namespace SolvoDor.Insp
                 dif_pixel_GV = Math.Abs(pre_pixel_GV - cur_pixel_GV);
                 if (position > 7 && position < 93)
                 {
-                    if (mg < dif_pixel_GV)
+                    if (histEdgeLeft < dif_pixel_GV)
                     {
-                        mg = dif_pixel_GV;
+                        histEdgeLeft = dif_pixel_GV;
                         if (dif_pixel_GV > InspecCommon._af_boundry_detect1)
                         {
-                            left_boundry_dead = ku - 50 + position;
+                            left_boundry_dead = cam1Default - 50 + position;
                         }
                     }
                 }
@@ -124,7 +124,7 @@ namespace SolvoDor.Insp
 
             position = 0;
             pre_pixel_GV = 255;
-            mi = 0; 
+            histEdgeRight = 0; 
             foreach (LineIterator.Pixel p in new LineIterator(src, new OpenCvSharp.Point(src.Cols, src.Rows / 2), new OpenCvSharp.Point(src.Cols - 100, src.Rows / 2), PixelConnectivity.Connectivity8, false))
             {
                 cur_pixel_GV = p.GetValue<byte>();
@@ -136,12 +136,12 @@ namespace SolvoDor.Insp
                 dif_pixel_GV = Math.Abs(pre_pixel_GV - cur_pixel_GV);
                 if (position > 7 && position < 93)
                 {
-                    if (mi < dif_pixel_GV)
+                    if (histEdgeRight < dif_pixel_GV)
                     {
-                        mi = dif_pixel_GV;
+                        histEdgeRight = dif_pixel_GV;
                         if (dif_pixel_GV > InspecCommon._af_boundry_detect1)
                         {
-                            right_boundry_dead = kv + 50 - position;
+                            right_boundry_dead = cam2Default + 50 - position;
                         }
                     }
                 }
@@ -151,7 +151,7 @@ namespace SolvoDor.Insp
 
             position = 0;
             pre_pixel_GV = 255;
-            mj = 0;
+            histEdgeTop = 0;
             foreach (LineIterator.Pixel p in new LineIterator(src, new OpenCvSharp.Point(src.Cols / 2, 0), new OpenCvSharp.Point(src.Cols / 2, 100), PixelConnectivity.Connectivity8, false))
             {
                 cur_pixel_GV = p.GetValue<byte>();
@@ -163,13 +163,13 @@ namespace SolvoDor.Insp
                 dif_pixel_GV = Math.Abs(pre_pixel_GV - cur_pixel_GV);
                 if (position > 7 && position < 93)
                 {
-                    if (mj < dif_pixel_GV)
+                    if (histEdgeTop < dif_pixel_GV)
                     {
-                        mj = dif_pixel_GV;
+                        histEdgeTop = dif_pixel_GV;
 
                         if (dif_pixel_GV > InspecCommon._af_boundry_detect1)
                         {
-                            top_boundry = kw - 50 + position;
+                            top_boundry = cam1HighMode - 50 + position;
                         }
                     }
                 }
@@ -179,7 +179,7 @@ namespace SolvoDor.Insp
 
             position = 0;
             pre_pixel_GV = 255;
-            mk = 0;
+            histEdgeBottom = 0;
             foreach (LineIterator.Pixel p in new LineIterator(src, new OpenCvSharp.Point(src.Cols / 2, src.Rows), new OpenCvSharp.Point(src.Cols / 2, src.Rows - 100), PixelConnectivity.Connectivity8, false))
             {
                 cur_pixel_GV = p.GetValue<byte>();
@@ -191,13 +191,13 @@ namespace SolvoDor.Insp
                 dif_pixel_GV = Math.Abs(pre_pixel_GV - cur_pixel_GV);
                 if (position > 7 && position < 93)
                 {
-                    if (mk < dif_pixel_GV)
+                    if (histEdgeBottom < dif_pixel_GV)
                     {
-                        mk = dif_pixel_GV;
+                        histEdgeBottom = dif_pixel_GV;
 
                         if (dif_pixel_GV > InspecCommon._af_boundry_detect1)
                         {
-                            bottom_boundry = kx + 50 - position;
+                            bottom_boundry = cam2HighMode + 50 - position;
                         }
                     }
                 }
@@ -225,31 +225,31 @@ namespace SolvoDor.Insp
 
                 cur_pixel_GV = p.GetValue<byte>();
 
-                if (nk)
+                if (showHist)
                 {
                     cur_point = new OpenCvSharp.Point(position, 260 - (255 - cur_pixel_GV));
-                    Cv2.Line(ni, pre_point, cur_point, Scalar.DarkGray, 1);
+                    Cv2.Line(histLine1, pre_point, cur_point, Scalar.DarkGray, 1);
                     pre_point = cur_point;
                 }
 
                 if (left_boundry_dead > 0)
                 {
-                    if (position == left_boundry_dead - ku + 50 - 1)
+                    if (position == left_boundry_dead - cam1Default + 50 - 1)
                     {
                         first_pixel_y_point_1 = cur_pixel_GV;
                     }
-                    else if (position == left_boundry_dead - ku + 50 + 1)
+                    else if (position == left_boundry_dead - cam1Default + 50 + 1)
                     {
                         gap_pixel_y_point_1 = cur_pixel_GV;
                     }
                 }
                 if (right_boundry_dead > 0)
                 {
-                    if (position == right_boundry_dead - ku + 50 - 1)
+                    if (position == right_boundry_dead - cam1Default + 50 - 1)
                     {
                         first_pixel_y_point_2 = cur_pixel_GV;
                     }
-                    else if (position == right_boundry_dead - ku + 50 + 1)
+                    else if (position == right_boundry_dead - cam1Default + 50 + 1)
                     {
                         gap_pixel_y_point_2 = cur_pixel_GV;
                     }
@@ -261,31 +261,31 @@ namespace SolvoDor.Insp
 
             if (left_boundry_dead > 0)
             {
-                mh = Math.Abs(first_pixel_y_point_1 - gap_pixel_y_point_1) / 2.0;
+                histSlopeLeft = Math.Abs(first_pixel_y_point_1 - gap_pixel_y_point_1) / 2.0;
             }
             else
             {
-                mh = 0;
+                histSlopeLeft = 0;
             }
             if (right_boundry_dead > 0)
             {
-                ml = Math.Abs(first_pixel_y_point_2 - gap_pixel_y_point_2) / 2.0;
+                histSlopeRight = Math.Abs(first_pixel_y_point_2 - gap_pixel_y_point_2) / 2.0;
             }
             else
             {
-                ml = 0;
+                histSlopeRight = 0;
             }
 
-            if (nk)
+            if (showHist)
             {
 
                 if (left_boundry_dead > 0)
                 {
-                    Cv2.Line(ni, new OpenCvSharp.Point(left_boundry_dead - ku + 50, 0), new OpenCvSharp.Point(left_boundry_dead - ku + 50, 260), Scalar.Red, 1);
+                    Cv2.Line(histLine1, new OpenCvSharp.Point(left_boundry_dead - cam1Default + 50, 0), new OpenCvSharp.Point(left_boundry_dead - cam1Default + 50, 260), Scalar.Red, 1);
                 }
                 if (right_boundry_dead > 0)
                 {
-                    Cv2.Line(ni, new OpenCvSharp.Point(right_boundry_dead - ku + 50, 0), new OpenCvSharp.Point(right_boundry_dead - ku + 50, 260), Scalar.Blue, 1);
+                    Cv2.Line(histLine1, new OpenCvSharp.Point(right_boundry_dead - cam1Default + 50, 0), new OpenCvSharp.Point(right_boundry_dead - cam1Default + 50, 260), Scalar.Blue, 1);
                 }
             }
 
@@ -300,57 +300,57 @@ namespace SolvoDor.Insp
                 }
 
                 dif_pixel_GV = Math.Abs(pre_pixel_GV - cur_pixel_GV);
-                if (nk)
+                if (showHist)
                 {
                     cur_point = new OpenCvSharp.Point(255 - cur_pixel_GV, position);
-                    Cv2.Line(this.nj, pre_point, cur_point, Scalar.DarkGray, 1);
+                    Cv2.Line(this.histLine2, pre_point, cur_point, Scalar.DarkGray, 1);
                     pre_point = cur_point;
                 }
 
                 position++;
             }
 
-            if (nk)
+            if (showHist)
             {
 
                 if (top_boundry > 0)
                 {
-                    Cv2.Line(this.nj, new OpenCvSharp.Point(0, top_boundry - kw + 50), new OpenCvSharp.Point(260, top_boundry - kw + 50), Scalar.Red, 1);
+                    Cv2.Line(this.histLine2, new OpenCvSharp.Point(0, top_boundry - cam1HighMode + 50), new OpenCvSharp.Point(260, top_boundry - cam1HighMode + 50), Scalar.Red, 1);
                 }
                 if (bottom_boundry > 0)
                 {
-                    Cv2.Line(this.nj, new OpenCvSharp.Point(0, bottom_boundry - kw + 50), new OpenCvSharp.Point(260, bottom_boundry - kw + 50), Scalar.Blue, 1);
+                    Cv2.Line(this.histLine2, new OpenCvSharp.Point(0, bottom_boundry - cam1HighMode + 50), new OpenCvSharp.Point(260, bottom_boundry - cam1HighMode + 50), Scalar.Blue, 1);
                 }
             }
-            if (kp.point.X > 0 && kp.point.Y > 0)
+            if (centerPoint.point.X > 0 && centerPoint.point.Y > 0)
             {
-                CalcCladdingBoundry(kp.point, this.CAL_CLADDING);
+                CalcCladdingBoundry(centerPoint.point, this.CAL_CLADDING);
             }
 
-            if (nk)
+            if (showHist)
             {
                 if (this.CAL_CLADDING > 0)
                 {
-                    Cv2.Line(this.ni, new OpenCvSharp.Point(0, this.CAL_CLADDING + 5), new OpenCvSharp.Point(src.Cols, this.CAL_CLADDING + 5), Scalar.Green, 1);
+                    Cv2.Line(this.histLine1, new OpenCvSharp.Point(0, this.CAL_CLADDING + 5), new OpenCvSharp.Point(src.Cols, this.CAL_CLADDING + 5), Scalar.Green, 1);
                 }
 
-                if (ms > 0)
+                if (brightSize > 0)
                 {
-                    Cv2.Line(this.ni, new OpenCvSharp.Point(mu - ku + 50, 0), new OpenCvSharp.Point(mu - ku + 50, 260), Scalar.Purple, 1);
-                    Cv2.Line(this.ni, new OpenCvSharp.Point(mv - ku + 50, 0), new OpenCvSharp.Point(mv - ku + 50, 260), Scalar.MediumPurple, 1);
+                    Cv2.Line(this.histLine1, new OpenCvSharp.Point(brightLeft - cam1Default + 50, 0), new OpenCvSharp.Point(brightLeft - cam1Default + 50, 260), Scalar.Purple, 1);
+                    Cv2.Line(this.histLine1, new OpenCvSharp.Point(brightRight - cam1Default + 50, 0), new OpenCvSharp.Point(brightRight - cam1Default + 50, 260), Scalar.MediumPurple, 1);
                 }
 
-                if (my > 0)
+                if (odValue > 0)
                 {
-                    Cv2.Line(this.ni, new OpenCvSharp.Point(0, my + 5), new OpenCvSharp.Point(this.ni.Cols, my + 5), Scalar.YellowGreen, 1);
+                    Cv2.Line(this.histLine1, new OpenCvSharp.Point(0, odValue + 5), new OpenCvSharp.Point(this.histLine1.Cols, odValue + 5), Scalar.YellowGreen, 1);
                 }
 
-                Cv2.PutText(this.ng, string.Format(Lang.StrInsep2, mm, mn, mo), new OpenCvSharp.Point(0, 30), HersheyFonts.Italic, 0.7, new Scalar(255), 1);
-                Cv2.PutText(this.ng, string.Format(Lang.StrInsep3, mc.Val0, md.Val0), new OpenCvSharp.Point(0, 60), HersheyFonts.Italic, 0.7, new Scalar(255), 1);
-                Cv2.PutText(this.ni, string.Format(Lang.StrInsep4, mg), new OpenCvSharp.Point(0, 30), HersheyFonts.Italic, 0.7, new Scalar(255), 1);
-                Cv2.PutText(this.ni, string.Format(Lang.StrInsep4, mi), new OpenCvSharp.Point(this.ni.Cols - 50, 30), HersheyFonts.Italic, 0.7, new Scalar(255), 1);
-                Cv2.PutText(this.nj, string.Format(Lang.StrInsep4, mj), new OpenCvSharp.Point(210, 30), HersheyFonts.Italic, 0.7, new Scalar(255), 1);
-                Cv2.PutText(this.nj, string.Format(Lang.StrInsep4, mk), new OpenCvSharp.Point(210, this.nj.Rows - 10), HersheyFonts.Italic, 0.7, new Scalar(255), 1);
+                Cv2.PutText(this.histoMat, string.Format(Lang.StrInsep2, histLeftValue, histRightValue, histLrDiff), new OpenCvSharp.Point(0, 30), HersheyFonts.Italic, 0.7, new Scalar(255), 1);
+                Cv2.PutText(this.histoMat, string.Format(Lang.StrInsep3, ttIntensity.Val0, lcIntensity.Val0), new OpenCvSharp.Point(0, 60), HersheyFonts.Italic, 0.7, new Scalar(255), 1);
+                Cv2.PutText(this.histLine1, string.Format(Lang.StrInsep4, histEdgeLeft), new OpenCvSharp.Point(0, 30), HersheyFonts.Italic, 0.7, new Scalar(255), 1);
+                Cv2.PutText(this.histLine1, string.Format(Lang.StrInsep4, histEdgeRight), new OpenCvSharp.Point(this.histLine1.Cols - 50, 30), HersheyFonts.Italic, 0.7, new Scalar(255), 1);
+                Cv2.PutText(this.histLine2, string.Format(Lang.StrInsep4, histEdgeTop), new OpenCvSharp.Point(210, 30), HersheyFonts.Italic, 0.7, new Scalar(255), 1);
+                Cv2.PutText(this.histLine2, string.Format(Lang.StrInsep4, histEdgeBottom), new OpenCvSharp.Point(210, this.histLine2.Rows - 10), HersheyFonts.Italic, 0.7, new Scalar(255), 1);
             }
         }
 
@@ -362,21 +362,21 @@ namespace SolvoDor.Insp
         {
             try
             {
-                int width = nh.Cols + 290;
-                using (Mat window_image = new Mat(nh.Rows + 290, width, MatType.CV_8UC3, Scalar.LightGray))
+                int width = cropCladImage.Cols + 290;
+                using (Mat window_image = new Mat(cropCladImage.Rows + 290, width, MatType.CV_8UC3, Scalar.LightGray))
                 {
                     int x = 10, y = 10;
-                    window_image[new Rect(x, y, nh.Cols, nh.Rows)] = nh;
+                    window_image[new Rect(x, y, cropCladImage.Cols, cropCladImage.Rows)] = cropCladImage;
 
-                    x += (nh.Cols + 10);
-                    window_image[new Rect(x, y, 260, this.nj.Rows)] = this.nj;
+                    x += (cropCladImage.Cols + 10);
+                    window_image[new Rect(x, y, 260, this.histLine2.Rows)] = this.histLine2;
 
                     x = 10;
-                    y += (nh.Rows + 10);
-                    window_image[new Rect(x, y, this.ni.Cols, 260)] = this.ni;
+                    y += (cropCladImage.Rows + 10);
+                    window_image[new Rect(x, y, this.histLine1.Cols, 260)] = this.histLine1;
 
-                    x += (nh.Cols + 10);
-                    window_image[new Rect(x, y, 260, 260)] = this.ng;
+                    x += (cropCladImage.Cols + 10);
+                    window_image[new Rect(x, y, 260, 260)] = this.histoMat;
                     return window_image.Clone();
                 }
             }
@@ -396,32 +396,32 @@ namespace SolvoDor.Insp
         /// <param name="mean">가우시안 평균</param>
          private bool CalcCladdingBoundry(OpenCvSharp.Point center, int mean)
         {
-            mx = false;
+            odFlag = false;
             int right_pixel_GV, left_pixel_GV;
             int count = 0;
 
-            mu = 0;
-            mv = 0;
-            ms = 0;
-            mw = 0;
-            my = 0;
-            mz = false;
+            brightLeft = 0;
+            brightRight = 0;
+            brightSize = 0;
+            brightDiff = 0;
+            odValue = 0;
+            monitorOd = false;
            
            
             int pixel_ev_compare_base = (int)Math.Round(InspecCommon._temp_width * 0.8 / 2);
             int pixel_ev_compare_base_count = 0;
             
-            foreach (LineIterator.Pixel p in new LineIterator(jh, center, new OpenCvSharp.Point(center.X - pixel_ev_compare_base, center.Y), PixelConnectivity.Connectivity8, false))
+            foreach (LineIterator.Pixel p in new LineIterator(grayImage, center, new OpenCvSharp.Point(center.X - pixel_ev_compare_base, center.Y), PixelConnectivity.Connectivity8, false))
             {
                 left_pixel_GV = p.GetValue<byte>();
                 if (left_pixel_GV - mean > InspecCommon._corr_bright_area)
                 {
-                    mu = center.X - pixel_ev_compare_base_count;
-                    if (mw < left_pixel_GV)
+                    brightLeft = center.X - pixel_ev_compare_base_count;
+                    if (brightDiff < left_pixel_GV)
                     {
-                        mw = left_pixel_GV;
+                        brightDiff = left_pixel_GV;
                     }
-                    my += left_pixel_GV;
+                    odValue += left_pixel_GV;
                     count++;
                 }
                 pixel_ev_compare_base_count++;
@@ -429,18 +429,18 @@ namespace SolvoDor.Insp
 
 
             pixel_ev_compare_base_count = 0;
-            foreach (LineIterator.Pixel p in new LineIterator(jh, center, new OpenCvSharp.Point(center.X + pixel_ev_compare_base, center.Y), PixelConnectivity.Connectivity8, false))
+            foreach (LineIterator.Pixel p in new LineIterator(grayImage, center, new OpenCvSharp.Point(center.X + pixel_ev_compare_base, center.Y), PixelConnectivity.Connectivity8, false))
             {
                 right_pixel_GV = p.GetValue<byte>();
                 if (right_pixel_GV - mean > InspecCommon._corr_bright_area)
                 {
-                    mv = center.X + pixel_ev_compare_base_count;
+                    brightRight = center.X + pixel_ev_compare_base_count;
 
-                    if (mw < right_pixel_GV)
+                    if (brightDiff < right_pixel_GV)
                     {
-                        mw = right_pixel_GV;
+                        brightDiff = right_pixel_GV;
                     }
-                    my += right_pixel_GV;
+                    odValue += right_pixel_GV;
                     count++;
                 }
                 pixel_ev_compare_base_count++;
@@ -448,39 +448,39 @@ namespace SolvoDor.Insp
 
 
 
-            if (mu > 0 && mv > 0)
+            if (brightLeft > 0 && brightRight > 0)
             {
-                if (center.X - mu > mv - center.X)
+                if (center.X - brightLeft > brightRight - center.X)
                 {
-                    ms = (center.X - mu) * 2;
+                    brightSize = (center.X - brightLeft) * 2;
                 }
                 else
                 {
-                    ms = (mv - center.X) * 2;
+                    brightSize = (brightRight - center.X) * 2;
                 }
             }
-            else if (mu > 0)
+            else if (brightLeft > 0)
             {
-                ms = (center.X - mu) * 2;
+                brightSize = (center.X - brightLeft) * 2;
             }
-            else if (mv > 0)
+            else if (brightRight > 0)
             {
-                ms = (mv - center.X) * 2;
+                brightSize = (brightRight - center.X) * 2;
             }
             else
             {
-                ms = 0;
+                brightSize = 0;
             }
 
             if (count > 0)
             {
-                my /= count;
+                odValue /= count;
 
                 if(InspecCommon._profile_idx > -1 && DataList.profileList[InspecCommon._profile_idx].coreDiameter < 10)
                 {
                     
-                    int core_peek = (my - mean) / 2;
-                    Mat csm = new Mat(jh, new Rect(center.X - 2, center.Y - 2, 4, 4));
+                    int core_peek = (odValue - mean) / 2;
+                    Mat csm = new Mat(grayImage, new Rect(center.X - 2, center.Y - 2, 4, 4));
                     int avgval = (int)(double)Cv2.Mean(csm);
                     int rows = csm.Rows;
                     int  cols = csm.Cols;
@@ -494,7 +494,7 @@ namespace SolvoDor.Insp
                         {
                             if (span[col] < avgval - core_peek)
                             {
-                                mz = true;
+                                monitorOd = true;
                                 br = true;
                                 break;
                             }
@@ -503,22 +503,22 @@ namespace SolvoDor.Insp
                     }
                 }
             }
-            return ms > 0;
+            return brightSize > 0;
         }
 
         private bool CalcCladdingBoundry(Mat src, int mean)
         {
-            mx = false;
+            odFlag = false;
             int right_pixel_GV, left_pixel_GV;
             int count = 0;
             OpenCvSharp.Point center = new OpenCvSharp.Point(src.Cols / 2, src.Rows / 2);
 
-            mu = 0;
-            mv = 0;
-            ms = 0;
-            mw = 0;
-            my = 0;
-            mz = false;
+            brightLeft = 0;
+            brightRight = 0;
+            brightSize = 0;
+            brightDiff = 0;
+            odValue = 0;
+            monitorOd = false;
             int pixel_ev_compare_base = (int)Math.Round(InspecCommon._temp_width * 0.8 / 2);
             int pixel_ev_compare_base_count = 0;
 
@@ -527,12 +527,12 @@ namespace SolvoDor.Insp
                 left_pixel_GV = p.GetValue<byte>();
                 if (left_pixel_GV - mean > InspecCommon._corr_bright_area)
                 {
-                    mu = center.X - pixel_ev_compare_base_count;
-                    if (mw < left_pixel_GV)
+                    brightLeft = center.X - pixel_ev_compare_base_count;
+                    if (brightDiff < left_pixel_GV)
                     {
-                        mw = left_pixel_GV;
+                        brightDiff = left_pixel_GV;
                     }
-                    my += left_pixel_GV;
+                    odValue += left_pixel_GV;
                     count++;
                 }
                 pixel_ev_compare_base_count++;
@@ -545,13 +545,13 @@ namespace SolvoDor.Insp
                 right_pixel_GV = p.GetValue<byte>();
                 if (right_pixel_GV - mean > InspecCommon._corr_bright_area)
                 {
-                    mv = center.X + pixel_ev_compare_base_count;
+                    brightRight = center.X + pixel_ev_compare_base_count;
 
-                    if (mw < right_pixel_GV)
+                    if (brightDiff < right_pixel_GV)
                     {
-                        mw = right_pixel_GV;
+                        brightDiff = right_pixel_GV;
                     }
-                    my += right_pixel_GV;
+                    odValue += right_pixel_GV;
                     count++;
                 }
                 pixel_ev_compare_base_count++;
@@ -559,38 +559,38 @@ namespace SolvoDor.Insp
 
 
 
-            if (mu > 0 && mv > 0)
+            if (brightLeft > 0 && brightRight > 0)
             {
-                if (center.X - mu > mv - center.X)
+                if (center.X - brightLeft > brightRight - center.X)
                 {
-                    ms = (center.X - mu) * 2;
+                    brightSize = (center.X - brightLeft) * 2;
                 }
                 else
                 {
-                    ms = (mv - center.X) * 2;
+                    brightSize = (brightRight - center.X) * 2;
                 }
             }
-            else if (mu > 0)
+            else if (brightLeft > 0)
             {
-                ms = (center.X - mu) * 2;
+                brightSize = (center.X - brightLeft) * 2;
             }
-            else if (mv > 0)
+            else if (brightRight > 0)
             {
-                ms = (mv - center.X) * 2;
+                brightSize = (brightRight - center.X) * 2;
             }
             else
             {
-                ms = 0;
+                brightSize = 0;
             }
 
             if (count > 0)
             {
-                my /= count;
+                odValue /= count;
 
                 if (InspecCommon._profile_idx > -1 && DataList.profileList[InspecCommon._profile_idx].coreDiameter < 10)
                 {
 
-                    int core_peek = (my - mean) / 2;
+                    int core_peek = (odValue - mean) / 2;
                     Mat csm = new Mat(src, new Rect(center.X - 2, center.Y - 2, 4, 4));
                     int avgval = (int)(double)Cv2.Mean(csm);
                     bool br = false;
@@ -605,7 +605,7 @@ namespace SolvoDor.Insp
                         {
                             if (span[col] < avgval - core_peek)
                             {
-                                mz = true;
+                                monitorOd = true;
                                 br = true;
                                 break;
                             }
@@ -615,7 +615,7 @@ namespace SolvoDor.Insp
                 }
             }
 
-            return ms > 0;
+            return brightSize > 0;
         }
 
         /// <summary>
@@ -624,31 +624,31 @@ namespace SolvoDor.Insp
         /// <returns>처리가 완료되어 유효한 센터가 하나 이상 찾아진 경우 true</returns>
         private bool ProcessMarkingFromBottomGuide()
         {
-            ko.Clear();
+            centerList.Clear();
 
             if (InspecCommon._hm_code != nl) return false;
             switch (InspecCommon._athre_val2)
             {
                 case 1:
                 case 3:
-                    Cv2.GaussianBlur(jh, jj, new OpenCvSharp.Size(InspecCommon._gaus_val1, InspecCommon._gaus_val1), InspecCommon._gaus_val2, InspecCommon._gaus_val2);
+                    Cv2.GaussianBlur(grayImage, gaussImage, new OpenCvSharp.Size(InspecCommon._gaus_val1, InspecCommon._gaus_val1), InspecCommon._gaus_val2, InspecCommon._gaus_val2);
                     break;
                 case 2:
                 case 4:
-                    Cv2.GaussianBlur(jh, jj, new OpenCvSharp.Size(InspecCommon._gaus_val1, InspecCommon._gaus_val1), InspecCommon._gaus_val2 + 1, InspecCommon._gaus_val2 + 1);
+                    Cv2.GaussianBlur(grayImage, gaussImage, new OpenCvSharp.Size(InspecCommon._gaus_val1, InspecCommon._gaus_val1), InspecCommon._gaus_val2 + 1, InspecCommon._gaus_val2 + 1);
                     break;
             }
 
             if (InspecCommon._jig_mode == 0)
             {
-                nw();
+                _distance_ring_search();
             }
             else
             {
-                nx();
+                _distance_ring_search2();
             }
 
-            return ko.Count > 0;
+            return centerList.Count > 0;
         }
 
 

@@ -337,15 +337,15 @@ namespace SolvoDor.Insp
 
         public Mat ProcessZStack()
         {
-            int w = jz[0].Cols, h = jz[0].Rows;
+            int w = multiImages[0].Cols, h = multiImages[0].Rows;
 
             Mat centerSum = new Mat(h, w, MatType.CV_32FC1, Scalar.All(0));
             Mat edgeMat = new Mat(h, w, MatType.CV_32FC1, Scalar.All(0));
 
             for (int z = 1; z < InspecCommon._interf_bimage_count - 1; z++)
             {
-                using (Mat aboveFrame = jz[z - 1].Clone())
-                using (Mat belowFrame = jz[z + 1].Clone())
+                using (Mat aboveFrame = multiImages[z - 1].Clone())
+                using (Mat belowFrame = multiImages[z + 1].Clone())
                 {
                     Mat edgeOffsetFromCenter = new Mat();
                     Cv2.Absdiff(belowFrame, aboveFrame, edgeOffsetFromCenter);
@@ -364,9 +364,9 @@ namespace SolvoDor.Insp
             p.m3 = edge;
 
             p.z = z;
-            int w = jz[0].Cols;
+            int w = multiImages[0].Cols;
             p.w = w;
-            int h = jz[0].Rows;
+            int h = multiImages[0].Rows;
 
             Parallel.For(0, h, p.Process);
 
@@ -417,10 +417,10 @@ namespace SolvoDor.Insp
                 (InspecCommon._inspection_cam2 == false ?
                     new OpenCvSharp.Point(InspecCommon.cam1._width / 2, InspecCommon.cam1._height / 2) :
                     new OpenCvSharp.Point(InspecCommon.cam2._width / 2, InspecCommon.cam2._height / 2)) :
-                new OpenCvSharp.Point(jh.Cols / 2, jh.Rows / 2);
+                new OpenCvSharp.Point(grayImage.Cols / 2, grayImage.Rows / 2);
             var roi = InspecCommon._camera_roi == false ? new Rect((int)Math.Round(center.X - InspecCommon._temp_width - InspecCommon._temp_width / 2), (int)Math.Round(center.Y - InspecCommon._temp_height), (int)Math.Round(InspecCommon._temp_width * 3), (int)Math.Round(InspecCommon._temp_height * 2)) :
-                new Rect(0, (int)Math.Round(center.Y - InspecCommon._temp_height), jh.Cols, (int)Math.Round(InspecCommon._temp_height * 2));
-            using (Mat src = new Mat(jh, roi))
+                new Rect(0, (int)Math.Round(center.Y - InspecCommon._temp_height), grayImage.Cols, (int)Math.Round(InspecCommon._temp_height * 2));
+            using (Mat src = new Mat(grayImage, roi))
             {
                 Mat blur = new Mat();
                 Cv2.GaussianBlur(src, blur, new Size(5, 5), sigmaX: 2);
@@ -436,11 +436,11 @@ namespace SolvoDor.Insp
 
                 // 그래프 그릴 캔버스 새로 생성 (매 프레임마다)
                 // 자원정리
-                if (jt != null)
+                if (histImage != null)
                 {
-                    jt.Release();
+                    histImage.Release();
                 }
-                jt = new Mat(256, line.Cols, MatType.CV_8UC3, Scalar.All(255));
+                histImage = new Mat(256, line.Cols, MatType.CV_8UC3, Scalar.All(255));
 
                 // 그래프 라인은 픽셀 간의 그 연결선 제공
                 Point prevPt = new Point(0, 0);
@@ -449,11 +449,11 @@ namespace SolvoDor.Insp
                 {
                     int value = line.At<byte>(0, x);
                     Point currPt = new Point(x, 255 - value);
-                    Cv2.Line(jt, prevPt, currPt, Scalar.DarkGray);
+                    Cv2.Line(histImage, prevPt, currPt, Scalar.DarkGray);
                     prevPt = currPt;
                 }
                 InspecCommon._interf_fringe_state = 0;
-                Cv2.PutText(jt, String.Format("STD : {0:F2}", std.Val0), new Point(10, 20),
+                Cv2.PutText(histImage, String.Format("STD : {0:F2}", std.Val0), new Point(10, 20),
                         HersheyFonts.HersheySimplex, 0.5, Scalar.Blue, 1);
             }
         }

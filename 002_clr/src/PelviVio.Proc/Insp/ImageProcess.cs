@@ -88,7 +88,7 @@ namespace SolvoDor.Insp
                 OpenCvSharp.Cv2.Circle(roi_all2_xor1, pos, InspecCommon.um2px((ws.claddingDiameter - 6) / 2), new Scalar(255), -1);
 
                 #region 位置の調整
-                List<CenterItem> cent_list = c1.ToList();
+                List<CenterItem> cent_list = ribbonList.ToList();
                 #endregion
                 #endregion
 

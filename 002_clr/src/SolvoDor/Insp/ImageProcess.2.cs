@@ -24,24 +24,24 @@ namespace SolvoDor.Insp
                 stream = new System.IO.FileStream(path, System.IO.FileMode.Append, System.IO.FileAccess.Write);
                 writer = new System.IO.StreamWriter(stream);
 
-                for (int resultIdx = 0; resultIdx < li.Count; resultIdx++)
+                for (int resultIdx = 0; resultIdx < multiList.Count; resultIdx++)
                 {
                     defectIndex = 0;
                     defects.Clear();
                     scratches.Clear();
                     if (profile.detect_defects)
                     {
-                        for (int zoneIdx = 0; zoneIdx < li[resultIdx].inspectList.Count; zoneIdx++)
+                        for (int zoneIdx = 0; zoneIdx < multiList[resultIdx].inspectList.Count; zoneIdx++)
                         {
-                            for (int itemIdx = 0; itemIdx < li[resultIdx].inspectList[zoneIdx].resultList.Count; itemIdx++)
+                            for (int itemIdx = 0; itemIdx < multiList[resultIdx].inspectList[zoneIdx].resultList.Count; itemIdx++)
                             {
-                                for (int infoIdx = 0; infoIdx < li[resultIdx].inspectList[zoneIdx].resultList[itemIdx].defectsInfo.Count; infoIdx++)
+                                for (int infoIdx = 0; infoIdx < multiList[resultIdx].inspectList[zoneIdx].resultList[itemIdx].defectsInfo.Count; infoIdx++)
                                 {
                                     if (zoneIdx < profile.zoneCount)
                                     {
                                         DefectData data = new DefectData();
                                         data.index = (defectIndex)++;
-                                        data.val = li[resultIdx].inspectList[zoneIdx].resultList[itemIdx].defectsInfo[infoIdx].diameter;
+                                        data.val = multiList[resultIdx].inspectList[zoneIdx].resultList[itemIdx].defectsInfo[infoIdx].diameter;
                                         defects.Add(data);
                                     }
                                 }
@@ -50,13 +50,13 @@ namespace SolvoDor.Insp
                     }
                     if (profile.detect_scratches)
                     {
-                        for (int scratchIdx = 0; scratchIdx < li[resultIdx].scratches.Count; scratchIdx++)
+                        for (int scratchIdx = 0; scratchIdx < multiList[resultIdx].scratches.Count; scratchIdx++)
                         {
-                            if (li[resultIdx].scratches[scratchIdx].width > 1.0)
+                            if (multiList[resultIdx].scratches[scratchIdx].width > 1.0)
                             {
                                 DefectData data = new DefectData();
                                 data.index = (defectIndex)++;
-                                data.val = li[resultIdx].scratches[scratchIdx].width * lg;
+                                data.val = multiList[resultIdx].scratches[scratchIdx].width * imageRatio;
                                 scratches.Add(data);
                             }
                         }
@@ -70,7 +70,7 @@ namespace SolvoDor.Insp
                         scratches = System.Linq.Enumerable.ToList<DefectData>(System.Linq.Enumerable.OrderByDescending<DefectData, double>(scratches, (DefectData o) => o.val));
                     }
                     writer.WriteLine($"{new string('-', 110)}");
-                    writer.WriteLine($"                                                   RESULT V{li[resultIdx].id:D2}");
+                    writer.WriteLine($"                                                   RESULT V{multiList[resultIdx].id:D2}");
                     writer.WriteLine($"{new string('-', 110)}");
                     if (defects.Count > 0 || scratches.Count > 0)
                     {

@@ -166,11 +166,11 @@ public partial class ImageProcess
     // 검사 영상 준비: the gray image to inspect (island_I2) and its blurred copy for the adaptive thresholds (copyI2).
     private bool devwork()
     {
-        if (jh == null || jh.Empty())
+        if (grayImage == null || grayImage.Empty())
         {
             return false;
         }
-        island_I2 = jh.Clone();
+        island_I2 = grayImage.Clone();
         copyI2 = new Mat();
         int sigma = (InspecCommon._athre_val2 == 2 || InspecCommon._athre_val2 == 4) ? InspecCommon._gaus_val2 + 1 : InspecCommon._gaus_val2;
         Cv2.GaussianBlur(island_I2, copyI2, new Size(InspecCommon._gaus_val1, InspecCommon._gaus_val1), sigma, sigma, BorderTypes.Reflect101);
@@ -181,16 +181,16 @@ public partial class ImageProcess
     private bool Setmask()
     {
         island_CirclesList.Clear();
-        if (kp == null || kp.point.X <= 0 || kp.point.Y <= 0)
+        if (centerPoint == null || centerPoint.point.X <= 0 || centerPoint.point.Y <= 0)
         {
             return false;
         }
         int r = (int)Math.Round(InspecCommon._temp_width / 2);
-        if (kp.point.X - r < 0 || kp.point.Y - r < 0 || kp.point.X + r > island_I2.Cols || kp.point.Y + r > island_I2.Rows)
+        if (centerPoint.point.X - r < 0 || centerPoint.point.Y - r < 0 || centerPoint.point.X + r > island_I2.Cols || centerPoint.point.Y + r > island_I2.Rows)
         {
             return false;
         }
-        island_CirclesList.Add(new CenterItem(0, kp.point, r));
+        island_CirclesList.Add(new CenterItem(0, centerPoint.point, r));
         return true;
     }
 
@@ -259,7 +259,7 @@ public partial class ImageProcess
         using Mat mask = new Mat(src.Size(), MatType.CV_8UC1, Scalar.All(255));
         if (!_inside)
         {
-            Point c = (kp != null && kp.point.X > 0) ? new Point(kp.point.X - kq, kp.point.Y - kr) : new Point(src.Cols / 2, src.Rows / 2);
+            Point c = (centerPoint != null && centerPoint.point.X > 0) ? new Point(centerPoint.point.X - fileCharCount, centerPoint.point.Y - charLength) : new Point(src.Cols / 2, src.Rows / 2);
             Cv2.Circle(mask, c, (int)Math.Round(InspecCommon._temp_width / 2), Scalar.All(0), -1);
         }
         Cv2.MeanStdDev(src, out Scalar mean, out Scalar sd, mask);
@@ -271,15 +271,15 @@ public partial class ImageProcess
     }
 
     // 지그: the whole crop around the ferrule
-    private void CalcMeanZScoreInChip(Mat src) => mc = MeanZScore(src, true);
+    private void CalcMeanZScoreInChip(Mat src) => ttIntensity = MeanZScore(src, true);
 
     // 지그 없음: the background outside the fibre
-    private void CalcMeanZScoreInOtherRange(Mat src) => mc = MeanZScore(src, false);
+    private void CalcMeanZScoreInOtherRange(Mat src) => ttIntensity = MeanZScore(src, false);
 
     // The top-left corner of the interferometer frame in the camera image: centre points minus it fall in the frame.
     private void CalcUm2Pxs(ref Point _refPoint)
     {
-        Rect frame = nr(ref _refPoint);
+        Rect frame = GetResultFrameRect(ref _refPoint);
         _refPoint = frame.TopLeft;
     }
 
@@ -291,32 +291,32 @@ public partial class ImageProcess
     // (2: the part between the two ends), 21/22 the nq-th frame from the left.
     private void Save_img(int _slot, Mat src, int _width, int _height)
     {
-        if (jy == null || jy.Empty() || src == null || src.Empty() || _width <= 0 || _height <= 0)
+        if (multiImage == null || multiImage.Empty() || src == null || src.Empty() || _width <= 0 || _height <= 0)
         {
             return;
         }
-        int w = _slot == 2 ? jy.Cols - 2 * _width : _width;
+        int w = _slot == 2 ? multiImage.Cols - 2 * _width : _width;
         int x;
         switch (_slot)
         {
-            case 0: x = jy.Cols - w; break;
+            case 0: x = multiImage.Cols - w; break;
             case 1:
             case 11: x = 0; break;
             case 2:
-            case 13: x = (jy.Cols - w) / 2; break;
-            default: x = _width * nq; break;
+            case 13: x = (multiImage.Cols - w) / 2; break;
+            default: x = _width * subPhase; break;
         }
-        int h = Math.Min(_height, jy.Rows);
-        w = Math.Min(w, Math.Min(jy.Cols - x, src.Cols));
+        int h = Math.Min(_height, multiImage.Rows);
+        w = Math.Min(w, Math.Min(multiImage.Cols - x, src.Cols));
         if (w <= 0 || x < 0)
         {
             return;
         }
-        int sx = Math.Clamp((src.Cols - w) / 2 + lc.X, 0, src.Cols - w);
-        int sy = Math.Clamp((src.Rows - h) / 2 + lc.Y, 0, src.Rows - h);
+        int sx = Math.Clamp((src.Cols - w) / 2 + winIntfAlignPoint.X, 0, src.Cols - w);
+        int sy = Math.Clamp((src.Rows - h) / 2 + winIntfAlignPoint.Y, 0, src.Rows - h);
         using Mat crop = new Mat(src, new Rect(sx, sy, w, h));
         using Mat part = crop.Channels() == 1 ? crop.Clone() : crop.CvtColor(ColorConversionCodes.BGR2GRAY);
-        part.CopyTo(jy[new Rect(x, 0, w, h)]);
+        part.CopyTo(multiImage[new Rect(x, 0, w, h)]);
     }
 
     #endregion

@@ -36,8 +36,8 @@ namespace SolvoDor.Insp
             }
 
             // 중심 근처 직경 125.0 um 영역 최대값
-            int mci = ld.Count / 2;
-            Point ptc = ld[mci].point;
+            int mci = ribbonList.Count / 2;
+            Point ptc = ribbonList[mci].point;
             double maxg = fitSquareAxis(ret, ptc);
             float m0s = -9999;
             for (int y = ptc.Y - size; y <= ptc.Y + size; y++)
@@ -56,14 +56,14 @@ namespace SolvoDor.Insp
             }
             double ycm = m0s - maxg;
 
-            for (int i = 0; i < ld.Count; i++)
+            for (int i = 0; i < ribbonList.Count; i++)
             {
-                Point pti = ld[i].point;
+                Point pti = ribbonList[i].point;
 
                 // 기준값 계산
                 double cbi = fitSquareAxis(ret, pti);
 
-                bool b0_2 = i <= 2 || i >= ld.Count - 3;
+                bool b0_2 = i <= 2 || i >= ribbonList.Count - 3;
                 int regionxs = Math.Max(0, pti.X - size);
                 int regionxe = Math.Min(ret.Cols - 1, pti.X + size);
                 int regionys = Math.Max(0, pti.Y - size);
@@ -565,11 +565,11 @@ namespace SolvoDor.Insp
 
             for (int i = 0; i < pts.Count; i++)
             {
-                ax = pts[i].X + InspecCommon.px2um(lt.X);
-                ay = pts[i].Y + InspecCommon.px2um(lt.Y);
+                ax = pts[i].X + InspecCommon.px2um(intfCorrPoint.X);
+                ay = pts[i].Y + InspecCommon.px2um(intfCorrPoint.Y);
 
-                px = ls.X + (InspecCommon.um2px(ax) - mw);
-                py = ls.Y + (InspecCommon.um2px(ay) - mh);
+                px = intfCenterPoint.X + (InspecCommon.um2px(ax) - mw);
+                py = intfCenterPoint.Y + (InspecCommon.um2px(ay) - mh);
 
                 if (px > 0 && py > 0 && px < src.Cols && py < src.Rows)
                 {

@@ -19,8 +19,8 @@ public partial class ImageProcess
     private void LayoutReport(ProfileItem PI, int dieIdx, int[] cnts)
     {
         // 원본 프레임 복제
-        Cv2.CvtColor(jy, jf, ColorConversionCodes.GRAY2BGR);
-        jg = jf.Clone();
+        Cv2.CvtColor(multiImage, colorImage, ColorConversionCodes.GRAY2BGR);
+        baseImage = colorImage.Clone();
 
         // 가상 칩 중심 offset
         Point dispCentPoint = new Point(InspecCommon._temp_width / 2.0, InspecCommon._temp_height / 2.0);
@@ -28,34 +28,34 @@ public partial class ImageProcess
         int port = InspecCommon._sel_jig.portList[dieIdx].port;
         System.Windows.Point startPt = default, endPt = default;
 
-        for (int col = 0; col < li.Count; col++)
+        for (int col = 0; col < multiList.Count; col++)
         {
-            Cv2RoiPoint(li[col].point, PI);
+            Cv2RoiPoint(multiList[col].point, PI);
 
             // 불량등급별 칠하기
             if (PI.detect_defects)
             {
-                for (int zone = 0; zone < li[col].inspectList.Count; zone++)
+                for (int zone = 0; zone < multiList[col].inspectList.Count; zone++)
                 {
-                    for (int r = 0; r < li[col].inspectList[zone].resultList.Count; r++)
+                    for (int r = 0; r < multiList[col].inspectList[zone].resultList.Count; r++)
                     {
-                        for (int d = 0; d < li[col].inspectList[zone].resultList[r].defectsInfo.Count; d++)
+                        for (int d = 0; d < multiList[col].inspectList[zone].resultList[r].defectsInfo.Count; d++)
                         {
-                            var info = li[col].inspectList[zone].resultList[r].defectsInfo[d];
+                            var info = multiList[col].inspectList[zone].resultList[r].defectsInfo[d];
                             if (zone < PI.zoneCount)
                             {
                                 switch (info.type)
                                 {
-                                    case 1: Cv2.FillConvexPoly(jg, info.pointList.ToArray(), lk, LineTypes.Link8); break;
-                                    case 2: Cv2.FillConvexPoly(jg, info.pointList.ToArray(), zone > 0 ? ll : lk, LineTypes.Link8); break;
-                                    case 3: Cv2.FillConvexPoly(jg, info.pointList.ToArray(), zone > 0 ? lm : lk, LineTypes.Link8); break;
-                                    case 11: Cv2.FillConvexPoly(jg, info.pointList.ToArray(), ln, LineTypes.Link8); break;
-                                    case 12: Cv2.FillConvexPoly(jg, info.pointList.ToArray(), lo, LineTypes.Link8); break;
-                                    case 13: Cv2.FillConvexPoly(jg, info.pointList.ToArray(), lp, LineTypes.Link8); break;
+                                    case 1: Cv2.FillConvexPoly(baseImage, info.pointList.ToArray(), redColor, LineTypes.Link8); break;
+                                    case 2: Cv2.FillConvexPoly(baseImage, info.pointList.ToArray(), zone > 0 ? yellowColor : redColor, LineTypes.Link8); break;
+                                    case 3: Cv2.FillConvexPoly(baseImage, info.pointList.ToArray(), zone > 0 ? limeColor : redColor, LineTypes.Link8); break;
+                                    case 11: Cv2.FillConvexPoly(baseImage, info.pointList.ToArray(), orangeColor, LineTypes.Link8); break;
+                                    case 12: Cv2.FillConvexPoly(baseImage, info.pointList.ToArray(), cyanColor, LineTypes.Link8); break;
+                                    case 13: Cv2.FillConvexPoly(baseImage, info.pointList.ToArray(), magentaColor, LineTypes.Link8); break;
                                 }
                             }
                             else
-                                Cv2.FillConvexPoly(jg, info.pointList.ToArray(), new Scalar(255, 255, 0), LineTypes.Link8);
+                                Cv2.FillConvexPoly(baseImage, info.pointList.ToArray(), new Scalar(255, 255, 0), LineTypes.Link8);
                         }
                     }
                 }
@@ -63,23 +63,23 @@ public partial class ImageProcess
 
             if (PI.detect_scratches)
             {
-                int offsetX = li[col].point.X - dispCentPoint.X;
-                int offsetY = li[col].point.Y - dispCentPoint.Y;
-                for (int k = 0; k < li[col].scratches.Count; k++)
+                int offsetX = multiList[col].point.X - dispCentPoint.X;
+                int offsetY = multiList[col].point.Y - dispCentPoint.Y;
+                for (int k = 0; k < multiList[col].scratches.Count; k++)
                 {
-                    startPt.X = li[col].scratches[k].line.StartPoint.X + offsetX;
-                    startPt.Y = li[col].scratches[k].line.StartPoint.Y + offsetY;
-                    endPt.X = li[col].scratches[k].line.EndPoint.X + offsetX;
-                    endPt.Y = li[col].scratches[k].line.EndPoint.Y + offsetY;
-                    Cv2.Line(jg, new Point(startPt.X, startPt.Y), new Point(endPt.X, endPt.Y), lj, 1, LineTypes.Link8);
+                    startPt.X = multiList[col].scratches[k].line.StartPoint.X + offsetX;
+                    startPt.Y = multiList[col].scratches[k].line.StartPoint.Y + offsetY;
+                    endPt.X = multiList[col].scratches[k].line.EndPoint.X + offsetX;
+                    endPt.Y = multiList[col].scratches[k].line.EndPoint.Y + offsetY;
+                    Cv2.Line(baseImage, new Point(startPt.X, startPt.Y), new Point(endPt.X, endPt.Y), legendaryColor, 1, LineTypes.Link8);
                 }
             }
 
             double entry = InspecCommon._temp_width > 300 ? 1 : InspecCommon._temp_width > 200 ? 0.6 : 0.3;
             int entry1 = InspecCommon._temp_width > 300 ? 3 : InspecCommon._temp_width > 200 ? 2 : 1;
             Rect roiRect = new Rect(
-                li[col].point.X - dispCentPoint.X,
-                li[col].point.Y - dispCentPoint.Y,
+                multiList[col].point.X - dispCentPoint.X,
+                multiList[col].point.Y - dispCentPoint.Y,
                 (int)Math.Round(InspecCommon._temp_width),
                 (int)Math.Round(InspecCommon._temp_height));
 
@@ -88,13 +88,13 @@ public partial class ImageProcess
             if (rviewList[j].defects == 1 && rviewList[j].scratches == 1)
                 writeColor = new Scalar(235, 235, 235);
             else if (rviewList[j].scratches != 1 || rviewList[j].defects == 2)
-                writeColor = lk;
-            else writeColor = ln;
+                writeColor = redColor;
+            else writeColor = orangeColor;
 
             int chipSeq = tiles - col;
             string posSeq = string.Format(MultiLang.ui_scan_info_msg11(), port, chipSeq);
 
-            Mat m = jg[roiRect].Clone();
+            Mat m = baseImage[roiRect].Clone();
             Cv2.PutText(m, posSeq, new Point(5 * entry, 28 * entry), HersheyFonts.HersheySimplex, entry, writeColor,
                 entry1, LineTypes.AntiAlias, false);
             rviewList[j].image_n = m.ToWriteableBitmap();
@@ -108,20 +108,20 @@ public partial class ImageProcess
                 tempPath = string.Format(MyFileHelper.tempPath2(),
                     InspecCommon._report_folder, InspecCommon._msr_datetime.ToString("yyyyMMddHHmmss"),
                     InspecCommon._product_name, InspecCommon._serial_no, port, chipSeq);
-                Cv2.ImWrite(tempPath, jg[roiRect]);
+                Cv2.ImWrite(tempPath, baseImage[roiRect]);
             }
 
             // 가상칩 결과 Band영상 만들기
-            Cv2RoiPoint(jg, li[col].point, tiles - col, cnts[col]);
+            Cv2RoiPoint(baseImage, multiList[col].point, tiles - col, cnts[col]);
         }
 
         string tempPath1 = string.Format(MyFileHelper.tempPath3(),
             InspecCommon._report_folder, InspecCommon._msr_datetime.ToString("yyyyMMddHHmmss"),
             InspecCommon._product_name, InspecCommon._serial_no, port);
 
-        kb = jg[new Rect(0, (int)Math.Round(jg.Rows / 2 - InspecCommon._temp_height),
-            jg.Cols, (int)Math.Round(InspecCommon._temp_height * 2))];
-        Cv2.ImWrite(tempPath1, kb);
+        mtInspImage = baseImage[new Rect(0, (int)Math.Round(baseImage.Rows / 2 - InspecCommon._temp_height),
+            baseImage.Cols, (int)Math.Round(InspecCommon._temp_height * 2))];
+        Cv2.ImWrite(tempPath1, mtInspImage);
     }
 
     private void Cv2RoiPoint(Mat m, Point center, int dispCount, int orderZone)
@@ -184,21 +184,21 @@ public partial class ImageProcess
     {
         try
         {
-            kq = ku - 50;
-            kq = kq < 0 ? 0 : kq;
-            kr = kw - 50;
-            kr = kr < 0 ? 0 : kr;
+            fileCharCount = cam1Default - 50;
+            fileCharCount = fileCharCount < 0 ? 0 : fileCharCount;
+            charLength = cam1HighMode - 50;
+            charLength = charLength < 0 ? 0 : charLength;
 
-            ks = (int)Math.Round(InspecCommon._temp_width + 100);
-            ks = (kq + ks > jh.Cols)
-                ? jh.Cols - kq
-                : ks;
-            kt = (int)Math.Round(InspecCommon._temp_height + 100);
-            kt = (kr + kt > jh.Rows)
-                ? jh.Rows - kr
-                : kt;
+            charMaxLength = (int)Math.Round(InspecCommon._temp_width + 100);
+            charMaxLength = (fileCharCount + charMaxLength > grayImage.Cols)
+                ? grayImage.Cols - fileCharCount
+                : charMaxLength;
+            charMinLength = (int)Math.Round(InspecCommon._temp_height + 100);
+            charMinLength = (charLength + charMinLength > grayImage.Rows)
+                ? grayImage.Rows - charLength
+                : charMinLength;
 
-            Mat temp = new Mat(jh, new Rect(kq, kr, ks, kt));
+            Mat temp = new Mat(grayImage, new Rect(fileCharCount, charLength, charMaxLength, charMinLength));
             Mat gx = new Mat();
             Mat gy = new Mat();
             Cv2.Sobel(temp, gx, MatType.CV_32F, 1, 0, 3, scale: 1, delta: 0, borderType: BorderTypes.Reflect101);
@@ -206,14 +206,14 @@ public partial class ImageProcess
             double gxMag = Cv2.Norm(gx, NormTypes.L2);
             double gyMag = Cv2.Norm(gy, NormTypes.L2);
             double sumSqrGrad = gxMag * gxMag + gyMag * gyMag; // SUM(G(x,y)^2)
-            mb = 1.0 / (sumSqrGrad / (temp.Size().Width * temp.Size().Height) + 1e-6) * 1000;
-            md = Cv2.Mean(temp);
+            variance = 1.0 / (sumSqrGrad / (temp.Size().Width * temp.Size().Height) + 1e-6) * 1000;
+            lcIntensity = Cv2.Mean(temp);
 
             CalcHistogram(0);
 
-            if (nk)
+            if (showHist)
             {
-                Cv2.CvtColor(temp, nh, ColorConversionCodes.GRAY2BGR);
+                Cv2.CvtColor(temp, cropCladImage, ColorConversionCodes.GRAY2BGR);
             }
             if (InspecCommon._jig_mode == 0)
             {
@@ -231,7 +231,7 @@ public partial class ImageProcess
     public Mat MergePhase()
     {
         Mat prevUnwrapMap = new Mat();
-        Mat unwrapMap_ori = jq.Clone();
+        Mat unwrapMap_ori = wrappedImage.Clone();
 
         // 1) 노이즈 감소
         Mat denoisedMap = new Mat();
@@ -255,17 +255,17 @@ public partial class ImageProcess
     {
         try
         {
-            if (jp[0] == null || jp[1] == null || jp[2] == null || jp[3] == null)
+            if (intfBaseImages[0] == null || intfBaseImages[1] == null || intfBaseImages[2] == null || intfBaseImages[3] == null)
                 return InspectionState.PROCESS_ERROR;
 
-            Mat im0 = jp[0].Clone();
-            Mat im90 = jp[1].Clone();
-            Mat im180 = jp[2].Clone();
-            Mat im270 = jp[3].Clone();
+            Mat im0 = intfBaseImages[0].Clone();
+            Mat im90 = intfBaseImages[1].Clone();
+            Mat im180 = intfBaseImages[2].Clone();
+            Mat im270 = intfBaseImages[3].Clone();
 
-            for (int i = 0; i < jx.Count; i++)
-                jx[i]?.Release();
-            jx.Clear();
+            for (int i = 0; i < preList.Count; i++)
+                preList[i]?.Release();
+            preList.Clear();
 
             Cv2.CvtColor(im0, im0, ColorConversionCodes.BGR2GRAY);
             Cv2.CvtColor(im90, im90, ColorConversionCodes.BGR2GRAY);
@@ -282,16 +282,16 @@ public partial class ImageProcess
             }
 
             im0.ConvertTo(im0, MatType.CV_32FC1, 1 / 255.0);
-            jx.Add(im0);
+            preList.Add(im0);
 
             im90.ConvertTo(im90, MatType.CV_32FC1, 1 / 255.0);
-            jx.Add(im90);
+            preList.Add(im90);
 
             im180.ConvertTo(im180, MatType.CV_32FC1, 1 / 255.0);
-            jx.Add(im180);
+            preList.Add(im180);
 
             im270.ConvertTo(im270, MatType.CV_32FC1, 1 / 255.0);
-            jx.Add(im270);
+            preList.Add(im270);
 
             if (InspecCommon._hm_code != nl)
                 return InspectionState.PROCESS_ERROR;
@@ -315,10 +315,10 @@ public partial class ImageProcess
             int height = inMap[0].Rows;
             int width = inMap[0].Cols;
 
-            if (jr != null)
-                jr.Release();
-            if (js != null)
-                js.Release();
+            if (unwrappedImage != null)
+                unwrappedImage.Release();
+            if (diffMapImage != null)
+                diffMapImage.Release();
 
             if (InspecCommon._hm_code != nl)
                 return InspectionState.PROCESS_ERROR;
@@ -356,32 +356,32 @@ public partial class ImageProcess
 
             jc.computePhaseMap(inMap, jcFringePattern, jcBackgroundIllumination, null);
 
-            if (jq != null)
-                jq.Release();
-            jq = jcFringePattern.Clone();
+            if (wrappedImage != null)
+                wrappedImage.Release();
+            wrappedImage = jcFringePattern.Clone();
 
             if (InspecCommon._interf_fringe_clip == true)
             {
-                if (ld.Count > 0 || ko.Count > 0)
+                if (ribbonList.Count > 0 || centerList.Count > 0)
                 {
                     int radius = InspecCommon.um2px(70);
 
                     Mat mask = new Mat(jcFringePattern.Size(), MatType.CV_8UC1, Scalar.Black);
 
-                    if (ld.Count > 0)
+                    if (ribbonList.Count > 0)
                     {
-                        for (int i = 0; i < ld.Count; i++)
-                            Cv2.Circle(mask, ld[i].point, radius, Scalar.White, -1);
+                        for (int i = 0; i < ribbonList.Count; i++)
+                            Cv2.Circle(mask, ribbonList[i].point, radius, Scalar.White, -1);
                     }
-                    else if (ko.Count > 0)
+                    else if (centerList.Count > 0)
                     {
                         var refPoint = new Point();
                         CalcUm2Pxs(ref refPoint);
-                        for (int i = 0; i < ko.Count; i++)
+                        for (int i = 0; i < centerList.Count; i++)
                         {
                             Point maskPoint = new Point(
-                                ko[i].point.X - refPoint.X,
-                                ko[i].point.Y - refPoint.Y);
+                                centerList[i].point.X - refPoint.X,
+                                centerList[i].point.Y - refPoint.Y);
 
                             Cv2.Circle(
                                 mask,
@@ -397,11 +397,11 @@ public partial class ImageProcess
                     jcFringePattern.CopyTo(src, mask);
 
                     jcModulationMap = unwrapping.unwrapPhaseMap(src);
-                    if (ka != null && !ka.IsDisposed && !ka.Empty())
+                    if (intfBackImage != null && !intfBackImage.IsDisposed && !intfBackImage.Empty())
                     {
                         Mat blend = new Mat();
                         Cv2.BitwiseNot(mask, blend);
-                        ka.CopyTo(jcModulationMap, blend);
+                        intfBackImage.CopyTo(jcModulationMap, blend);
                     }
                 }
                 else
@@ -410,9 +410,9 @@ public partial class ImageProcess
             else
                 jcModulationMap = unwrapping.unwrapPhaseMap(jcFringePattern);
 
-            jcModulationMap.ConvertTo(jw, MatType.CV_8U, 64.0, 128); // 해당 데이터 보정은 수동으로 해야 함 노출이 조명에 따라 자동 조절
+            jcModulationMap.ConvertTo(intfReliImage, MatType.CV_8U, 64.0, 128); // 해당 데이터 보정은 수동으로 해야 함 노출이 조명에 따라 자동 조절
             jcModulationMap.ConvertTo(jcModulationMap, MatType.CV_32FC1, InspecCommon._ref_wavelength_red / (4 * Math.PI)); // 위상(rad) -> 높이(um): 반사 위상천이 h = φ·λ / 4π (적색 광원)
-            jr = jcModulationMap.Clone();
+            unwrappedImage = jcModulationMap.Clone();
             return InspectionState.HIDE_PASSFAIL;
         }
         catch
@@ -431,8 +431,8 @@ public partial class ImageProcess
             int height = inMap[0].Rows;
             int width = inMap[0].Cols;
 
-            if (jr != null)
-                jr.Release();
+            if (unwrappedImage != null)
+                unwrappedImage.Release();
 
             if (InspecCommon._hm_code != nl)
                 return InspectionState.PROCESS_ERROR;
@@ -471,24 +471,24 @@ public partial class ImageProcess
 
             jc.computePhaseMap(inMap, phase, background, null);
             Mat unwrap = unwrapping.unwrapPhaseMap(phase);
-            unwrap.ConvertTo(jw, MatType.CV_8U, 64.0, 128); // 해당 데이터 보정은 수동으로 해야 함 노출이 조명에 따라 자동 조절
+            unwrap.ConvertTo(intfReliImage, MatType.CV_8U, 64.0, 128); // 해당 데이터 보정은 수동으로 해야 함 노출이 조명에 따라 자동 조절
             unwrap.ConvertTo(unwrap, MatType.CV_32FC1, InspecCommon._ref_wavelength_red / (4 * Math.PI)); // 위상(rad) -> 높이(um)
 
             if (InspecCommon._jig_mode != 1)
             {
-                jv = jc.getAverageMat(true);
+                intfAvrImage = jc.getAverageMat(true);
                 Mat result = new Mat();
-                Cv2.MatchTemplate(jv, ju, result, TemplateMatchModes.CCorrNormed);
+                Cv2.MatchTemplate(intfAvrImage, intfTempImage, result, TemplateMatchModes.CCorrNormed);
                 Cv2.MinMaxLoc(result, out _, out double maxValue, out Point minLoc, out Point maxLoc);
 
                 if (maxValue > 0.97)
                 {
-                    lt = new Point(maxLoc.X + InspecCommon._temp_width / 2 - width / 2, maxLoc.Y + InspecCommon._temp_height / 2 - height / 2);
-                    if (Math.Abs(lt.X) > 30 || Math.Abs(lt.Y) > 30)
-                        lt = new Point();
+                    intfCorrPoint = new Point(maxLoc.X + InspecCommon._temp_width / 2 - width / 2, maxLoc.Y + InspecCommon._temp_height / 2 - height / 2);
+                    if (Math.Abs(intfCorrPoint.X) > 30 || Math.Abs(intfCorrPoint.Y) > 30)
+                        intfCorrPoint = new Point();
                     else
                     {
-                        Cv2.Circle(jw, width / 2 + lt.X, height / 2 + lt.Y, (int)Math.Round(InspecCommon._temp_width / 2), Scalar.Black, 2);
+                        Cv2.Circle(intfReliImage, width / 2 + intfCorrPoint.X, height / 2 + intfCorrPoint.Y, (int)Math.Round(InspecCommon._temp_width / 2), Scalar.Black, 2);
                     }
                 }
             }
@@ -497,14 +497,14 @@ public partial class ImageProcess
             int unHeight = InspecCommon._interf_unwrap_size.Height;
             if (InspecCommon._interf_fringe_oversize == true)
             {
-                unWidth += lu;
-                unHeight += lu;
+                unWidth += intfBaseSize;
+                unHeight += intfBaseSize;
             }
 
             if (height > unHeight || width > unWidth)
-                jr = unwrap[new Rect((width - unWidth) / 2, (height - unHeight) / 2, unWidth, unHeight)].Clone();
+                unwrappedImage = unwrap[new Rect((width - unWidth) / 2, (height - unHeight) / 2, unWidth, unHeight)].Clone();
             else if (height == unHeight && width == unWidth)
-                jr = unwrap.Clone();
+                unwrappedImage = unwrap.Clone();
             else
                 return InspectionState.PROCESS_ERROR;
 

@@ -22,11 +22,11 @@ namespace SolvoDor.Insp
 
             try
             {
-                for (int i = 0; i < li.Count; i++)
+                for (int i = 0; i < multiList.Count; i++)
                 {
-                    li[i].ClearList();
+                    multiList[i].ClearList();
                 }
-                li.Clear();
+                multiList.Clear();
 
                 bool b1;
                 b1 = false;
@@ -426,7 +426,7 @@ namespace SolvoDor.Insp
                         Mat SHPMono3 = new Mat();
                         Mat LPMono = new Mat();
 
-                        Cv2.Filter2D(workImage, Equalize, MatType.CV_16S, kena, null, 0, BorderTypes.Reflect101);
+                        Cv2.Filter2D(workImage, Equalize, MatType.CV_16S, edgeKernelTop, null, 0, BorderTypes.Reflect101);
                         Equalize.ConvertTo(Equalize, MatType.CV_8UC1, (double)o3, (double)o4);
 
                         if (Isfilter)
@@ -444,7 +444,7 @@ namespace SolvoDor.Insp
                             Cv2.GaussianBlur(Equalize, Equalize, new OpenCvSharp.Size(o1, o1), (double)o2, 0, BorderTypes.Reflect101);
                         }
 
-                        Cv2.Filter2D(workImage, New, MatType.CV_16S, kenb, null, 0, BorderTypes.Reflect101);
+                        Cv2.Filter2D(workImage, New, MatType.CV_16S, edgeKernelBottom, null, 0, BorderTypes.Reflect101);
                         New.ConvertTo(New, MatType.CV_8UC1, (double)o3, (double)o4);
 
                         if (Isfilter)
@@ -462,7 +462,7 @@ namespace SolvoDor.Insp
                             Cv2.GaussianBlur(New, New, new OpenCvSharp.Size(o1, o1), (double)o2, 0, BorderTypes.Reflect101);
                         }
 
-                        Cv2.Filter2D(workImage, Mono, MatType.CV_16S, kenc, null, 0, BorderTypes.Reflect101);
+                        Cv2.Filter2D(workImage, Mono, MatType.CV_16S, edgeKernelLeft, null, 0, BorderTypes.Reflect101);
                         Mono.ConvertTo(Mono, MatType.CV_8UC1, (double)o3, (double)o4);
 
                         if (Isfilter)
@@ -480,7 +480,7 @@ namespace SolvoDor.Insp
                             Cv2.GaussianBlur(Mono, Mono, new OpenCvSharp.Size(o1, o1), (double)o2, 0, BorderTypes.Reflect101);
                         }
 
-                        Cv2.Filter2D(workImage, SMono, MatType.CV_16S, kend, null, 0, BorderTypes.Reflect101);
+                        Cv2.Filter2D(workImage, SMono, MatType.CV_16S, edgeKernelRight, null, 0, BorderTypes.Reflect101);
                         SMono.ConvertTo(SMono, MatType.CV_8UC1, (double)o3, (double)o4);
 
                         if (Isfilter)
@@ -498,7 +498,7 @@ namespace SolvoDor.Insp
                             Cv2.GaussianBlur(SMono, SMono, new OpenCvSharp.Size(o1, o1), (double)o2, 0, BorderTypes.Reflect101);
                         }
 
-                        Cv2.Filter2D(workImage, SHPMono, MatType.CV_16S, kene, null, 0, BorderTypes.Reflect101);
+                        Cv2.Filter2D(workImage, SHPMono, MatType.CV_16S, edgeKernelTopLeft, null, 0, BorderTypes.Reflect101);
                         SHPMono.ConvertTo(SHPMono, MatType.CV_8UC1, (double)o3, (double)o4);
 
                         if (Isfilter)
@@ -516,7 +516,7 @@ namespace SolvoDor.Insp
                             Cv2.GaussianBlur(SHPMono, SHPMono, new OpenCvSharp.Size(o1, o1), (double)o2, 0, BorderTypes.Reflect101);
                         }
 
-                        Cv2.Filter2D(workImage, SHPMono2, MatType.CV_16S, kenf, null, 0, BorderTypes.Reflect101);
+                        Cv2.Filter2D(workImage, SHPMono2, MatType.CV_16S, edgeKernelBottomRight, null, 0, BorderTypes.Reflect101);
                         SHPMono2.ConvertTo(SHPMono2, MatType.CV_8UC1, (double)o3, (double)o4);
 
                         if (Isfilter)
@@ -534,7 +534,7 @@ namespace SolvoDor.Insp
                             Cv2.GaussianBlur(SHPMono2, SHPMono2, new OpenCvSharp.Size(o1, o1), (double)o2, 0, BorderTypes.Reflect101);
                         }
 
-                        Cv2.Filter2D(workImage, SHPMono3, MatType.CV_16S, keng, null, 0, BorderTypes.Reflect101);
+                        Cv2.Filter2D(workImage, SHPMono3, MatType.CV_16S, edgeKernelTopRight, null, 0, BorderTypes.Reflect101);
                         SHPMono3.ConvertTo(SHPMono3, MatType.CV_8UC1, (double)o3, (double)o4);
 
                         if (Isfilter)
@@ -552,7 +552,7 @@ namespace SolvoDor.Insp
                             Cv2.GaussianBlur(SHPMono3, SHPMono3, new OpenCvSharp.Size(o1, o1), (double)o2, 0, BorderTypes.Reflect101);
                         }
 
-                        Cv2.Filter2D(workImage, LPMono, MatType.CV_16S, kenh, null, 0, BorderTypes.Reflect101);
+                        Cv2.Filter2D(workImage, LPMono, MatType.CV_16S, edgeKernelBottomLeft, null, 0, BorderTypes.Reflect101);
                         LPMono.ConvertTo(LPMono, MatType.CV_8UC1, (double)o3, (double)o4);
 
                         if (Isfilter)
@@ -846,7 +846,7 @@ namespace SolvoDor.Insp
                         }
                     }
 
-                    li.Add(multiResult);
+                    multiList.Add(multiResult);
                 }
 
                 ret = InspectionState.HIDE_PASSFAIL;

@@ -15,20 +15,20 @@ namespace SolvoDor.Insp {
             }
             Point topLeft = new Point(0, 0);
             Rect frameRect = GetResultFrameRect(ref topLeft);
-            Mat clipped = this.jh[frameRect].Clone();
+            Mat clipped = this.grayImage[frameRect].Clone();
             Cv2.CvtColor(clipped, clipped, ColorConversionCodes.GRAY2BGR);
 
-            if (null != this.jp[index]) {
-                this.jp[index].Release();
+            if (null != this.intfBaseImages[index]) {
+                this.intfBaseImages[index].Release();
             }
-            this.jp[index] = clipped.Clone();
+            this.intfBaseImages[index] = clipped.Clone();
             if (index == 0) {
-                this.ls = new Point(0, 0);
-                if (null != this.kp && this.kp.point.X > 0) {
-                    this.ls.X = this.kp.point.X - topLeft.X;
-                    this.ls.Y = this.kp.point.Y - topLeft.Y;
+                this.intfCenterPoint = new Point(0, 0);
+                if (null != this.centerPoint && this.centerPoint.point.X > 0) {
+                    this.intfCenterPoint.X = this.centerPoint.point.X - topLeft.X;
+                    this.intfCenterPoint.Y = this.centerPoint.point.Y - topLeft.Y;
                 }
-                this.lt = new Point(0, 0);
+                this.intfCorrPoint = new Point(0, 0);
             }
         }
         // 왼쪽 상단 기준으로 결과 프레임 클립
@@ -49,8 +49,8 @@ namespace SolvoDor.Insp {
                 height = InspecCommon._interf_unwrap_size.Height;
             }
             if (InspecCommon._interf_fringe_oversize == true) {
-                width += this.lu;
-                height += this.lu;
+                width += this.intfBaseSize;
+                height += this.intfBaseSize;
             }
             int roiH1 = 0, roiV1 = 0;
             if (InspecCommon._camera_roi == true) {
@@ -60,21 +60,21 @@ namespace SolvoDor.Insp {
             }
             // 병합 결과 프레임 영역 좌상단 좌표
             if (InspecCommon._jig_mode == 0) {
-                topLeft.X = this.kp.point.X - width / 2;
-                topLeft.Y = this.kp.point.Y - height / 2;
+                topLeft.X = this.centerPoint.point.X - width / 2;
+                topLeft.Y = this.centerPoint.point.Y - height / 2;
             } else {
                 if (InspecCommon._inspection_cam2 == false) {
                     topLeft.X = (InspecCommon.cam1._width) / 2 - width / 2;
                     topLeft.Y = (InspecCommon.cam1._height) / 2 - height / 2;
                 } else {
-                    topLeft.X = this.lb.X - width / 2;
-                    topLeft.Y = this.lb.Y - height / 2;
+                    topLeft.X = this.winAlignPoint.X - width / 2;
+                    topLeft.Y = this.winAlignPoint.Y - height / 2;
                 }
             }
             // 왼쪽 상단 기준으로 결과 프레임 클립
             Rect rect = new Rect(topLeft.X - roiH1, topLeft.Y - roiV1, width, height);
-            if (rect.Left + rect.Width > this.jh.Cols
-             || rect.Top + rect.Height > this.jh.Rows
+            if (rect.Left + rect.Width > this.grayImage.Cols
+             || rect.Top + rect.Height > this.grayImage.Rows
              || rect.Left < 0 || rect.Top < 0) {
                 if (InspecCommon._inspection_cam2 == true) {
                     topLeft.X = (InspecCommon.cam2._width) / 2 - width / 2;
@@ -92,8 +92,8 @@ namespace SolvoDor.Insp {
             int dx = p1;
             int dy = p2;
             if (InspecCommon._interf_fringe_oversize == true) {
-                dx += this.lu;
-                dy += this.lu;
+                dx += this.intfBaseSize;
+                dy += this.intfBaseSize;
             }
 
             int cx = 0;
@@ -102,8 +102,8 @@ namespace SolvoDor.Insp {
                 cx = (InspecCommon.cam1._width) / 2 - dx / 2;
                 cy = (InspecCommon.cam1._height) / 2 - dy / 2;
             } else {
-                cx = this.lb.X - dx / 2;
-                cy = this.lb.Y - dy / 2;
+                cx = this.winAlignPoint.X - dx / 2;
+                cy = this.winAlignPoint.Y - dy / 2;
             }
             Rect rect = new Rect(cx, cy, dx, dy);
             Mat bufferMat = source[rect].Clone();
@@ -112,20 +112,20 @@ namespace SolvoDor.Insp {
                     switch ((int)InspecCommon._sel_jig.dbl_spc) {
                         case 12:
                             if (InspecCommon._inspection_sw_one_shot == false) {
-                                this.jy[new Rect(p1, 0, p1, p2)] = bufferMat;
+                                this.multiImage[new Rect(p1, 0, p1, p2)] = bufferMat;
                             } else {
-                                this.jy = bufferMat;
+                                this.multiImage = bufferMat;
                             }
                             break;
                         case 16:
                             if (InspecCommon._inspection_sw_one_shot == false) {
                                 if (InspecCommon._inspection_super_wide == false) {
-                                    this.jy[new Rect(p1 + this.lw, 0, p1, p2)] = bufferMat;
+                                    this.multiImage[new Rect(p1 + this.intfMt16MidWidth, 0, p1, p2)] = bufferMat;
                                 } else {
-                                    this.jy[new Rect(p1, 0, p1, p2)] = bufferMat;
+                                    this.multiImage[new Rect(p1, 0, p1, p2)] = bufferMat;
                                 }
                             } else {
-                                this.jy = bufferMat;
+                                this.multiImage = bufferMat;
                             }
                             break;
                     }
@@ -133,26 +133,26 @@ namespace SolvoDor.Insp {
                 case 1:
                     switch ((int)InspecCommon._sel_jig.dbl_spc) {
                         case 12: {
-                            int prevX = this.ld[5].point.X - p1;
-                            int prevY = this.ld[5].point.Y;
-                            int nextX = p1 - this.ld[6].point.X;
-                            int nextY = this.ld[6].point.Y;
-                            this.la.X = prevX + nextX - this.kz.X;
-                            this.la.Y = prevY - nextY - this.kz.Y;
-                            if (Math.Abs(this.la.X) < this.lv && Math.Abs(this.la.Y) < this.lv) {
-                                this.jy[new Rect(0, 0, p1, p2)] = bufferMat[new Rect(this.lv - this.la.X, this.lv - this.la.Y, p1, p2)];
+                            int prevX = this.ribbonList[5].point.X - p1;
+                            int prevY = this.ribbonList[5].point.Y;
+                            int nextX = p1 - this.ribbonList[6].point.X;
+                            int nextY = this.ribbonList[6].point.Y;
+                            this.alignSimulPoint.X = prevX + nextX - this.alignPoint.X;
+                            this.alignSimulPoint.Y = prevY - nextY - this.alignPoint.Y;
+                            if (Math.Abs(this.alignSimulPoint.X) < this.intfOffsetDiv && Math.Abs(this.alignSimulPoint.Y) < this.intfOffsetDiv) {
+                                this.multiImage[new Rect(0, 0, p1, p2)] = bufferMat[new Rect(this.intfOffsetDiv - this.alignSimulPoint.X, this.intfOffsetDiv - this.alignSimulPoint.Y, p1, p2)];
                             }
                             break;
                         }
                         case 16: {
-                            int prevX = this.ld[4].point.X - p1;
-                            int prevY = this.ld[4].point.Y;
-                            int nextX = p1 - this.ld[5].point.X;
-                            int nextY = this.ld[5].point.Y;
-                            this.la.X = prevX + nextX - this.kz.X;
-                            this.la.Y = prevY - nextY - this.kz.Y;
-                            if (Math.Abs(this.la.X) < this.lv && Math.Abs(this.la.Y) < this.lv) {
-                                this.jy[new Rect(0, 0, p1, p2)] = bufferMat[new Rect(this.lv - this.la.X, this.lv - this.la.Y, p1, p2)];
+                            int prevX = this.ribbonList[4].point.X - p1;
+                            int prevY = this.ribbonList[4].point.Y;
+                            int nextX = p1 - this.ribbonList[5].point.X;
+                            int nextY = this.ribbonList[5].point.Y;
+                            this.alignSimulPoint.X = prevX + nextX - this.alignPoint.X;
+                            this.alignSimulPoint.Y = prevY - nextY - this.alignPoint.Y;
+                            if (Math.Abs(this.alignSimulPoint.X) < this.intfOffsetDiv && Math.Abs(this.alignSimulPoint.Y) < this.intfOffsetDiv) {
+                                this.multiImage[new Rect(0, 0, p1, p2)] = bufferMat[new Rect(this.intfOffsetDiv - this.alignSimulPoint.X, this.intfOffsetDiv - this.alignSimulPoint.Y, p1, p2)];
                             }
                             break;
                         }
@@ -161,14 +161,14 @@ namespace SolvoDor.Insp {
                 case 2:
                     switch ((int)InspecCommon._sel_jig.dbl_spc) {
                         case 16:
-                            int prevX = this.ld[4].point.X - p1;
-                            int prevY = this.ld[4].point.Y;
-                            int nextX = p1 - this.ld[5].point.X;
-                            int nextY = this.ld[5].point.Y;
-                            this.la.X = prevX + nextX - this.kz.X;
-                            this.la.Y = prevY - nextY - this.kz.Y;
-                            if (Math.Abs(this.la.X) < this.lv && Math.Abs(this.la.Y) < this.lv) {
-                                this.jy[new Rect(p1, 0, p1, p2)] = bufferMat[new Rect(this.lv - this.la.X, this.lv - this.la.Y, p1, p2)];
+                            int prevX = this.ribbonList[4].point.X - p1;
+                            int prevY = this.ribbonList[4].point.Y;
+                            int nextX = p1 - this.ribbonList[5].point.X;
+                            int nextY = this.ribbonList[5].point.Y;
+                            this.alignSimulPoint.X = prevX + nextX - this.alignPoint.X;
+                            this.alignSimulPoint.Y = prevY - nextY - this.alignPoint.Y;
+                            if (Math.Abs(this.alignSimulPoint.X) < this.intfOffsetDiv && Math.Abs(this.alignSimulPoint.Y) < this.intfOffsetDiv) {
+                                this.multiImage[new Rect(p1, 0, p1, p2)] = bufferMat[new Rect(this.intfOffsetDiv - this.alignSimulPoint.X, this.intfOffsetDiv - this.alignSimulPoint.Y, p1, p2)];
                             }
                             break;
                     }
@@ -176,18 +176,18 @@ namespace SolvoDor.Insp {
                 case 11:
                     switch ((int)InspecCommon._sel_jig.dbl_spc) {
                         case 12: {
-                            int prevX = this.kz.X - p1;
-                            int prevY = this.kz.Y;
-                            int nextX = p1 - this.ld[6].point.X;
-                            int nextY = this.ld[6].point.Y;
-                            this.la.X = prevX + nextX;
-                            this.la.Y = prevY - nextY;
-                            if (Math.Abs(this.la.X) < this.lv && Math.Abs(this.la.Y) < this.lv) {
-                                this.jy[new Rect(0, 0, p1, p2)] = bufferMat[new Rect(this.lv - this.la.X, this.lv - this.la.Y, p1, p2)];
-                                if (this.ld.Count == 12) {
+                            int prevX = this.alignPoint.X - p1;
+                            int prevY = this.alignPoint.Y;
+                            int nextX = p1 - this.ribbonList[6].point.X;
+                            int nextY = this.ribbonList[6].point.Y;
+                            this.alignSimulPoint.X = prevX + nextX;
+                            this.alignSimulPoint.Y = prevY - nextY;
+                            if (Math.Abs(this.alignSimulPoint.X) < this.intfOffsetDiv && Math.Abs(this.alignSimulPoint.Y) < this.intfOffsetDiv) {
+                                this.multiImage[new Rect(0, 0, p1, p2)] = bufferMat[new Rect(this.intfOffsetDiv - this.alignSimulPoint.X, this.intfOffsetDiv - this.alignSimulPoint.Y, p1, p2)];
+                                if (this.ribbonList.Count == 12) {
                                     for (int k = 6; k < 12; ++k) {
-                                        this.ld[k].point.X += this.la.X;
-                                        this.ld[k].point.Y += this.la.Y;
+                                        this.ribbonList[k].point.X += this.alignSimulPoint.X;
+                                        this.ribbonList[k].point.Y += this.alignSimulPoint.Y;
                                     }
                                 }
                             }
@@ -195,18 +195,18 @@ namespace SolvoDor.Insp {
                         }
                         case 16: {
                             int sx = InspecCommon._inspection_super_wide ? 8 : 10;
-                            int prevX = this.kz.X - p1;
-                            int prevY = this.kz.Y;
-                            int nextX = p1 - this.ld[sx].point.X;
-                            int nextY = this.ld[sx].point.Y;
-                            this.la.X = prevX + nextX;
-                            this.la.Y = prevY - nextY;
-                            if (Math.Abs(this.la.X) < this.lv && Math.Abs(this.la.Y) < this.lv) {
-                                this.jy[new Rect(0, 0, p1, p2)] = bufferMat[new Rect(this.lv - this.la.X, this.lv - this.la.Y, p1, p2)];
-                                if (this.ld.Count == 16) {
+                            int prevX = this.alignPoint.X - p1;
+                            int prevY = this.alignPoint.Y;
+                            int nextX = p1 - this.ribbonList[sx].point.X;
+                            int nextY = this.ribbonList[sx].point.Y;
+                            this.alignSimulPoint.X = prevX + nextX;
+                            this.alignSimulPoint.Y = prevY - nextY;
+                            if (Math.Abs(this.alignSimulPoint.X) < this.intfOffsetDiv && Math.Abs(this.alignSimulPoint.Y) < this.intfOffsetDiv) {
+                                this.multiImage[new Rect(0, 0, p1, p2)] = bufferMat[new Rect(this.intfOffsetDiv - this.alignSimulPoint.X, this.intfOffsetDiv - this.alignSimulPoint.Y, p1, p2)];
+                                if (this.ribbonList.Count == 16) {
                                     for (int k = sx; k < 16; ++k) {
-                                        this.ld[k].point.X += this.la.X;
-                                        this.ld[k].point.Y += this.la.Y;
+                                        this.ribbonList[k].point.X += this.alignSimulPoint.X;
+                                        this.ribbonList[k].point.Y += this.alignSimulPoint.Y;
                                     }
                                 }
                             }
@@ -219,18 +219,18 @@ namespace SolvoDor.Insp {
                         case 12:
                             break;
                         case 16:
-                            int prevX = this.kz.X - (p1 + this.lw);
-                            int prevY = this.kz.Y;
-                            int nextX = p1 + this.lw - this.ld[6].point.X;
-                            int nextY = this.ld[6].point.Y;
-                            this.la.X = prevX + nextX;
-                            this.la.Y = prevY - nextY;
-                            if (Math.Abs(this.la.X) < this.lv && Math.Abs(this.la.Y) < this.lv) {
-                                this.jy[new Rect(InspecCommon._interf_fringe_mt_size.Width, 0, this.lw, p2)] = bufferMat[new Rect(this.lv - this.la.X, this.lv - this.la.Y, this.lw, p2)];
-                                if (this.ld.Count == 11) {
+                            int prevX = this.alignPoint.X - (p1 + this.intfMt16MidWidth);
+                            int prevY = this.alignPoint.Y;
+                            int nextX = p1 + this.intfMt16MidWidth - this.ribbonList[6].point.X;
+                            int nextY = this.ribbonList[6].point.Y;
+                            this.alignSimulPoint.X = prevX + nextX;
+                            this.alignSimulPoint.Y = prevY - nextY;
+                            if (Math.Abs(this.alignSimulPoint.X) < this.intfOffsetDiv && Math.Abs(this.alignSimulPoint.Y) < this.intfOffsetDiv) {
+                                this.multiImage[new Rect(InspecCommon._interf_fringe_mt_size.Width, 0, this.intfMt16MidWidth, p2)] = bufferMat[new Rect(this.intfOffsetDiv - this.alignSimulPoint.X, this.intfOffsetDiv - this.alignSimulPoint.Y, this.intfMt16MidWidth, p2)];
+                                if (this.ribbonList.Count == 11) {
                                     for (int k = 6; k < 11; ++k) {
-                                        this.ld[k].point.X += this.la.X;
-                                        this.ld[k].point.Y += this.la.Y;
+                                        this.ribbonList[k].point.X += this.alignSimulPoint.X;
+                                        this.ribbonList[k].point.Y += this.alignSimulPoint.Y;
                                     }
                                 }
                             }
@@ -242,19 +242,19 @@ namespace SolvoDor.Insp {
                         case 12:
                             break;
                         case 16:
-                            int n1 = (3 - this.nq) * 4;
-                            int prevX = this.kz.X - p1 * this.nq;
-                            int prevY = this.kz.Y;
-                            int nextX = p1 * this.nq - this.ld[n1].point.X;
-                            int nextY = this.ld[n1].point.Y;
-                            this.la.X = prevX + nextX;
-                            this.la.Y = prevY - nextY;
-                            if (Math.Abs(this.la.X) < this.lv && Math.Abs(this.la.Y) < this.lv) {
-                                this.jy[new Rect(p1 * this.nq, 0, p1, p2)] = bufferMat[new Rect(this.lv - this.la.X, this.lv - this.la.Y, p1, p2)];
-                                if (this.ld.Count == 16) {
+                            int n1 = (3 - this.subPhase) * 4;
+                            int prevX = this.alignPoint.X - p1 * this.subPhase;
+                            int prevY = this.alignPoint.Y;
+                            int nextX = p1 * this.subPhase - this.ribbonList[n1].point.X;
+                            int nextY = this.ribbonList[n1].point.Y;
+                            this.alignSimulPoint.X = prevX + nextX;
+                            this.alignSimulPoint.Y = prevY - nextY;
+                            if (Math.Abs(this.alignSimulPoint.X) < this.intfOffsetDiv && Math.Abs(this.alignSimulPoint.Y) < this.intfOffsetDiv) {
+                                this.multiImage[new Rect(p1 * this.subPhase, 0, p1, p2)] = bufferMat[new Rect(this.intfOffsetDiv - this.alignSimulPoint.X, this.intfOffsetDiv - this.alignSimulPoint.Y, p1, p2)];
+                                if (this.ribbonList.Count == 16) {
                                     for (int k = n1; k < 16; ++k) {
-                                        this.ld[k].point.X += this.la.X;
-                                        this.ld[k].point.Y += this.la.Y;
+                                        this.ribbonList[k].point.X += this.alignSimulPoint.X;
+                                        this.ribbonList[k].point.Y += this.alignSimulPoint.Y;
                                     }
                                 }
                             }
@@ -266,25 +266,25 @@ namespace SolvoDor.Insp {
                         case 12:
                             break;
                         case 16:
-                            if (this.nq < 3) {
-                                int n2 = (3 - this.nq) * 4;
-                                int prevX = this.kz.X - p1 * this.nq;
-                                int prevY = this.kz.Y;
-                                int nextX = p1 * this.nq - this.ld[n2].point.X;
-                                int nextY = this.ld[n2].point.Y;
-                                this.la.X = prevX + nextX;
-                                this.la.Y = prevY - nextY;
-                                if (Math.Abs(this.la.X) < this.lv && Math.Abs(this.la.Y) < this.lv) {
-                                    this.jy[new Rect(p1 * this.nq, 0, p1, p2)] = bufferMat[new Rect(this.lv - this.la.X, this.lv - this.la.Y, p1, p2)];
-                                    if (this.ld.Count == (((4 - this.nq) * 4) + 1)) {
-                                        for (int k = n2; k < (((4 - this.nq) * 4) + 1); ++k) {
-                                            this.ld[k].point.X += this.la.X;
-                                            this.ld[k].point.Y += this.la.Y;
+                            if (this.subPhase < 3) {
+                                int n2 = (3 - this.subPhase) * 4;
+                                int prevX = this.alignPoint.X - p1 * this.subPhase;
+                                int prevY = this.alignPoint.Y;
+                                int nextX = p1 * this.subPhase - this.ribbonList[n2].point.X;
+                                int nextY = this.ribbonList[n2].point.Y;
+                                this.alignSimulPoint.X = prevX + nextX;
+                                this.alignSimulPoint.Y = prevY - nextY;
+                                if (Math.Abs(this.alignSimulPoint.X) < this.intfOffsetDiv && Math.Abs(this.alignSimulPoint.Y) < this.intfOffsetDiv) {
+                                    this.multiImage[new Rect(p1 * this.subPhase, 0, p1, p2)] = bufferMat[new Rect(this.intfOffsetDiv - this.alignSimulPoint.X, this.intfOffsetDiv - this.alignSimulPoint.Y, p1, p2)];
+                                    if (this.ribbonList.Count == (((4 - this.subPhase) * 4) + 1)) {
+                                        for (int k = n2; k < (((4 - this.subPhase) * 4) + 1); ++k) {
+                                            this.ribbonList[k].point.X += this.alignSimulPoint.X;
+                                            this.ribbonList[k].point.Y += this.alignSimulPoint.Y;
                                         }
                                     }
                                 }
                             } else {
-                                this.jy[new Rect(p1 * this.nq, 0, p1, p2)] = bufferMat;
+                                this.multiImage[new Rect(p1 * this.subPhase, 0, p1, p2)] = bufferMat;
                             }
                             break;
                     }
@@ -320,7 +320,7 @@ namespace SolvoDor.Insp {
                         // 이 윈도우틀 안에서 야매로 바이트를 밀거나 엇갈리게해 최적 위치 찾기
                         Rect rect1 = new Rect(temp_x, temp_y, bufferD.X + center_b * 2, bufferD.Y + center_b * 2);
                         Mat bufferMat1 = new Mat(c1, rect1);
-                        Point2d point = ns(bufferMat1, i);
+                        Point2d point = FindEIPosition_DoG(bufferMat1, i);
                         f1 = (int)Math.Round(point.X - (center1.X + center_b));
                         f2 = (int)Math.Round(point.Y - (center1.Y + center_b));
                         if (f1 != 0 || f2 != 0) {
@@ -508,7 +508,7 @@ namespace SolvoDor.Insp {
                 pitchVectors.Add(points[i + 1].X - points[i].X);
             }
 
-            double medianPitchX = nt(pitchVectors);
+            double medianPitchX = Median(pitchVectors);
             // 중간값을 계산하여 튀어나온 값에 견고함을 줍니다.
             double medianY = this.Median(points.Select(p => p.Y));
             double baseX = this.Median(points.Select((p, i) => p.X - (medianPitchX * i)));
@@ -701,7 +701,7 @@ namespace SolvoDor.Insp {
         // ========== [알고리즘 코드 끝] ==========
 
         private void RefineMergedCenters(int step) {
-            if (this.ld.Count > 0) {
+            if (this.ribbonList.Count > 0) {
                 int corrDia = (int)InspecCommon._sel_jig.dbl_spc;
                 int centerX = (int)Math.Round((double)InspecCommon._temp_width / 2);
                 int centerY = (int)Math.Round((double)InspecCommon._temp_height / 2);
@@ -711,30 +711,30 @@ namespace SolvoDor.Insp {
                 Point tempSize = new Point(tempW, tempH);
                 int extension = (int)Math.Round(center1.X * 0.6);
 
-                for (int cnt = 0; cnt < this.ld.Count; ++cnt) {
-                    if (this.ld[cnt].corrected) continue;
+                for (int cnt = 0; cnt < this.ribbonList.Count; ++cnt) {
+                    if (this.ribbonList[cnt].corrected) continue;
 
-                    int buffer_x = this.ld[cnt].point.X - center1.X - extension;
-                    int buffer_y = this.ld[cnt].point.Y - center1.Y - extension;
+                    int buffer_x = this.ribbonList[cnt].point.X - center1.X - extension;
+                    int buffer_y = this.ribbonList[cnt].point.Y - center1.Y - extension;
                     int cam1Disp_x = 0, cam1Disp_y = 0;
 
-                    this.ld[cnt].point_b = this.ld[cnt].point;
+                    this.ribbonList[cnt].point_b = this.ribbonList[cnt].point;
 
                     try  {
                         Rect rect1 = new Rect(buffer_x, buffer_y, tempSize.X + extension * 2, tempSize.Y + extension * 2);
-                        Mat c1 = new Mat(this.jy, rect1);
-                        Point2d cam1Disp = ns(c1, cnt);
+                        Mat c1 = new Mat(this.multiImage, rect1);
+                        Point2d cam1Disp = FindEIPosition_DoG(c1, cnt);
                         
                         cam1Disp_x = (int)Math.Round(cam1Disp.X - (center1.X + extension));
                         cam1Disp_y = (int)Math.Round(cam1Disp.Y - (center1.Y + extension));
 
                         if (cam1Disp_x != 0 || cam1Disp_y != 0) {
-                            this.ld[cnt].point.X += cam1Disp_x;
-                            this.ld[cnt].point.Y += cam1Disp_y;
-                            this.ld[cnt].corrected = true;
+                            this.ribbonList[cnt].point.X += cam1Disp_x;
+                            this.ribbonList[cnt].point.Y += cam1Disp_y;
+                            this.ribbonList[cnt].corrected = true;
                         }
 
-                        if (this.ld[cnt].corrected && step > 0) {
+                        if (this.ribbonList[cnt].corrected && step > 0) {
                             int lastChIdx = -1;
                             switch (corrDia) {
                                 case 12:
@@ -747,9 +747,9 @@ namespace SolvoDor.Insp {
                                         lastChIdx = 10;
                                     break;
                             }
-                            if (this.ld.Count == lastChIdx && cnt == lastChIdx - 1) {
-                                this.kz.X += cam1Disp_x;
-                                this.kz.Y += cam1Disp_y;
+                            if (this.ribbonList.Count == lastChIdx && cnt == lastChIdx - 1) {
+                                this.alignPoint.X += cam1Disp_x;
+                                this.alignPoint.Y += cam1Disp_y;
                             }
                         }
                     } catch {}

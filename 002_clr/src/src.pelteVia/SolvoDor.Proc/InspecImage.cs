@@ -10,8 +10,8 @@ using static System.Math;
 namespace SolvoDor.Insp {
 	public partial class ImageProcess {
 		private Point GetCenterPt(int mode, int ccgCam, bool bMiddle = false) {
-			Mat sp = jh.Clone();
-			Cv2.GaussianBlur(sp, jj, new Size(InspecCommon._gaus_val1, InspecCommon._gaus_val1), InspecCommon._gaus_val2, InspecCommon._gaus_val2);
+			Mat sp = grayImage.Clone();
+			Cv2.GaussianBlur(sp, gaussImage, new Size(InspecCommon._gaus_val1, InspecCommon._gaus_val1), InspecCommon._gaus_val2, InspecCommon._gaus_val2);
 
 			double minVal;
 			double maxVal;
@@ -21,27 +21,27 @@ namespace SolvoDor.Insp {
 
 			if (InspecCommon._jig_mode == 0) {
 				if (!InspecCommon._ref_mirror_transparent) {
-					Cv2.Normalize(jj, jj, 255, 0, NormTypes.MinMax);
+					Cv2.Normalize(gaussImage, gaussImage, 255, 0, NormTypes.MinMax);
 				}
 
 				if (!InspecCommon._camera_roi) {
-					Mat mask = new Mat(jj.Size(), MatType.CV_8UC1, new Scalar(0));
+					Mat mask = new Mat(gaussImage.Size(), MatType.CV_8UC1, new Scalar(0));
 					if (!InspecCommon._inspection_cam2) {
 						Cv2.Circle(mask, new Point(InspecCommon.cam1._width / 2, InspecCommon.cam1._height / 2), InspecCommon.cam1._height / 2, new Scalar(255), -1, LineTypes.Link8, 0);
 					} else {
 						Cv2.Circle(mask, new Point(InspecCommon.cam2._width / 2, InspecCommon.cam2._height / 2), InspecCommon.cam2._height / 2, new Scalar(255), -1, LineTypes.Link8, 0);
 					}
-					Mat imgMask = new Mat(jj.Size(), MatType.CV_8UC1, new Scalar(0));
-					Cv2.CopyTo(jj, imgMask, mask);
-					mc.Val0 = CheckHistogram(imgMask);
+					Mat imgMask = new Mat(gaussImage.Size(), MatType.CV_8UC1, new Scalar(0));
+					Cv2.CopyTo(gaussImage, imgMask, mask);
+					ttIntensity.Val0 = CheckHistogram(imgMask);
 				} else {
-					mc.Val0 = CheckHistogram(jj);
+					ttIntensity.Val0 = CheckHistogram(gaussImage);
 				}
 			} else {
-				mc = Cv2.Mean(jj);
+				ttIntensity = Cv2.Mean(gaussImage);
 			}
 
-			kp = new CenterItem();
+			centerPoint = new CenterItem();
 			Point resultLoc = new Point();
 			Point2f minEnCccenter = new Point2f();
 			float minEnCcradius = 0;
@@ -49,13 +49,13 @@ namespace SolvoDor.Insp {
 			if (InspecCommon._jig_mode == 0) {
 				//jig가 없을 때
 				//ref 면에서
-				makeTemplate(InspecCommon._current_focus, (int)mc.Val0);
+				makeTemplate(InspecCommon._current_focus, (int)ttIntensity.Val0);
 
 				tCenter = new Point(InspecCommon._temp_width / 2, InspecCommon._temp_height / 2);
 				double thspv = InspecCommon._inspection_bss ? 0.92 : 0.85;
 
 				if (InspecCommon._coating_type != 3) {
-					Cv2.MatchTemplate(jj, jk, jl, TemplateMatchModes.CCorrNormed);
+					Cv2.MatchTemplate(gaussImage, tempImage, bpMaskImage, TemplateMatchModes.CCorrNormed);
 				} else {
 					Mat thImg = new Mat();
 					Cv2.Threshold(sp, thImg, 80, 255, ThresholdTypes.BinaryInv);
@@ -71,30 +71,30 @@ namespace SolvoDor.Insp {
 				}
 
 				if (InspecCommon._coating_type != 3) {
-					Cv2.MinMaxLoc(jl, out minVal, out maxVal, out minLoc, out maxLoc);
+					Cv2.MinMaxLoc(bpMaskImage, out minVal, out maxVal, out minLoc, out maxLoc);
 
 					if (maxVal > thspv) {
 						resultLoc.X = maxLoc.X + tCenter.X; resultLoc.Y = maxLoc.Y + tCenter.Y;
-						kp.point.X = resultLoc.X;
-						kp.point.Y = resultLoc.Y;
-						kp.radius = tCenter.X;
+						centerPoint.point.X = resultLoc.X;
+						centerPoint.point.Y = resultLoc.Y;
+						centerPoint.radius = tCenter.X;
 					} else {
-						Cv2.MinMaxLoc(jl, out minVal, out maxVal, out minLoc, out maxLoc);
+						Cv2.MinMaxLoc(bpMaskImage, out minVal, out maxVal, out minLoc, out maxLoc);
 						if (maxVal > thspv) {
 							resultLoc.X = maxLoc.X + tCenter.X; resultLoc.Y = maxLoc.Y + tCenter.Y;
-							kp.point.X = resultLoc.X;
-							kp.point.Y = resultLoc.Y;
-							kp.radius = tCenter.X;
+							centerPoint.point.X = resultLoc.X;
+							centerPoint.point.Y = resultLoc.Y;
+							centerPoint.radius = tCenter.X;
 						} else {
-							kp.point.X = 0;
-							kp.point.Y = 0;
-							kp.radius = 0;
+							centerPoint.point.X = 0;
+							centerPoint.point.Y = 0;
+							centerPoint.radius = 0;
 						}
 					}
 				} else {
-					kp.point.X = (int)Round(minEnCccenter.X);
-					kp.point.Y = (int)Round(minEnCccenter.Y);
-					kp.radius = tCenter.X;
+					centerPoint.point.X = (int)Round(minEnCccenter.X);
+					centerPoint.point.Y = (int)Round(minEnCccenter.Y);
+					centerPoint.radius = tCenter.X;
 				}
 			} else {
 				Mat maskImg = new Mat();
@@ -103,7 +103,7 @@ namespace SolvoDor.Insp {
 				makeTemplate();
 
 				tCenter = new Point(InspecCommon._temp_width / 2, InspecCommon._temp_height / 2);
-				ko.Clear();
+				centerList.Clear();
 
 				switch (ccgCam) {
 					case 0:
@@ -113,7 +113,7 @@ namespace SolvoDor.Insp {
 						break;
 					default:
 						Point screen_c = new Point(sp.Cols / 2, sp.Rows / 2);
-						Mat rsSrc = jj.Clone();
+						Mat rsSrc = gaussImage.Clone();
 
 						Mat maskImgO = new Mat(rsSrc.Rows, rsSrc.Cols, MatType.CV_8UC1, new Scalar(0));
 
@@ -129,7 +129,7 @@ namespace SolvoDor.Insp {
 
 				if (mode == 0) {
 					//cc glass가 아닐 때의 처리
-					kp.point.X = sp.Width / 2; kp.point.Y = sp.Height / 2;
+					centerPoint.point.X = sp.Width / 2; centerPoint.point.Y = sp.Height / 2;
 				} else if (mode > 0) {
 					//cc glass의 중심을 찾아주는 곳
 
@@ -154,11 +154,11 @@ namespace SolvoDor.Insp {
 							if (InspecCommon._port_order > -1 && InspecCommon._mpo_index > -1) {
 								double dd = 0;
 								if (_refPort > -1) { double.TryParse(InspecCommon._sel_jig.portList[_refPort].ref_val, out dd); }
-								kp = GetJigCenterPoint(rsIndex, dd);
+								centerPoint = GetJigCenterPoint(rsIndex, dd);
 								if (ccgCam == 99) {
-									var _a = GetJigCenterPoint(kp.point, le.point, dd);
-									lf.Add(_a);
-									lf.Add(kp);
+									var _a = GetJigCenterPoint(centerPoint.point, claddingRoi.point, dd);
+									guideList.Add(_a);
+									guideList.Add(centerPoint);
 								}
 
 								if (mode < 2) {
@@ -169,10 +169,10 @@ namespace SolvoDor.Insp {
 							} else {
 								if (rsIndex[0].point.X < rsIndex[1].point.X) {
 									//later jig
-									kp.point.X = rsIndex[1].point.X; kp.point.Y = rsIndex[1].point.Y;
+									centerPoint.point.X = rsIndex[1].point.X; centerPoint.point.Y = rsIndex[1].point.Y;
 								} else {
 									//early jig
-									kp.point.X = rsIndex[0].point.X; kp.point.Y = rsIndex[0].point.Y;
+									centerPoint.point.X = rsIndex[0].point.X; centerPoint.point.Y = rsIndex[0].point.Y;
 								}
 								rsIndex = (from center in rsIndex orderby center.point.X descending select center).ToList();
 							}
@@ -221,21 +221,21 @@ namespace SolvoDor.Insp {
 
 								if (mode < 10) {
 									if (InspecCommon.cam1._active) {
-										rsList = Chk_center(jh, rsIndex, ct, mode > 10 ? mode - 10 : 0);
+										rsList = Chk_center(grayImage, rsIndex, ct, mode > 10 ? mode - 10 : 0);
 									} else if (InspecCommon.cam2._active) {
-										rsList = Chk_center(jh, rsIndex, InspecCommon._inspection_sw_one_shot ? _dblspc : ct, mode > 10 ? mode - 10 : 0);
+										rsList = Chk_center(grayImage, rsIndex, InspecCommon._inspection_sw_one_shot ? _dblspc : ct, mode > 10 ? mode - 10 : 0);
 									}
 								} else if (mode < 20) {
-									rsList = Chk_center(jh, rsIndex, ct, mode > 10 ? mode - 10 : 0);
+									rsList = Chk_center(grayImage, rsIndex, ct, mode > 10 ? mode - 10 : 0);
 								} else {
-									rsList = Chk_center(jh, rsIndex, ct, mode > 10 ? mode - 20 : 0);
+									rsList = Chk_center(grayImage, rsIndex, ct, mode > 10 ? mode - 20 : 0);
 								}
 							} else {
 								rsList = rsIndex.OrderByDescending(x => x.point.Y).ToList();
 							}
 
 						} else if (rsIndex.Count == 1) {
-							kp.point.X = rsIndex[0].point.X; kp.point.Y = rsIndex[0].point.Y;
+							centerPoint.point.X = rsIndex[0].point.X; centerPoint.point.Y = rsIndex[0].point.Y;
 						}
 
 						int editWidth, editHeight;
@@ -272,9 +272,9 @@ namespace SolvoDor.Insp {
 						} else { editWidth = 0; editHeight = 0; }
 
 						for (int i = 0; i < rsList.Count; i++) {
-							ko.Add(new CenterItem(i, rsList[i].point, rsList[i].radius, rsIndex.Any(x => Abs(x.point.Y - rsList[i].point.Y) < 16)));
+							centerList.Add(new CenterItem(i, rsList[i].point, rsList[i].radius, rsIndex.Any(x => Abs(x.point.Y - rsList[i].point.Y) < 16)));
 
-							if (ccgCam > 99 && mode == 3) { ky.Add(new CenterItem(i, rsList[i].point)); }
+							if (ccgCam > 99 && mode == 3) { alignList.Add(new CenterItem(i, rsList[i].point)); }
 
 							if (mode > 1) {
 								//실제 좌표값 입력, offset적용된 정보들 회전시 필요한 정보
@@ -285,22 +285,22 @@ namespace SolvoDor.Insp {
 										if (InspecCommon.cam2._active) {
 											switch (_dblspc) {
 												case 12://4inch
-													x = (InspecCommon.cam2._width - (editWidth + lu)) / 2 + lv;
-													y = (InspecCommon.cam2._height - (editHeight + lu)) / 2 + lv;
+													x = (InspecCommon.cam2._width - (editWidth + intfBaseSize)) / 2 + intfOffsetDiv;
+													y = (InspecCommon.cam2._height - (editHeight + intfBaseSize)) / 2 + intfOffsetDiv;
 													break;
 												case 16://8inch
 													if (mode == 13) {
-														x = (InspecCommon.cam2._width - (lw + lu)) / 2 + lv - editWidth;
-														y = (InspecCommon.cam2._height - (editHeight + lu)) / 2 + lv;
+														x = (InspecCommon.cam2._width - (intfMt16MidWidth + intfBaseSize)) / 2 + intfOffsetDiv - editWidth;
+														y = (InspecCommon.cam2._height - (editHeight + intfBaseSize)) / 2 + intfOffsetDiv;
 													} else if (mode == 11) {
-														x = (InspecCommon.cam2._width - (editWidth + lu)) / 2 + lv;
-														y = (InspecCommon.cam2._height - (editHeight + lu)) / 2 + lv;
+														x = (InspecCommon.cam2._width - (editWidth + intfBaseSize)) / 2 + intfOffsetDiv;
+														y = (InspecCommon.cam2._height - (editHeight + intfBaseSize)) / 2 + intfOffsetDiv;
 													}
 													break;
 											}
 										} else if (InspecCommon.cam1._active && mode > 20) {//[200623] 4/8in 검사 단일카메라
-											x = (InspecCommon.cam1._width - (editWidth + lu)) / 2 - editWidth * nq + lv;
-											y = (InspecCommon.cam1._height - (editHeight + lu)) / 2 + lv;
+											x = (InspecCommon.cam1._width - (editWidth + intfBaseSize)) / 2 - editWidth * subPhase + intfOffsetDiv;
+											y = (InspecCommon.cam1._height - (editHeight + intfBaseSize)) / 2 + intfOffsetDiv;
 										}
 
 									} else {
@@ -315,7 +315,7 @@ namespace SolvoDor.Insp {
 												case 16://8inch
 													if (!InspecCommon._inspection_sw_one_shot) {
 														if (!InspecCommon._inspection_super_wide) {
-															x = (InspecCommon.cam2._width - editWidth) / 2 - editWidth - lw;
+															x = (InspecCommon.cam2._width - editWidth) / 2 - editWidth - intfMt16MidWidth;
 														} else {
 															x = (InspecCommon.cam2._width - editWidth) / 2 - editWidth;
 														}
@@ -324,12 +324,12 @@ namespace SolvoDor.Insp {
 													break;
 											}
 										} else if (InspecCommon.cam1._active && mode > 20) {//[200623] 4/8in 검사 단일카메라
-											x = (InspecCommon.cam1._width - editWidth) / 2 - editWidth * nq;//full 영상 size
+											x = (InspecCommon.cam1._width - editWidth) / 2 - editWidth * subPhase;//full 영상 size
 											y = (InspecCommon.cam1._height - editHeight) / 2;
 										}
 									}
 
-									CenterItem adjItem = new CenterItem(i, new Point(rsList[i].point.X - x - lc.X, rsList[i].point.Y - y - lc.Y), rsList[i].radius, !rsIndex.Any(item => Abs(item.point.Y - rsList[i].point.Y) < 16));
+									CenterItem adjItem = new CenterItem(i, new Point(rsList[i].point.X - x - winIntfAlignPoint.X, rsList[i].point.Y - y - winIntfAlignPoint.Y), rsList[i].radius, !rsIndex.Any(item => Abs(item.point.Y - rsList[i].point.Y) < 16));
 
 									if (rsList[i].point_2.X != 0 || rsList[i].point_2.Y != 0) {
 										adjItem.point_b = adjItem.point;
@@ -337,141 +337,141 @@ namespace SolvoDor.Insp {
 										adjItem.corrected = true;
 									}
 
-									ld.Add(adjItem);
+									ribbonList.Add(adjItem);
 								}
 							} else if (bMiddle) {
 								//FINDRIBCEN: 간섭계 프레임 좌표 (UnwrapPhaseMap과 같이 프레임 좌상단 기준), 행을 따른 순서 (rsIndex, Y 정렬 전)
 								Point refPoint = new Point();
 								CalcUm2Pxs(ref refPoint);
-								ld.Add(new CenterItem(i, new Point(rsIndex[i].point.X - refPoint.X, rsIndex[i].point.Y - refPoint.Y), rsIndex[i].radius));
+								ribbonList.Add(new CenterItem(i, new Point(rsIndex[i].point.X - refPoint.X, rsIndex[i].point.Y - refPoint.Y), rsIndex[i].radius));
 							}
 						}
 
 						if (InspecCommon._inspection_mode != 3) {
 							switch (mode) {
 								case 2:
-									if (jy != null) {
-										jy.Release();
+									if (multiImage != null) {
+										multiImage.Release();
 									}
 
 									//20221107, capture image의 interf image size를 결정하는 것을 아래와 같이 변경함
 									if (!InspecCommon._inspection_sw_one_shot) {
 										switch (_dblspc) {
 											case 12://4inch
-												jy = new Mat(new Size(editWidth * 2, editHeight), MatType.CV_8UC1);
+												multiImage = new Mat(new Size(editWidth * 2, editHeight), MatType.CV_8UC1);
 												break;
 											case 16://8inch
 												if (!InspecCommon._inspection_super_wide) {
-													jy = new Mat(new Size(editWidth * 2 + lw, editHeight), MatType.CV_8UC1);
+													multiImage = new Mat(new Size(editWidth * 2 + intfMt16MidWidth, editHeight), MatType.CV_8UC1);
 												} else {
-													jy = new Mat(new Size(editWidth * 2, editHeight), MatType.CV_8UC1);
+													multiImage = new Mat(new Size(editWidth * 2, editHeight), MatType.CV_8UC1);
 												}
 												break;
 										}
 									} else {
-										jy = new Mat(new Size(editWidth, editHeight), MatType.CV_8UC1);
+										multiImage = new Mat(new Size(editWidth, editHeight), MatType.CV_8UC1);
 									}
 
-									Save_img(0, jh, editWidth, editHeight);
+									Save_img(0, grayImage, editWidth, editHeight);
 									break;
 								case 3:
 									switch (_dblspc) {
 										case 12:
-											kz.X = ky[1].point.X - ky[2].point.X;
-											kz.Y = ky[1].point.Y - ky[2].point.Y;
+											alignPoint.X = alignList[1].point.X - alignList[2].point.X;
+											alignPoint.Y = alignList[1].point.Y - alignList[2].point.Y;
 											break;
 										case 16:
-											kz.X = ky[0].point.X - ky[1].point.X;
-											kz.Y = ky[0].point.Y - ky[1].point.Y;
+											alignPoint.X = alignList[0].point.X - alignList[1].point.X;
+											alignPoint.Y = alignList[0].point.Y - alignList[1].point.Y;
 
-											Save_img(2, jh, editWidth, editHeight);
+											Save_img(2, grayImage, editWidth, editHeight);
 											break;
 									}
 									break;
 								case 4:
-									Save_img(1, jh, editWidth, editHeight);
+									Save_img(1, grayImage, editWidth, editHeight);
 									break;
 								case 11:
 									//20230613, center목록 갯수에 따라 실행하도록 수정함
-									if (ld.Count == _dblspc) {
-										Save_img(11, jh, editWidth, editHeight);//first mat
+									if (ribbonList.Count == _dblspc) {
+										Save_img(11, grayImage, editWidth, editHeight);//first mat
 									}
 									break;
 								case 12:
-									if (jy != null) {
-										jy.Release();
+									if (multiImage != null) {
+										multiImage.Release();
 									}
-									kz = new Point();
+									alignPoint = new Point();
 									int maxValue = 6;
 									switch (_dblspc) {
 										case 12:
-											if (ld.Count == 7) {//20221115
-												kz.X = ld.Last().point.X; kz.Y = ld.Last().point.Y;
-												ld.RemoveAt(6);
+											if (ribbonList.Count == 7) {//20221115
+												alignPoint.X = ribbonList.Last().point.X; alignPoint.Y = ribbonList.Last().point.Y;
+												ribbonList.RemoveAt(6);
 											}
-											jy = new Mat(new Size(editWidth * 2, editHeight), MatType.CV_8UC1);
+											multiImage = new Mat(new Size(editWidth * 2, editHeight), MatType.CV_8UC1);
 											break;
 										case 16:
 											if (!InspecCommon._inspection_super_wide) {
-												if (ld.Count == 7) {//20221115
-													kz.X = ld.Last().point.X; kz.Y = ld.Last().point.Y;
-													ld.RemoveAt(6);
+												if (ribbonList.Count == 7) {//20221115
+													alignPoint.X = ribbonList.Last().point.X; alignPoint.Y = ribbonList.Last().point.Y;
+													ribbonList.RemoveAt(6);
 												}
-												jy = new Mat(new Size(editWidth * 2 + lw, editHeight), MatType.CV_8UC1);
+												multiImage = new Mat(new Size(editWidth * 2 + intfMt16MidWidth, editHeight), MatType.CV_8UC1);
 											} else {
-												if (ld.Count == 9) {
-													kz.X = ld.Last().point.X; kz.Y = ld.Last().point.Y;
-													ld.RemoveAt(8);
+												if (ribbonList.Count == 9) {
+													alignPoint.X = ribbonList.Last().point.X; alignPoint.Y = ribbonList.Last().point.Y;
+													ribbonList.RemoveAt(8);
 												}
-												jy = new Mat(new Size(editWidth * 2, editHeight), MatType.CV_8UC1);
+												multiImage = new Mat(new Size(editWidth * 2, editHeight), MatType.CV_8UC1);
 												maxValue = 8;
 											}
 											break;
 									}
 
-									if (ld.Count == maxValue) {
-										Save_img(0, jh, editWidth, editHeight);
+									if (ribbonList.Count == maxValue) {
+										Save_img(0, grayImage, editWidth, editHeight);
 									}
 									break;
 								case 13:
-									if (ld.Count == 11) {//20221115
-										Save_img(13, jh, lw, editHeight);//first mat
-										kz.X = ld.Last().point.X; kz.Y = ld.Last().point.Y;
-										ld.RemoveAt(10);
+									if (ribbonList.Count == 11) {//20221115
+										Save_img(13, grayImage, intfMt16MidWidth, editHeight);//first mat
+										alignPoint.X = ribbonList.Last().point.X; alignPoint.Y = ribbonList.Last().point.Y;
+										ribbonList.RemoveAt(10);
 									}
 									break;
 								case 21:
-									if (ld.Count == _dblspc) {
-										Save_img(21, jh, editWidth, editHeight);//first mat
+									if (ribbonList.Count == _dblspc) {
+										Save_img(21, grayImage, editWidth, editHeight);//first mat
 									}
 									break;
 								case 22:
 									switch (_dblspc) {
 										case 12:
-											if (nq == 2) {
-												if (jy != null) {//프린지 합칠 mat
-													jy.Release();
+											if (subPhase == 2) {
+												if (multiImage != null) {//프린지 합칠 mat
+													multiImage.Release();
 												}
-												jy = new Mat(new Size(editWidth * 3, editHeight), MatType.CV_8UC1);
+												multiImage = new Mat(new Size(editWidth * 3, editHeight), MatType.CV_8UC1);
 											}
-											if (ld.Count == (3 - nq) * 4) {//20221115
-												Save_img(22, jh, editWidth, editHeight);
+											if (ribbonList.Count == (3 - subPhase) * 4) {//20221115
+												Save_img(22, grayImage, editWidth, editHeight);
 											}
 											break;
 										case 16:
-											if (nq == 3) {
-												if (jy != null) {
-													jy.Release();
+											if (subPhase == 3) {
+												if (multiImage != null) {
+													multiImage.Release();
 												}
-												jy = new Mat(new Size(editWidth * 4, editHeight), MatType.CV_8UC1);
+												multiImage = new Mat(new Size(editWidth * 4, editHeight), MatType.CV_8UC1);
 											}
-											if (ld.Count == (4 - nq) * 4 + 1) {
-												Save_img(22, jh, editWidth, editHeight);
+											if (ribbonList.Count == (4 - subPhase) * 4 + 1) {
+												Save_img(22, grayImage, editWidth, editHeight);
 											}
 
-											if (ld.Count == (4 - nq) * 4 + 1) {
-												kz.X = ld.Last().point.X; kz.Y = ld.Last().point.Y;
-												ld.RemoveAt((4 - nq) * 4);
+											if (ribbonList.Count == (4 - subPhase) * 4 + 1) {
+												alignPoint.X = ribbonList.Last().point.X; alignPoint.Y = ribbonList.Last().point.Y;
+												ribbonList.RemoveAt((4 - subPhase) * 4);
 											}
 											break;
 									}
@@ -485,22 +485,22 @@ namespace SolvoDor.Insp {
 			//tion_d, mask count start
 			int _r = (int)Round(InspecCommon._temp_width / 2);
 			int _r2 = (int)Round(InspecCommon._temp_height / 2);
-			ku = kp.point.X - _r; ku = ku < 0 ? 0 : ku;
-			kv = kp.point.X + _r; kv = kv > jj.Cols ? jj.Cols : kv;
-			kw = kp.point.Y - _r2; kw = kw < 0 ? 0 : kw;
-			kx = kp.point.Y + _r2; kx = kx > jj.Rows ? jj.Rows : kx;
+			cam1Default = centerPoint.point.X - _r; cam1Default = cam1Default < 0 ? 0 : cam1Default;
+			cam2Default = centerPoint.point.X + _r; cam2Default = cam2Default > gaussImage.Cols ? gaussImage.Cols : cam2Default;
+			cam1HighMode = centerPoint.point.Y - _r2; cam1HighMode = cam1HighMode < 0 ? 0 : cam1HighMode;
+			cam2HighMode = centerPoint.point.Y + _r2; cam2HighMode = cam2HighMode > gaussImage.Rows ? gaussImage.Rows : cam2HighMode;
 
-			if (kp.point.X > 0 && kp.point.Y > 0) {
-				mp = 0;
+			if (centerPoint.point.X > 0 && centerPoint.point.Y > 0) {
+				histCladding = 0;
 				int whitePix = 0;
 				int blackPix = 0;
 				try {
-					int w = kp.point.X - tCenter.X + (int)Round(InspecCommon._temp_width);
-					w = w > jj.Cols ? w - jj.Cols : (int)Round(InspecCommon._temp_width);
-					int h = kp.point.Y - tCenter.Y + (int)Round(InspecCommon._temp_height);
-					h = h > jj.Rows ? h - jj.Rows : (int)Round(InspecCommon._temp_height);
+					int w = centerPoint.point.X - tCenter.X + (int)Round(InspecCommon._temp_width);
+					w = w > gaussImage.Cols ? w - gaussImage.Cols : (int)Round(InspecCommon._temp_width);
+					int h = centerPoint.point.Y - tCenter.Y + (int)Round(InspecCommon._temp_height);
+					h = h > gaussImage.Rows ? h - gaussImage.Rows : (int)Round(InspecCommon._temp_height);
 
-					Mat rsSrc = new Mat(jh, new Rect(kp.point.X - tCenter.X, kp.point.Y - tCenter.Y, w, h));//new size
+					Mat rsSrc = new Mat(grayImage, new Rect(centerPoint.point.X - tCenter.X, centerPoint.point.Y - tCenter.Y, w, h));//new size
 					Mat maskImg = new Mat(rsSrc.Rows, rsSrc.Cols, MatType.CV_8UC1, new Scalar(0));
 
 					if (InspecCommon._profile_idx > -1) {
@@ -511,13 +511,13 @@ namespace SolvoDor.Insp {
 
 					Mat imgMask = new Mat(maskImg.Rows, maskImg.Cols, MatType.CV_8UC1, new Scalar(0));
 					rsSrc.CopyTo(imgMask, maskImg);
-					CheckHistogram(imgMask, ref mp, ref whitePix, ref blackPix);
+					CheckHistogram(imgMask, ref histCladding, ref whitePix, ref blackPix);
 				} catch {
 
 				}
 			}
 
-			return kp.point;
+			return centerPoint.point;
 		}
 	}
 }

@@ -11,106 +11,8 @@ namespace SolvoDor.Insp;
 // under other names; each name below stands for the declared member (same state, no copy).
 public partial class ImageProcess
 {
-    // --- 공통 image
-    private ref Mat jf => ref colorImage;
-    private ref Mat jg => ref baseImage;
-    private ref Mat jh => ref grayImage;
-    private ref Mat ji => ref afImage;
-    private ref Mat jj => ref gaussImage;
-    private ref Mat jk => ref tempImage;
-    private ref Mat jl => ref bpMaskImage;
-
-    // --- 간섭계용 영상
-    private ref Mat[] jp => ref intfBaseImages;
-    private ref Mat jq => ref wrappedImage;
-    private ref Mat jr => ref unwrappedImage;
-    private ref Mat js => ref diffMapImage;
-    private ref Mat jt => ref histImage;
-    private ref Mat ju => ref intfTempImage;
-    private ref Mat jv => ref intfAvrImage;
-    private ref Mat jw => ref intfReliImage;
-    private ref List<Mat> jx => ref preList;
-    private ref Mat jy => ref multiImage;
-    private ref Mat[] jz => ref multiImages;
-    private ref Mat ka => ref intfBackImage;
-    private ref Mat kb => ref mtInspImage;
-
-    // --- 방향성 edge kernel
-    private ref Mat kk => ref diagKernelBottomRight;
-    private ref Mat kl => ref diagKernelBottomLeft;
-    private ref Mat km => ref diagKernelTopLeft;
-    private ref Mat kn => ref diagKernelTopRight;
-
     // --- 기타
-    private ref List<CenterItem> ko => ref centerList;
-    private ref CenterItem kp => ref centerPoint;
-    private ref int kq => ref fileCharCount;
-    private ref int kr => ref charLength;
-    private ref int ks => ref charMaxLength;
-    private ref int kt => ref charMinLength;
-    private ref int ku => ref cam1Default;
-    private ref int kv => ref cam2Default;
-    private ref int kw => ref cam1HighMode;
-    private ref int kx => ref cam2HighMode;
-    private ref List<CenterItem> ky => ref alignList;
-    private ref Point kz => ref alignPoint;
-    private ref Point la => ref alignSimulPoint;
-    private ref Point lb => ref winAlignPoint;
-    private ref Point lc => ref winIntfAlignPoint;
-    private ref List<CenterItem> ld => ref ribbonList;
-    private ref CenterItem le => ref claddingRoi;
-    private ref List<CenterItem> lf => ref guideList;
-    private ref double lg => ref imageRatio;
-    private ref List<MultiResult> li => ref multiList;
-    private ref Scalar lj => ref legendaryColor;
-    private ref Scalar lk => ref redColor;
-    private ref Scalar ll => ref yellowColor;
-    private ref Scalar lm => ref limeColor;
-    private ref Scalar ln => ref orangeColor;
-    private ref Scalar lo => ref cyanColor;
-    private ref Scalar lp => ref magentaColor;
-    private ref Point ls => ref intfCenterPoint;
-    private ref Point lt => ref intfCorrPoint;
-    private ref int lu => ref intfBaseSize;
-    private ref int lv => ref intfOffsetDiv;
-    private ref int lw => ref intfMt16MidWidth;
-    private ref List<IntfCalibrationItem> ly => ref mtCalList;
-    private ref bool lz => ref overlay;
-    private ref int ma => ref contrast;
-    private ref double mb => ref variance;
-    private ref Scalar mc => ref ttIntensity;
-    private ref Scalar md => ref lcIntensity;
     private ref int mf => ref histSize;
-    private ref int mg => ref histEdgeLeft;
-    private ref double mh => ref histSlopeLeft;
-    private ref int mi => ref histEdgeRight;
-    private ref int mj => ref histEdgeTop;
-    private ref int mk => ref histEdgeBottom;
-    private ref double ml => ref histSlopeRight;
-    private ref int mm => ref histLeftValue;
-    private ref int mn => ref histRightValue;
-    private ref int mo => ref histLrDiff;
-    private ref int mp => ref histCladding;
-    private ref int mq => ref calCladding;
-    private ref int mr => ref calBackground;
-    private ref int ms => ref brightSize;
-    private ref int mu => ref brightLeft;
-    private ref int mv => ref brightRight;
-    private ref int mw => ref brightDiff;
-    private ref bool mx => ref odFlag;
-    private ref int my => ref odValue;
-    private ref bool mz => ref monitorOd;
-    private ref ProductCalModel na => ref productCal;
-    private ref List<PositionItem> nb => ref positionList;
-    private ref bool nc => ref isIfData;
-    private ref List<VectTest> nd => ref kMatrixList;
-    private ref Mat ng => ref histoMat;
-    private ref Mat nh => ref cropCladImage;
-    private ref Mat ni => ref histLine1;
-    private ref Mat nj => ref histLine2;
-    private ref bool nk => ref showHist;
-    private object nm => syncLock;
-    private ref int nq => ref subPhase;
 
     // --- 검사정보 체크: the code the program hands in through VERIFY (read only here)
     private int nl => verify;
@@ -153,7 +55,6 @@ public partial class ImageProcess
     private ref List<VectTest> lstBadInfo => ref kMatrixList;
     private ref Mat thresh_img_gray => ref multiImage;   // MT 합성 영상 (RIBBONLIST 좌표계)
     private ref Mat stImageBase => ref multiImage;
-    private ref List<CenterItem> c1 => ref ribbonList;
     private ref List<CenterItem> _centerList => ref ribbonList;
     private ref Mat kernel1 => ref edgeKernelTop;
     private ref Mat kernel2 => ref edgeKernelBottom;
@@ -171,14 +72,6 @@ public partial class ImageProcess
     private ref Mat lsd_gaus_k6 => ref edgeKernelBottomRight;
     private ref Mat lsd_gaus_k7 => ref edgeKernelTopRight;
     private ref Mat lsd_gaus_k8 => ref edgeKernelBottomLeft;
-    private ref Mat kena => ref edgeKernelTop;
-    private ref Mat kenb => ref edgeKernelBottom;
-    private ref Mat kenc => ref edgeKernelLeft;
-    private ref Mat kend => ref edgeKernelRight;
-    private ref Mat kene => ref edgeKernelTopLeft;
-    private ref Mat kenf => ref edgeKernelBottomRight;
-    private ref Mat keng => ref edgeKernelTopRight;
-    private ref Mat kenh => ref edgeKernelBottomLeft;
 
     // --- LORVINOR (ring/guide search): all on the gray image
     private ref Mat _color_img => ref grayImage;
@@ -201,25 +94,6 @@ public partial class ImageProcess
     private ref List<PeakItem> _baselinePeaks => ref fringePeakList;
 
     // --- 도우미: the implementation stands under another name
-    private Point nr(int _circleMode, int _circleMask, bool _unlimit) => GetCenterPt(_circleMode, _circleMask, _unlimit);
-    private List<CenterItem> nr(Mat _img, int _tags, bool _bb) => _centering_buffer_search(_img, _tags, _bb);
-    private InspectionState nr(ProfileItem _profile, bool _showPF) => _inspection_type(_profile, _showPF);
-    private InspectionState nr(ProfileItem _profile, int _port_order) => Multi2Val(_profile, _port_order);
-    private InspectionState nr(List<Mat> _mergeList) => AverageMapTemplate(_mergeList);
-    private InspectionState ns(List<Mat> _patternList) => UnwrapPhaseMap(_patternList);
-    private void nr(Mat _img, List<CenterItem> _list) => CorrectCenterItems(_img, _list);
-    private Rect nr(ref Point _topLeft) => GetResultFrameRect(ref _topLeft);
-    private Point nt(int _ac_mode) => findCenterPoint(_ac_mode);
-    private double nt(List<double> _values) => Median(_values);
-    private Mat nt(ProfileItem _profile) => Matcolorize(_profile);
-    private Mat ns(ProfileItem _profile) => DrawIndex(_profile);
-    private bool nu() => ProcessMarkingFromBottomGuide();
-    private void nu(int _idx) => ClipResultFrame(_idx);
-    private InspectionState od() => PhaseMap();
-    private void nw() => _distance_ring_search();
-    private void nx() => _distance_ring_search2();
-    private Point2d ns(Mat _gray, int _layer) => FindEIPosition_DoG(_gray, _layer);
-
     private void CheckValidityMaker(Point origin, ProfileItem _profile) => DrawMarkInfo(origin, _profile);
     private void Cv2RoiPoint(Point origin, ProfileItem _profile) => DrawMarkInfo(origin, _profile);
     private void Matcolorize(ProfileItem _profile, int _port_order, int[] _port_state) => LayoutReport(_profile, _port_order, _port_state);

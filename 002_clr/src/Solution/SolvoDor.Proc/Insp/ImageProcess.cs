@@ -787,57 +787,57 @@ public partial class ImageProcess
 
     public bool findCircle() // --- 객체 멤버를 이용해 Circle을 찾는다.
     {
-        return nu();
+        return ProcessMarkingFromBottomGuide();
     }
 
     public OpenCvSharp.Point findAfCircle(int _circleMode, int _circleMask = 0, bool _unlimit = false) // --- 객체 멤버를 이용해 Circle을 찾는다.
     {
-        return nr(_circleMode, _circleMask, _unlimit);
+        return GetCenterPt(_circleMode, _circleMask, _unlimit);
     }
 
     public OpenCvSharp.Point findAfCircle3d(int _ac_mode = 0) // --- 객체 멤버를 이용해 Circle을 찾는다.
     {
-        return nt(_ac_mode);
+        return findCenterPoint(_ac_mode);
     }
 
     public List<CenterItem> findCircleML(int _tags)
     {
-        return nr(grayImage, _tags, false);
+        return _centering_buffer_search(grayImage, _tags, false);
     }
 
     public InspectionState StartInspection(Data.ProfileItem _profile, bool _showPF)
     {
-        return nr(_profile, _showPF);
+        return _inspection_type(_profile, _showPF);
     }
 
     public InspectionState StartMTInspection(Data.ProfileItem _profile, int _port_order)
     {
-        return nr(_profile, _port_order);
+        return Multi2Val(_profile, _port_order);
     }
 
     public Mat DisplayInspection(Data.ProfileItem _profile)
     {
-        return nt(_profile);
+        return Matcolorize(_profile);
     }
 
     public Mat DisplayMTInspection(Data.ProfileItem _profile)
     {
-        return ns(_profile);
+        return DrawIndex(_profile);
     }
 
     public InspectionState StartInterferometer(List<Mat> patternList)
     {
-        return ns(patternList);
+        return UnwrapPhaseMap(patternList);
     }
 
     public InspectionState StartMTInterferometer(List<Mat> mergeList)
     {
-        return nr(mergeList);
+        return AverageMapTemplate(mergeList);
     }
 
     public InspectionState PreInterferometer()
     {
-        return od();
+        return PhaseMap();
     }
 
     private void CorrectDiameter(int b)

@@ -18,9 +18,9 @@ namespace SolvoDor.Insp
                 InspecCommon._interf_unwrap_size = InspecCommon._interf_fringe_nm_size;
                 return;
             }
-            if (InspecCommon.cam2._width > 3072) { lu = 400; lv = 200; }
-            else { lu = 200; lv = 100; }
-            lw = (int)Math.Round(InspecCommon._temp_width * 8.0);
+            if (InspecCommon.cam2._width > 3072) { intfBaseSize = 400; intfOffsetDiv = 200; }
+            else { intfBaseSize = 200; intfOffsetDiv = 100; }
+            intfMt16MidWidth = (int)Math.Round(InspecCommon._temp_width * 8.0);
             int sn = (int)InspecCommon._sel_jig.dbl_spc;
             if (!InspecCommon._inspection_sw_one_shot)
             {
@@ -43,13 +43,13 @@ namespace SolvoDor.Insp
 
         private OpenCvSharp.Point findCenterPoint(int _jig_mode)
         {
-            OpenCvSharp.Cv2.GaussianBlur(jh, jj, new OpenCvSharp.Size(InspecCommon._gaus_val1, InspecCommon._gaus_val1), InspecCommon._gaus_val2, InspecCommon._gaus_val2, OpenCvSharp.BorderTypes.Reflect101);
+            OpenCvSharp.Cv2.GaussianBlur(grayImage, gaussImage, new OpenCvSharp.Size(InspecCommon._gaus_val1, InspecCommon._gaus_val1), InspecCommon._gaus_val2, InspecCommon._gaus_val2, OpenCvSharp.BorderTypes.Reflect101);
             if (!InspecCommon._ref_mirror_transparent)
             {
-                OpenCvSharp.Cv2.Normalize(jj, jj, 255, 0, OpenCvSharp.NormTypes.MinMax);
+                OpenCvSharp.Cv2.Normalize(gaussImage, gaussImage, 255, 0, OpenCvSharp.NormTypes.MinMax);
             }
 
-            OpenCvSharp.Mat circleMask = new OpenCvSharp.Mat(jj.Size(), OpenCvSharp.MatType.CV_8UC1, new OpenCvSharp.Scalar(0));
+            OpenCvSharp.Mat circleMask = new OpenCvSharp.Mat(gaussImage.Size(), OpenCvSharp.MatType.CV_8UC1, new OpenCvSharp.Scalar(0));
 
             if (!InspecCommon._inspection_cam2)
             {
@@ -73,78 +73,78 @@ namespace SolvoDor.Insp
             }
 
             // 목표: // ROI 영상을 원형 마스크 영상에서 추출하고 나머지 부분은 constant 값 으로 채움.
-            OpenCvSharp.Mat frameMask = new OpenCvSharp.Mat(jj.Size(), OpenCvSharp.MatType.CV_8UC1, new OpenCvSharp.Scalar(230));
-            OpenCvSharp.Cv2.CopyTo(jj, frameMask, circleMask);
+            OpenCvSharp.Mat frameMask = new OpenCvSharp.Mat(gaussImage.Size(), OpenCvSharp.MatType.CV_8UC1, new OpenCvSharp.Scalar(230));
+            OpenCvSharp.Cv2.CopyTo(gaussImage, frameMask, circleMask);
 
-            mc.Val0 = CheckHistogram(frameMask);
+            ttIntensity.Val0 = CheckHistogram(frameMask);
 
             if (_jig_mode == 1)
             {
                 OpenCvSharp.Mat temp = new OpenCvSharp.Mat();
-                OpenCvSharp.Cv2.CopyTo(jj, temp, circleMask);
-                jj = temp;
+                OpenCvSharp.Cv2.CopyTo(gaussImage, temp, circleMask);
+                gaussImage = temp;
             }
 
             // 초점별 Template 변경
-            kp = new CenterItem();
+            centerPoint = new CenterItem();
             OpenCvSharp.Point pt = new OpenCvSharp.Point();
             Point _ptCenter;
 
-            makeTemplate(InspecCommon._current_focus, (int)mc.Val0);
+            makeTemplate(InspecCommon._current_focus, (int)ttIntensity.Val0);
             _ptCenter = new OpenCvSharp.Point((InspecCommon._temp_width / 2), (InspecCommon._temp_height / 2)); // Template의 무게 중심
             double _matchThreshold = 0.85;
 
-            OpenCvSharp.Cv2.MatchTemplate(jj, jk, jl, OpenCvSharp.TemplateMatchModes.CCorrNormed);
-            OpenCvSharp.Cv2.MinMaxLoc(jl, out _, out double _maxValue, out _, out OpenCvSharp.Point _maxLoc);
+            OpenCvSharp.Cv2.MatchTemplate(gaussImage, tempImage, bpMaskImage, OpenCvSharp.TemplateMatchModes.CCorrNormed);
+            OpenCvSharp.Cv2.MinMaxLoc(bpMaskImage, out _, out double _maxValue, out _, out OpenCvSharp.Point _maxLoc);
 
             if (_maxValue > _matchThreshold)
             {
                 pt.X = _maxLoc.X + _ptCenter.X;
                 pt.Y = _maxLoc.Y + _ptCenter.Y;
 
-                kp.point.X = pt.X;
-                kp.point.Y = pt.Y;
-                kp.radius = _ptCenter.X; // temp_width/2이고 width = height이므로 x,y 모두 동일
+                centerPoint.point.X = pt.X;
+                centerPoint.point.Y = pt.Y;
+                centerPoint.radius = _ptCenter.X; // temp_width/2이고 width = height이므로 x,y 모두 동일
             }
             else
             {
-                OpenCvSharp.Cv2.MinMaxLoc(jl, out _, out _maxValue, out _, out _maxLoc);
+                OpenCvSharp.Cv2.MinMaxLoc(bpMaskImage, out _, out _maxValue, out _, out _maxLoc);
                 if (_maxValue > _matchThreshold)
                 {
                     pt.X = _maxLoc.X + _ptCenter.X;
                     pt.Y = _maxLoc.Y + _ptCenter.Y;
 
-                    kp.point.X = pt.X;
-                    kp.point.Y = pt.Y;
-                    kp.radius = _ptCenter.X; // temp_width/2이고 width = height이므로 x,y 모두 동일
+                    centerPoint.point.X = pt.X;
+                    centerPoint.point.Y = pt.Y;
+                    centerPoint.radius = _ptCenter.X; // temp_width/2이고 width = height이므로 x,y 모두 동일
                 }
                 else
                 {
-                    kp.point.X = 0;
-                    kp.point.Y = 0;
-                    kp.radius = 0;
+                    centerPoint.point.X = 0;
+                    centerPoint.point.Y = 0;
+                    centerPoint.radius = 0;
                 }
             }
 
             int _width_mean = (int)Math.Round(InspecCommon._temp_width / 2.0);
             int _height_mean = (int)Math.Round(InspecCommon._temp_height / 2.0);
 
-            ku = kp.point.X - _width_mean;
-            ku = ku < 0 ? 0 : ku;
-            kv = kp.point.X + _width_mean;
-            kv = kv > jj.Cols ? jj.Cols : kv;
+            cam1Default = centerPoint.point.X - _width_mean;
+            cam1Default = cam1Default < 0 ? 0 : cam1Default;
+            cam2Default = centerPoint.point.X + _width_mean;
+            cam2Default = cam2Default > gaussImage.Cols ? gaussImage.Cols : cam2Default;
 
-            kw = kp.point.Y - _height_mean;
-            kw = kw < 0 ? 0 : kw;
-            kx = kp.point.Y + _height_mean;
-            kx = kx > jj.Rows ? jj.Rows : kx;
+            cam1HighMode = centerPoint.point.Y - _height_mean;
+            cam1HighMode = cam1HighMode < 0 ? 0 : cam1HighMode;
+            cam2HighMode = centerPoint.point.Y + _height_mean;
+            cam2HighMode = cam2HighMode > gaussImage.Rows ? gaussImage.Rows : cam2HighMode;
 
-            if (kp.point.X > 0 && kp.point.Y > 0)
+            if (centerPoint.point.X > 0 && centerPoint.point.Y > 0)
             {
-                mp = 0;
+                histCladding = 0;
                 int _min_centralValue = 0;
                 int _max_centralValue = 0;
-                OpenCvSharp.Mat test1 = new OpenCvSharp.Mat(jh, new OpenCvSharp.Rect(kp.point.X - _ptCenter.X, kp.point.Y - _ptCenter.Y, (int)Math.Round(InspecCommon._temp_width), (int)Math.Round(InspecCommon._temp_height)));
+                OpenCvSharp.Mat test1 = new OpenCvSharp.Mat(grayImage, new OpenCvSharp.Rect(centerPoint.point.X - _ptCenter.X, centerPoint.point.Y - _ptCenter.Y, (int)Math.Round(InspecCommon._temp_width), (int)Math.Round(InspecCommon._temp_height)));
 
                 OpenCvSharp.Mat centerMask = new OpenCvSharp.Mat(test1.Rows, test1.Cols, OpenCvSharp.MatType.CV_8UC1, new OpenCvSharp.Scalar(0));
 
@@ -173,10 +173,10 @@ namespace SolvoDor.Insp
 
                 test1.CopyTo(ccoreTest, centerMask);
 
-                CheckHistogram(ccoreTest, ref mp, ref _min_centralValue, ref _max_centralValue);
+                CheckHistogram(ccoreTest, ref histCladding, ref _min_centralValue, ref _max_centralValue);
             }
 
-            return kp.point;
+            return centerPoint.point;
         }
 
         private bool checkCenterMatch()
@@ -187,22 +187,22 @@ namespace SolvoDor.Insp
             }
 
             OpenCvSharp.Point _ptCenter = new OpenCvSharp.Point(InspecCommon._temp_width / 2.0, InspecCommon._temp_height / 2.0); // Template의 무게 중심
-            OpenCvSharp.Mat image_roi = new OpenCvSharp.Mat(jj, new OpenCvSharp.Rect(ko[0].point.X - _ptCenter.X, ko[0].point.Y - _ptCenter.Y, (int)Math.Round(InspecCommon._temp_width), (int)Math.Round(InspecCommon._temp_height)));
+            OpenCvSharp.Mat image_roi = new OpenCvSharp.Mat(gaussImage, new OpenCvSharp.Rect(centerList[0].point.X - _ptCenter.X, centerList[0].point.Y - _ptCenter.Y, (int)Math.Round(InspecCommon._temp_width), (int)Math.Round(InspecCommon._temp_height)));
 
             int _blockSize = 7; //홀수 
             int _constVal = 4;
 
             OpenCvSharp.Mat img_threshold0 = new OpenCvSharp.Mat();
-            OpenCvSharp.Cv2.Filter2D(src: image_roi, dst: img_threshold0, ddepth: OpenCvSharp.MatType.CV_16S, kernel: kk, borderType: OpenCvSharp.BorderTypes.Reflect101);
+            OpenCvSharp.Cv2.Filter2D(src: image_roi, dst: img_threshold0, ddepth: OpenCvSharp.MatType.CV_16S, kernel: diagKernelBottomRight, borderType: OpenCvSharp.BorderTypes.Reflect101);
             img_threshold0.ConvertTo(img_threshold0, OpenCvSharp.MatType.CV_8U, 1.0, 128);
             OpenCvSharp.Mat img_threshold45 = new OpenCvSharp.Mat();
-            OpenCvSharp.Cv2.Filter2D(src: image_roi, dst: img_threshold45, ddepth: OpenCvSharp.MatType.CV_16S, kernel: kl, borderType: OpenCvSharp.BorderTypes.Reflect101);
+            OpenCvSharp.Cv2.Filter2D(src: image_roi, dst: img_threshold45, ddepth: OpenCvSharp.MatType.CV_16S, kernel: diagKernelBottomLeft, borderType: OpenCvSharp.BorderTypes.Reflect101);
             img_threshold45.ConvertTo(img_threshold45, OpenCvSharp.MatType.CV_8U, 1.0, 128);
             OpenCvSharp.Mat img_threshold90 = new OpenCvSharp.Mat();
-            OpenCvSharp.Cv2.Filter2D(src: image_roi, dst: img_threshold90, ddepth: OpenCvSharp.MatType.CV_16S, kernel: km, borderType: OpenCvSharp.BorderTypes.Reflect101);
+            OpenCvSharp.Cv2.Filter2D(src: image_roi, dst: img_threshold90, ddepth: OpenCvSharp.MatType.CV_16S, kernel: diagKernelTopLeft, borderType: OpenCvSharp.BorderTypes.Reflect101);
             img_threshold90.ConvertTo(img_threshold90, OpenCvSharp.MatType.CV_8U, 1.0, 128);
             OpenCvSharp.Mat img_threshold135 = new OpenCvSharp.Mat();
-            OpenCvSharp.Cv2.Filter2D(src: image_roi, dst: img_threshold135, ddepth: OpenCvSharp.MatType.CV_16S, kernel: kn, borderType: OpenCvSharp.BorderTypes.Reflect101);
+            OpenCvSharp.Cv2.Filter2D(src: image_roi, dst: img_threshold135, ddepth: OpenCvSharp.MatType.CV_16S, kernel: diagKernelTopRight, borderType: OpenCvSharp.BorderTypes.Reflect101);
             img_threshold135.ConvertTo(img_threshold135, OpenCvSharp.MatType.CV_8U, 1.0, 128);
 
             OpenCvSharp.Cv2.AdaptiveThreshold(src: img_threshold0, dst: img_threshold0, maxValue: 255, adaptiveMethod: OpenCvSharp.AdaptiveThresholdTypes.GaussianC, thresholdType: ThresholdTypes.Binary, blockSize: _blockSize, c: (double)_constVal);
@@ -227,8 +227,8 @@ namespace SolvoDor.Insp
             OpenCvSharp.Cv2.Dilate(src: img_threshold0, dst: img_threshold0, element: new OpenCvSharp.Mat(), iterations: 1, borderType: OpenCvSharp.BorderTypes.Constant); // cv2.dilate
             OpenCvSharp.Cv2.Dilate(src: img_threshold0, dst: img_threshold0, element: new OpenCvSharp.Mat(), iterations: 1, borderType: OpenCvSharp.BorderTypes.Constant); // cv2.dilate
 
-            OpenCvSharp.Cv2.MatchTemplate(img_threshold0, jk, jl, OpenCvSharp.TemplateMatchModes.CCorrNormed);
-            OpenCvSharp.Cv2.MinMaxLoc(jl, out _, out double _maxValue, out var _, out var _maxLoc);
+            OpenCvSharp.Cv2.MatchTemplate(img_threshold0, tempImage, bpMaskImage, OpenCvSharp.TemplateMatchModes.CCorrNormed);
+            OpenCvSharp.Cv2.MinMaxLoc(bpMaskImage, out _, out double _maxValue, out var _, out var _maxLoc);
 
             double corr_thr = 0.91;
 
@@ -261,11 +261,11 @@ namespace SolvoDor.Insp
 
         public void rotateMatrix(double _angle)
         {
-            int center_x = jh.Cols / 2;
-            int center_y = jh.Rows / 2;
+            int center_x = grayImage.Cols / 2;
+            int center_y = grayImage.Rows / 2;
 
             OpenCvSharp.Mat rot_mat = OpenCvSharp.Cv2.GetRotationMatrix2D(new OpenCvSharp.Point2f(center_x, center_y), _angle, 1.0);
-            OpenCvSharp.Cv2.WarpAffine(jh, jh, rot_mat, new OpenCvSharp.Size(jh.Cols, jh.Rows), OpenCvSharp.InterpolationFlags.Linear, OpenCvSharp.BorderTypes.Constant);
+            OpenCvSharp.Cv2.WarpAffine(grayImage, grayImage, rot_mat, new OpenCvSharp.Size(grayImage.Cols, grayImage.Rows), OpenCvSharp.InterpolationFlags.Linear, OpenCvSharp.BorderTypes.Constant);
         }
 
         private List<CenterItem> sortCentersByAngle(List<CenterItem> _list, double _angle)
@@ -294,8 +294,8 @@ namespace SolvoDor.Insp
 
         private bool isInAngleRegion(OpenCvSharp.Point _pt, double _angle)
         {
-            int width_ = jh.Cols / 2;
-            int height_ = jh.Rows / 2;
+            int width_ = grayImage.Cols / 2;
+            int height_ = grayImage.Rows / 2;
 
             if (_angle < 30)
             {
@@ -429,11 +429,11 @@ namespace SolvoDor.Insp
 
             if (_grid_f > 0 || InspecCommon._inspection_sw_one_shot)
             {
-                nr(_img, res);
+                CorrectCenterItems(_img, res);
                 var rect = OpenCvSharp.Cv2.BoundingRect(res.Select(_p => _p.point).ToList());
 
-                lb = new OpenCvSharp.Point(rect.X + rect.Width / 2, rect.Y + rect.Height / 2);
-                lc = new OpenCvSharp.Point((lb.X - _centerPt.X), (lb.Y - _centerPt.Y));
+                winAlignPoint = new OpenCvSharp.Point(rect.X + rect.Width / 2, rect.Y + rect.Height / 2);
+                winIntfAlignPoint = new OpenCvSharp.Point((winAlignPoint.X - _centerPt.X), (winAlignPoint.Y - _centerPt.Y));
 
                 if (!InspecCommon._inspection_sw_one_shot)
                 {
@@ -470,8 +470,8 @@ namespace SolvoDor.Insp
             else
             {
                 var rect = OpenCvSharp.Cv2.BoundingRect(res.Select(_p => _p.point).ToList());
-                lb = new OpenCvSharp.Point(rect.X + rect.Width / 2, rect.Y + rect.Height / 2);
-                lc = new OpenCvSharp.Point((lb.X - _centerPt.X), (lb.Y - _centerPt.Y));
+                winAlignPoint = new OpenCvSharp.Point(rect.X + rect.Width / 2, rect.Y + rect.Height / 2);
+                winIntfAlignPoint = new OpenCvSharp.Point((winAlignPoint.X - _centerPt.X), (winAlignPoint.Y - _centerPt.Y));
             }
 
             return res.OrderBy(_p => _p.index).ToList();
@@ -517,16 +517,16 @@ namespace SolvoDor.Insp
         {
             if (_idx < 0) return;
             var zTarget = new Point();
-            var newRect = nr(ref zTarget);
-            var _zclipped = jh[newRect].Clone();
+            var newRect = GetResultFrameRect(ref zTarget);
+            var _zclipped = grayImage[newRect].Clone();
 
-            if (jz[_idx] != null)
-                jz[_idx].Release();
-            jz[_idx] = _zclipped.Clone();
+            if (multiImages[_idx] != null)
+                multiImages[_idx].Release();
+            multiImages[_idx] = _zclipped.Clone();
         }
         public void setFringeImage(int _idx)
         {
-            nu(_idx);
+            ClipResultFrame(_idx);
         }
     }
 }
