@@ -575,7 +575,7 @@ namespace SolvoDor.Insp
         /// </summary>
         public void checkFindFringe()
         {
-            FindBestFringe();
+            UpdateInterferenceFringe();
         }
     }
 

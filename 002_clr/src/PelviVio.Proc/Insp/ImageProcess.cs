@@ -420,7 +420,7 @@ namespace SolvoDor.Insp
                         int bln_equalizeHist = 0;
                         int bln_equalizeHist_judge = 0;
                         CheckHistogram(roi_all1_xor, 5, ref bln_equalizeHist_peak, ref bln_equalizeHist, ref bln_equalizeHist_judge);
-                        roi_all1_xor = AdjustContrast(roi_all1_xor, bln_equalizeHist, bln_equalizeHist_judge, 1f);
+                        roi_all1_xor = AdjustGray(roi_all1_xor, bln_equalizeHist, bln_equalizeHist_judge, 1f);
 
                         OpenCvSharp.Mat dst_laplacian = new OpenCvSharp.Mat();
                         OpenCvSharp.Cv2.Filter2D(roi_all1_xor, dst_laplacian, MatType.CV_16S, lsd_gaus_k1, null, 0, BorderTypes.Default);

@@ -406,12 +406,12 @@ namespace SolvoDor.Insp
 
             if (vmg0.Count > 0 && vmg1.Count > 0)
             {
-                double v1 = percentile(vmg1, 95);
-                double v2 = percentile(vmg0, 5);
+                double v1 = CalcPercentile(vmg1, 95);
+                double v2 = CalcPercentile(vmg0, 5);
 
                 ssd = v1 - v2;
 
-                mhs = percentile(vmg2, 99);
+                mhs = CalcPercentile(vmg2, 99);
 
                 if (InspecCommon._interf_height_correction) mhs += 0.33;
             }

@@ -30,7 +30,7 @@ public partial class ImageProcess
 
         for (int col = 0; col < multiList.Count; col++)
         {
-            Cv2RoiPoint(multiList[col].point, PI);
+            DrawMarkInfo(multiList[col].point, PI);
 
             // 불량등급별 칠하기
             if (PI.detect_defects)

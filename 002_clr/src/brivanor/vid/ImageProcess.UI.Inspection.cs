@@ -74,7 +74,7 @@ namespace SolvoDor.Insp {
                 // 원본 데이터 포인터 획득 (0~255)
                 System.Span<byte> pixels = line.RowSpan<byte>(0);
 
-                meanValue = GetMeanValue(line);
+                meanValue = maxClusterAverage(line);
 
                 segment = 0;
 
@@ -274,7 +274,7 @@ namespace SolvoDor.Insp {
                 // 원본 데이터 포인터 획득 (0~255)
                 System.Span<byte> pixels = line.RowSpan<byte>(0);
 
-                meanValue = GetMeanValue(line);
+                meanValue = maxClusterAverage(line);
 
                 segment = 1;
                 riseSegment = new PeakItem();
@@ -473,7 +473,7 @@ namespace SolvoDor.Insp {
                 // 노이즈를 줄이기 위해 가우시안 블러 처리 (5x5, Sigma=2)
                 OpenCvSharp.Cv2.GaussianBlur(line, line, new OpenCvSharp.Size(5, 5), 2);
 
-                meanValue = GetMeanValue(line);
+                meanValue = maxClusterAverage(line);
 
                 segment = 2;
                 riseSegment = new PeakItem();
@@ -653,7 +653,7 @@ namespace SolvoDor.Insp {
                 // 노이즈를 줄이기 위해 가우시안 블러 처리 (5x5, Sigma=2)
                 OpenCvSharp.Cv2.GaussianBlur(line, line, new OpenCvSharp.Size(5, 5), 2);
 
-                meanValue = GetMeanValue(line);
+                meanValue = maxClusterAverage(line);
 
                 segment = 3;
                 riseSegment = new PeakItem();

@@ -133,7 +133,7 @@ namespace SolvoDor.Insp {
 				} else if (mode > 0) {
 					//cc glass의 중심을 찾아주는 곳
 
-					var rsIndex = Chk_center(maskImg, 0, ccgCam == 77);
+					var rsIndex = _centering_buffer_search(maskImg, 0, ccgCam == 77);
 					List<CenterItem> rsList = new List<CenterItem>();
 
 					int eg = 10; //filter
@@ -154,15 +154,15 @@ namespace SolvoDor.Insp {
 							if (InspecCommon._port_order > -1 && InspecCommon._mpo_index > -1) {
 								double dd = 0;
 								if (_refPort > -1) { double.TryParse(InspecCommon._sel_jig.portList[_refPort].ref_val, out dd); }
-								centerPoint = GetJigCenterPoint(rsIndex, dd);
+								centerPoint = getEdgeCenter(rsIndex, dd);
 								if (ccgCam == 99) {
-									var _a = GetJigCenterPoint(centerPoint.point, claddingRoi.point, dd);
+									var _a = rotatePoint(centerPoint.point, claddingRoi.point, dd);
 									guideList.Add(_a);
 									guideList.Add(centerPoint);
 								}
 
 								if (mode < 2) {
-									rsIndex = remCtrItem(rsIndex, dd);
+									rsIndex = sortCentersByAngle(rsIndex, dd);
 								} else {
 									rsIndex = (from center in rsIndex orderby center.point.Y descending select center).ToList();
 								}
@@ -221,14 +221,14 @@ namespace SolvoDor.Insp {
 
 								if (mode < 10) {
 									if (InspecCommon.cam1._active) {
-										rsList = Chk_center(grayImage, rsIndex, ct, mode > 10 ? mode - 10 : 0);
+										rsList = buildCenterGrid(grayImage, rsIndex, ct, mode > 10 ? mode - 10 : 0);
 									} else if (InspecCommon.cam2._active) {
-										rsList = Chk_center(grayImage, rsIndex, InspecCommon._inspection_sw_one_shot ? _dblspc : ct, mode > 10 ? mode - 10 : 0);
+										rsList = buildCenterGrid(grayImage, rsIndex, InspecCommon._inspection_sw_one_shot ? _dblspc : ct, mode > 10 ? mode - 10 : 0);
 									}
 								} else if (mode < 20) {
-									rsList = Chk_center(grayImage, rsIndex, ct, mode > 10 ? mode - 10 : 0);
+									rsList = buildCenterGrid(grayImage, rsIndex, ct, mode > 10 ? mode - 10 : 0);
 								} else {
-									rsList = Chk_center(grayImage, rsIndex, ct, mode > 10 ? mode - 20 : 0);
+									rsList = buildCenterGrid(grayImage, rsIndex, ct, mode > 10 ? mode - 20 : 0);
 								}
 							} else {
 								rsList = rsIndex.OrderByDescending(x => x.point.Y).ToList();

@@ -94,20 +94,8 @@ public partial class ImageProcess
     private ref List<PeakItem> _baselinePeaks => ref fringePeakList;
 
     // --- 도우미: the implementation stands under another name
-    private void CheckValidityMaker(Point origin, ProfileItem _profile) => DrawMarkInfo(origin, _profile);
-    private void Cv2RoiPoint(Point origin, ProfileItem _profile) => DrawMarkInfo(origin, _profile);
-    private void Matcolorize(ProfileItem _profile, int _port_order, int[] _port_state) => LayoutReport(_profile, _port_order, _port_state);
-    private Mat AdjustContrast(Mat src, int min, int max, float gamma) => AdjustGray(src, min, max, gamma);
-    private double percentile(List<double> values, int percent) => CalcPercentile(values, percent);
     private void makeTemplate(ushort _focus) => makeTemplate(_focus, calBackground);
     public void SetMicronsPerPixel() => CorrectDiameter(0);
-    private void FindBestFringe() => UpdateInterferenceFringe();
-    private double GetMeanValue(Mat src) => maxClusterAverage(src);
-    private List<CenterItem> Chk_center(Mat cap_img, int gathering, bool bb) => _centering_buffer_search(cap_img, gathering, bb);
-    private List<CenterItem> Chk_center(Mat _img, List<CenterItem> _list, int _grid, int _grid_f) => buildCenterGrid(_img, _list, _grid, _grid_f);
-    private CenterItem GetJigCenterPoint(List<CenterItem> _list, double _angle) => getEdgeCenter(_list, _angle);
-    private CenterItem GetJigCenterPoint(Point _center, Point _pt, double _angle) => rotatePoint(_center, _pt, _angle);
-    private List<CenterItem> remCtrItem(List<CenterItem> _list, double _angle) => sortCentersByAngle(_list, _angle);
 
     // --- Fields that stand only in the other parts (no twin in the declarations)
     private Mat island_I2;

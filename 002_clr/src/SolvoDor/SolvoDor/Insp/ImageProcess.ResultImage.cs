@@ -73,7 +73,7 @@ public partial class ImageProcess
 
             for (int m = 0; m < multiList.Count; m++)
             {
-                CheckValidityMaker(multiList[m].point, b);
+                DrawMarkInfo(multiList[m].point, b);
 
                 if (b.detect_defects)
                 {
@@ -211,7 +211,7 @@ public partial class ImageProcess
         Cv2.CvtColor(grayImage, colorImage, ColorConversionCodes.GRAY2BGR); baseImage = colorImage.Clone();
         for (int p = 0; p < multiList.Count; p++)
         {
-            CheckValidityMaker(multiList[p].point, b);
+            DrawMarkInfo(multiList[p].point, b);
 
             if (b.detect_defects)
             {
@@ -322,7 +322,7 @@ public partial class ImageProcess
 
     public void SaveMTResultImage(ProfileItem _profile, int _port_order, int[] _port_state)
     {
-        Matcolorize(_profile, _port_order, _port_state);
+        LayoutReport(_profile, _port_order, _port_state);
     }
 
 
