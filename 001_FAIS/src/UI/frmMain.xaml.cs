@@ -38,7 +38,7 @@ namespace WelraRex
                 switch (_smode)
                 {
                     case "INITML":
-                        imgproc.initTouchSharp();
+                        imgproc.initTorchSharp();
                         SMODE = string.Empty;
                         break;
                     case "DEVICE":

@@ -213,7 +213,7 @@ namespace FAIS.Tests.ImageProcessTests
             Assert.DoesNotContain(anomalies, a => a.IsOutlier && Math.Abs(a.Index - 6) > 1);
         }
 
-        // INITML's initTouchSharp loads the MT centre detector (the stand-in of stubs/MtDetector) from beside the program, and the
+        // INITML's initTorchSharp loads the MT centre detector (the stand-in of stubs/MtDetector) from beside the program, and the
         // MT centre search (_centering_buffer_search) hands it the image and undoes its boxes. That method names
         // InspecCommon._sel_jig (a WPF Point) and does not load here, so Centres takes its model steps as it does.
         [Fact]
@@ -222,11 +222,11 @@ namespace FAIS.Tests.ImageProcessTests
             var ip = Setup();
             try
             {
-                ip.initTouchSharp();
+                ip.initTorchSharp();
             }
             catch (TypeInitializationException e) when (e.TypeName == "TorchSharp.torch")
             {
-                // LibTorch does not load on Debian 12 (see README): the model is loaded as initTouchSharp's last lines do.
+                // LibTorch does not load on Debian 12 (see README): the model is loaded as initTorchSharp's last lines do.
                 var ml = new MLContext();
                 Set(ip, "mlContext", ml);
                 Set(ip, "mtsModel", ml.Model.Load(Path.GetFullPath(SolvoDor.Data.US.US_MVIT_TN_10_FULL_PATH), out _));

@@ -443,7 +443,7 @@ public partial class ImageProcess
         CreateKernels(false);
     }
 
-    public void initTouchSharp()
+    public void initTorchSharp()
     {
         Torch.InitializeDeviceType(TorchSharp.DeviceType.CPU);
         Torch.set_num_threads(4);

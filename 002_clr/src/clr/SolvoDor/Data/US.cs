@@ -1,7 +1,7 @@
 namespace SolvoDor.Data
 {
     /// <summary>
-    /// ML 모델 파일 경로 (ImageProcess.initTouchSharp, 실행 폴더 기준)
+    /// ML 모델 파일 경로 (ImageProcess.initTorchSharp, 실행 폴더 기준)
     /// </summary>
     public static class US
     {
