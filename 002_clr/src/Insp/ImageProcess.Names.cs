@@ -7,7 +7,7 @@ using Point = OpenCvSharp.Point;
 
 namespace SolvoDor.Insp;
 
-// The other ImageProcess parts read the fields declared in ImageProcess.cs (Solution) and call its helpers
+// The other ImageProcess parts read the fields declared in ImageProcess.cs and call its helpers
 // under other names; each name below stands for the declared member (same state, no copy).
 public partial class ImageProcess
 {
@@ -41,7 +41,7 @@ public partial class ImageProcess
     private ref Scalar scPass4 => ref cyanColor;
     private ref Scalar scPass5 => ref magentaColor;
 
-    // --- _inspection_type (Insp), Multi2Val (PelviVio), InspectionFiber_Vertical_IDP3000
+    // --- _inspection_type (FiberInspection), Multi2Val (MTInspection), InspectionFiber_Vertical_IDP3000
     private ref List<MultiResult> _inspResultItems => ref multiList;
     private ref List<MultiResult> result_list => ref multiList;
     private ref List<PositionItem> ito_IMGs => ref positionList;
@@ -73,7 +73,7 @@ public partial class ImageProcess
     private ref Mat lsd_gaus_k7 => ref edgeKernelTopRight;
     private ref Mat lsd_gaus_k8 => ref edgeKernelBottomLeft;
 
-    // --- LORVINOR (ring/guide search): all on the gray image
+    // --- RingAndGuideSearch (ring and guide hole search): all on the gray image
     private ref Mat _color_img => ref grayImage;
     private ref Mat _gray_img => ref invBinaryImage;
     private ref Mat _gaus_img => ref gaussImage;
@@ -88,7 +88,7 @@ public partial class ImageProcess
     private ref Mat _edge_Mat_ContourRemoveKernel3 => ref edgeKernelTop;
     private ref Mat _edge_Mat_CannyFilter => ref edgeKernelBottom;
 
-    // --- brivanor (UpdateInterferenceFringe)
+    // --- InterferenceFringe (UpdateInterferenceFringe)
     private ref Mat _sourceImage => ref grayImage;
     private ref Mat _fringeProfileImage => ref histImage;
     private ref List<PeakItem> _baselinePeaks => ref fringePeakList;
