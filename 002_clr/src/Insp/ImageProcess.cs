@@ -1,689 +1,863 @@
-using SolvoDor.Data;
-using SolvoDor.EDS;
-using MathNet.Numerics.LinearAlgebra;
-using Microsoft.ML;
 using OpenCvSharp;
-using OpenCvSharp.Dnn;
 using System.Collections.Generic;
-using System.Drawing;
-using System.Drawing.Imaging;
+using System.Collections.ObjectModel;
+using Torch = TorchSharp.torch;
+using TorchSharp;
+using Microsoft.ML;
 using System.IO;
-using System.Linq;
-using System.Runtime.InteropServices;
-using System.Text.Json;
-using System.Windows.Interop;
-using System.Windows.Media;
-using Brushes = System.Windows.Media.Brushes;
-using Color = System.Windows.Media.Color;
-using Point = OpenCvSharp.Point;
-using Rect = OpenCvSharp.Rect;
+using SolvoDor.Intf;
+using Scalar = OpenCvSharp.Scalar;
 
-namespace SolvoDor.Insp
+namespace SolvoDor.Insp;
+
+public partial class ImageProcess
 {
-    public partial class ImageProcess
+    // 공통 image
+    private Mat colorImage; //--- 불러들인 컬러 영상
+    private Mat baseImage; // --- 복사된 컬러 영상
+    private Mat grayImage; // --- 템플릿 매칭용 영상
+    private Mat afImage; // --- A/F 처리용 영상 
+    private Mat gaussImage; // --- 가우시안 필터 영상
+    private Mat tempImage; // --- 가우시안 처리용 임시 영상
+    private Mat bpMaskImage; // --- BP 용 마스크 영상
+    private Mat invBinaryImage; // --- 이진화 반전 영상 
+    private Mat afMask; // --- A/F용 마스크
+
+    // 간섭계용 영상
+    private Mat intfRoiImage; // --- 간섭계 ROI용 영상
+    private System.Collections.Generic.List<OpenCvSharp.Mat> preList = new System.Collections.Generic.List<OpenCvSharp.Mat>(); // --- Pre processing 된 영상 리스트 방식
+    private Mat[] intfBaseImages; // --- 원본 image를 재배열 한 image
+    private Mat wrappedImage; // --- wrapped image
+    private Mat unwrappedImage; // --- unwrapped image
+    private Mat diffMapImage;
+    private Mat histImage; // --- span histogram
+    private Mat intfTempImage; // --- A/F 처리용 영상 
+    private Mat intfAvrImage; // --- 평균 처리용 영상 
+    private Mat intfReliImage; // --- Pre/Removed image 
+    private Mat multiImage; // --- 가공된 BMP files for multi
+    private Mat[] multiImages; // --- 멀티 처리용 image 
+    private Mat intfBackImage; // --- CLAD 처리용 image 
+    private Mat mtInspImage; // --- multi inspection image 
+
+    // 방향성 edge kernel
+    private Mat edgeKernelTop;
+    private Mat edgeKernelBottom;
+    private Mat edgeKernelLeft;
+    private Mat edgeKernelRight;
+    private Mat edgeKernelTopLeft;
+    private Mat edgeKernelBottomRight;
+    private Mat edgeKernelTopRight;
+    private Mat edgeKernelBottomLeft;
+    private Mat diagKernelBottomRight;
+    private Mat diagKernelBottomLeft;
+    private Mat diagKernelTopLeft;
+    private Mat diagKernelTopRight;
+
+    // 기타
+    private System.Collections.Generic.List<CenterItem> centerList; // --- center 좌표 리스트 방식
+    private CenterItem centerPoint = new CenterItem(); // --- center 좌표 구조체 방식
+    private CenterItem claddingRoi = new CenterItem();
+    private int fileCharCount; // --- 파일 char 개수
+    private int charLength; // --- char 길이
+    private int charMaxLength; // --- char 최대 길이
+    private int charMinLength; // --- char 최소 길이
+    private int cam1Default; // --- CAM1 default
+    private int cam2Default; // --- CAM2 default
+    private int cam1HighMode; // --- CAM1 can be changed in HIGH_MODE
+    private int cam2HighMode; // --- CAM2 can be changed in HIGH_MODE
+    private System.Collections.Generic.List<CenterItem> alignList; // --- align 좌표 리스트
+    private OpenCvSharp.Point alignPoint; // --- align 좌표
+    private OpenCvSharp.Point alignSimulPoint; // --- align simul
+    private OpenCvSharp.Point winAlignPoint; // --- WinForm 에서 intf 용 align 좌표
+    private OpenCvSharp.Point winIntfAlignPoint; // --- WinForm 에서 intf 용 align 좌표
+    private System.Collections.Generic.List<CenterItem> ribbonList; // --- ribbon 좌표 리스트 방식
+    private System.Collections.Generic.List<CenterItem> guideList; // --- guideline 좌표 리스트 방식
+    private double imageRatio; // --- image ratio
+    private float odData; // --- OD 관련 데이터
+    private System.Collections.Generic.List<MultiResult> multiList; // --- Multi 검사정보 리스트 방식
+    private Scalar legendaryColor; // --- LEGENDARY COLOR
+    private Scalar redColor; // --- RED COLPR
+    private Scalar yellowColor; // --- YELLOW COLOR
+    private Scalar limeColor; // --- LIME GREEN
+    private Scalar orangeColor; // --- ORANGE COLOR
+    private Scalar cyanColor; // --- CYAN COLOR
+    private Scalar magentaColor; // --- MAGENTA
+    private const int DefaultRange = 100;
+    private const int HalfRange = 50;
+    private int intfBaseSize = 400;
+    private int intfOffsetDiv = 200;
+    private int intfMt16MidWidth = 1840;
+    private OpenCvSharp.Point intfCenterPoint; // --- intf center
+    private OpenCvSharp.Point intfCorrPoint; // --- intf corr
+    private System.Collections.Generic.List<PeakItem> fringePeakList; // 프린지 보정을 위한 peak 값 리스트
+
+    // 통합캘리브레이션
+    private System.Collections.Generic.List<IntfCalibrationItem> mtCalList; // --- 통합캘리브레이션 결과
+
+    /// <summary>
+    /// 간섭계 sx cos, sin 값
+    /// </summary>
+    public (double ssx, double ssy) refSxSy = (0.0, 0.0);
+    public (double ssx, double ssy) sxCosSin = (0.0, 0.0);
+    public (double ssx, double ssy) syCosSin = (0.0, 0.0);
+
+    // 기타
+    private bool overlay; // --- matching INTF 경우 tt, lc 겹치기
+    private int contrast; // --- matching INTF 경우 contrast 비교 
+    private double variance; // --- 컨트라스트 비교를 위한 분산 값 
+    private Scalar ttIntensity; // --- TT INTENSITY
+    private Scalar lcIntensity; // --- LC INTENSITY
+    private int afSize; // --- array filtering size
+    private int histSize; // --- histogram 크기
+    private int histEdgeLeft; // --- left mix edge
+    private double histSlopeLeft; // --- left edge를 중심으로한 기울기
+    private int histEdgeRight; // --- right mix edge
+    private int histEdgeTop; // --- top mix edge
+    private int histEdgeBottom; // --- bottom mix edge
+    private double histSlopeRight; // --- right edge를 중심으로한 기울기
+    private int histLeftValue; // --- left mix area min value
+    private int histRightValue; // --- left mix area max value
+    private int histLrDiff; // --- left mix area min/max value diff
+    private int histCladding; // --- cladding avr 90% value
+    private int calCladding = 90; // --- cal cladding 90% value
+    private int calBackground = 230; // --- cal background 90% value
+    private int brightSize; // --- bright mix area size
+    private int brightLeft; // --- bright mix area left min value
+    private int brightRight; // --- bright mix area right max value
+    private int brightDiff; // --- bright mix area min/max value diff
+    private bool odFlag; // --- OD 값
+    private int odValue; // --- OD 값 
+    private bool monitorOd; // --- monitoring시 OD 값 참조?
+    private Data.ProductCalModel productCal; // --- Offset PCal 관리 객체
+    private System.Collections.Generic.List<PositionItem> positionList; // --- 고객별 position 좌표 관리 리스트
+    private bool isIfData; // --- IF data를 검사하는 경우는 true
+    private System.Collections.Generic.List<VectTest> kMatrixList; // --- K matrix parameters
+    public ObservableCollection<InspectItem> rviewList; // --- 검사개수 표시를 위한 리스트
+    public ObservableCollection<InspectItem> mviewList; // --- 검사개수 표시를 위한 리스트
+    private ITransformer mtsModel; // --- mts calc용 torch 방식
+    private MLContext mlContext; // --- mts calc용 torch 방식
+    private Mat histoMat; // --- 히스토그램을 저장한 Mat
+    private Mat cropCladImage; // --- histo 검사를 위해 crop된 image
+    private Mat histLine1; // --- histo 검사시 cladding 경계선 1
+    private Mat histLine2; // --- histo 검사시 cladding 경계선 2
+    private bool showHist; // --- 화면에 histo chart를 그린다.
+    private int verify = -1; // --- 검사정보 체크 (프로그램이 VERIFY 로 넘겨주기 전에는 어떤 코드와도 다름)
+    private readonly object syncLock = new object();
+    private Mat sineImage; // --- 싸인파 image
+    private Mat angleImage; // --- angle image for multi
+    private bool angleCreated; // --- angle image created
+    private int subPhase; // --- run sub-phase thread to avoid overlap
+
+    /// <summary>
+    /// 간섭계 ratio를 결정함
+    /// </summary>
+    public int INTF_MT16_MID_WID // --- INTF MT16은 간섭계 영상의 mid width를 1840으로 ... mid width와 f7-68간 상수값
     {
-        private InspectionState _inspection_type(ProfileItem _recipe_value, bool isCopy)
+        get { return intfMt16MidWidth; }
+    }
+    public int INTF_OS_DIV // --- offset 검사시 x, y 나눔값
+    {
+        get { return intfOffsetDiv; }
+    }
+    public Mat MRGB    // --- 영상 검사 RGB 복사본
+    {
+        get { return colorImage; }
+    }
+    public Mat MBASE   // --- 영상 검사 기본 image
+    {
+        get { return baseImage; }
+    }
+    public Mat MGRAY   // --- template 용 image
+    {
+        get { return grayImage; }
+    }
+    public Mat MGAUS   // --- gaussian filtering image
+    {
+        get { return gaussImage; }
+    }
+    public Mat MTEMP   // --- temp image
+    {
+        get { return tempImage; }
+    }
+    public Mat[] MBASEIF   // --- 영상 검사 기본 image
+    {
+        get { return intfBaseImages; }
+    }
+    public Mat MWRAPPED
+    {
+        get => wrappedImage;
+        set => wrappedImage = value;
+    }
+    public Mat MUNWRAP
+    {
+        get => unwrappedImage;
+        set => unwrappedImage = value;
+    }
+    public Mat MDIFFMAP
+    {
+        get => diffMapImage;
+        set => diffMapImage = value;
+    }
+    public List<Mat> PRELIST
+    {
+        get => preList;
+        set => preList = value;
+    }
+    public Mat MHIST
+    {
+        get { return histImage; }
+    }
+    public Mat MIFTEMP
+    {
+        get { return intfTempImage; }
+    }
+    public Mat MIFAVR
+    {
+        get { return intfAvrImage; }
+    }
+    public Mat MIFRELI
+    {
+        get { return intfReliImage; }
+    }
+    public Mat MMULTI
+    {
+        get { return multiImage; }
+    }
+    public Mat[] MZIMAGE
+    {
+        get { return multiImages; }
+    }
+    public Mat MIFBACK
+    {
+        get => intfBackImage;
+        set => intfBackImage = value;
+    }
+    public Mat MMTINSP
+    {
+        get { return mtInspImage; }
+    }
+    public List<MultiResult> MULTILIST // --- Multi 검사정보 리스트 방식
+    {
+        get { return multiList; }
+    }
+    public List<CenterItem> CENTERLIST // --- center 좌표 리스트 방식
+    {
+        get { return centerList; }
+    }
+    public List<CenterItem> ALIGNLIST // --- align 좌표 리스트
+    {
+        get { return alignList; }
+    }
+    public List<CenterItem> RIBBONLIST // --- ribbon 좌표 리스트 방식
+    {
+        get { return ribbonList; }
+    }
+    public List<CenterItem> GUIDELIST // --- guideline 좌표 리스트 방식
+    {
+        get { return guideList; }
+    }
+    public CenterItem CENTERPOINT // --- center 좌표 구조체 방식
+    {
+        get { return centerPoint; }
+    }
+    public OpenCvSharp.Point ALIGNPOINT // --- align 좌표
+    {
+        get { return alignPoint; }
+    }
+    public OpenCvSharp.Point CALCPOINT // --- align 좌표
+    {
+        get { return alignSimulPoint; }
+    }
+    public OpenCvSharp.Point INTFCENTERPOINT // --- WINFORM 에서 IF simul 시 ALIGN POINT로 이용
+    {
+        get { return intfCenterPoint; }
+    }
+    public OpenCvSharp.Point INTFCORRPOINT
+    {
+        get { return intfCorrPoint; }
+        set => intfCorrPoint = value;
+    }
+    public List<PeakItem> FRINGEFILTERLIST
+    {
+        get { return fringePeakList; }
+    }
+
+    /// <summary>
+    /// 통합캘리브레이션 결과 리스트
+    /// </summary>
+    public List<IntfCalibrationItem> MTCALLIST
+    {
+        get { return mtCalList; }
+    }
+
+    public bool OVERLAY // --- matching INTF 경우 tt, lc 겹치기
+    {
+        get { return overlay; }
+        set { overlay = value; }
+    }
+    public int CONTRAST // --- matching INTF 경우 contrast 비교
+    {
+        get { return contrast; }
+        set { contrast = value; }
+    }
+    public double VARIANCE // --- 컨트라스트 비교를 위한 분산 값
+    {
+        get { return variance; }
+    }
+
+    public Scalar TT_INTENSITY // --- TT INTENSITY
+    {
+        get { return ttIntensity; }
+    }
+    public Scalar LC_INTENSITY // --- LC INTENSITY
+    {
+        get { return lcIntensity; }
+    }
+    public int AF_SIZE  // --- array filtering size
+    {
+        get { return afSize; }
+        set { afSize = value; }
+    }
+    public int HIS_SIZE  // --- histogram 크기
+    {
+        get { return histSize; }
+    }
+    public int HIS_EDGEL  // --- min cladding edge in left mix area
+    {
+        get { return histEdgeLeft; }
+    }
+    public double HIS_SLOPEL // --- 기울기
+    {
+        get { return histSlopeLeft; }
+    }
+    public int HIS_EDGER  // --- max cladding edge in right mix area
+    {
+        get { return histEdgeRight; }
+    }
+    public int HIS_EDGET  // --- min cladding edge in top mix area
+    {
+        get { return histEdgeTop; }
+    }
+    public int HIS_EDGEB  // --- max cladding edge in bottom mix area
+    {
+        get { return histEdgeBottom; }
+    }
+    public double HIS_SLOPER // --- 기울기
+    {
+        get { return histSlopeRight; }
+    }
+    public int HIS_LVAL   // --- left mix area min value
+    {
+        get { return histLeftValue; }
+    }
+    public int HIS_RVAL  // --- left mix area max value
+    {
+        get { return histRightValue; }
+    }
+    public int HIS_LRDIFF   // --- left mix area min/max value diff
+    {
+        get { return histLrDiff; }
+    }
+    public int HIS_CLADDING   // --- cladding avr 90% value
+    {
+        get { return histCladding; }
+    }
+    public int CAL_CLADDING    // --- cal cladding 90% value
+    {
+        get { return calCladding; }
+        set { calCladding = value; }
+    }
+    public int CAL_BACKGROUND    // --- cal background 90% value
+    {
+        get { return calBackground; }
+        set { calBackground = value; }
+    }
+    public int HIS_BRISIZE    // --- bright mix area size
+    {
+        get { return brightSize; }
+    }
+    public int HIS_BRIL    // --- bright mix area left min value
+    {
+        get { return brightLeft; }
+    }
+    public int HIS_BRIR    // --- bright mix area right max value
+    {
+        get { return brightRight; }
+    }
+    public int HIS_BRIV  // --- bright mix area min/max value diff
+    {
+        get { return brightDiff; }
+    }
+    public Data.ProductCalModel PCAL
+    {
+        get => productCal;
+    }
+    public List<PositionItem> POSLIST
+    {
+        get => positionList;
+        set => positionList = value;
+    }
+    public Mat HISTO
+    {
+        get => histoMat;
+    }
+    public Mat CROPCLAD
+    {
+        get => cropCladImage;
+    }
+    public Mat HILINE1
+    {
+        get => histLine1;
+    }
+    public Mat HILINE2
+    {
+        get => histLine2;
+    }
+    public bool SHOW_HIST
+    {
+        get => showHist;
+        set => showHist = value;
+    }
+    public int VERIFY
+    {
+        get => verify;
+        set => verify = value;
+    }
+    public int SUB_PHASE
+    {
+        get => subPhase;
+        set => subPhase = value;
+    }
+
+    public ImageProcess() // --- 객체 생성자
+    {
+        // LEGENDARY 계열
+        legendaryColor = new Scalar(0, 128, 255);
+        redColor = Scalar.Red;
+        yellowColor = Scalar.Yellow;
+        limeColor = new Scalar(0, 255, 0);
+        orangeColor = new Scalar(0, 128, 255);
+        cyanColor = new Scalar(255, 0, 255);
+        magentaColor = new Scalar(255, 0, 255);
+        AllocateMembers();
+        CreateKernels(false);
+    }
+
+    public void initTorchSharp()
+    {
+        Torch.InitializeDeviceType(TorchSharp.DeviceType.CPU);
+        Torch.set_num_threads(4);
+        Torch.set_num_interop_threads(4);
+        var path3 = Path.GetFullPath(InspecCommon._inspection_sw_one_shot ? Data.US.US_MVIT_TN_10N_FULL_PATH : Data.US.US_MVIT_TN_10_FULL_PATH);
+        mlContext = new MLContext();
+        mtsModel = mlContext.Model.Load(path3, out _);
+    }
+
+    private void AllocateMembers()   // --- 멤버 변수 할당
+    {
+        releaseObject();   // --- 사용하던 Mat 개체의 메모리 해제
+        colorImage = new Mat();
+        baseImage = new Mat();
+        grayImage = new Mat();
+        afImage = new Mat();
+        gaussImage = new Mat();
+        tempImage = new Mat();
+        bpMaskImage = new Mat();
+        invBinaryImage = new Mat();
+        afMask = new Mat();
+        intfTempImage = new Mat();
+        intfAvrImage = new Mat();
+        intfReliImage = new Mat();
+        intfBackImage = new Mat();
+        mtInspImage = new Mat();
+        cropCladImage = new Mat();
+        intfBaseImages = new Mat[InspecCommon._interf_image_count];
+        multiImages = new Mat[InspecCommon._interf_bimage_count];
+        centerList = new List<CenterItem>();
+        alignList = new List<CenterItem>();
+        ribbonList = new List<CenterItem>();
+        guideList = new List<CenterItem>();
+        multiList = new List<MultiResult>();
+        positionList = new List<PositionItem>();
+        kMatrixList = new List<VectTest>();
+        rviewList = new ObservableCollection<InspectItem>();
+        mviewList = new ObservableCollection<InspectItem>();
+        productCal = new Data.ProductCalModel();
+        fringePeakList = new List<PeakItem>();
+        mtCalList = new List<IntfCalibrationItem>();
+    }
+
+    private void CreateKernels(bool b)
+    {
+        if (b)
         {
-            try
+            edgeKernelTop = new Mat(3, 3, MatType.CV_32F, new Scalar(0d));
+            edgeKernelTop.At<float>(0, 0) = 1.0f;
+            edgeKernelTop.At<float>(0, 1) = 1.0f;
+            edgeKernelTop.At<float>(0, 2) = 1.0f;
+            edgeKernelTop.At<float>(1, 0) = 0.0f;
+            edgeKernelTop.At<float>(1, 1) = 0.0f;
+            edgeKernelTop.At<float>(1, 2) = 0.0f;
+            edgeKernelTop.At<float>(2, 0) = -1.0f;
+            edgeKernelTop.At<float>(2, 1) = -1.0f;
+            edgeKernelTop.At<float>(2, 2) = -1.0f;
+            edgeKernelBottom = new Mat(3, 3, MatType.CV_32F, new Scalar(0d));
+            edgeKernelBottom.At<float>(0, 0) = -1.0f;
+            edgeKernelBottom.At<float>(0, 1) = -1.0f;
+            edgeKernelBottom.At<float>(0, 2) = -1.0f;
+            edgeKernelBottom.At<float>(1, 0) = 0.0f;
+            edgeKernelBottom.At<float>(1, 1) = 0.0f;
+            edgeKernelBottom.At<float>(1, 2) = 0.0f;
+            edgeKernelBottom.At<float>(2, 0) = 1.0f;
+            edgeKernelBottom.At<float>(2, 1) = 1.0f;
+            edgeKernelBottom.At<float>(2, 2) = 1.0f;
+            edgeKernelLeft = new Mat(3, 3, MatType.CV_32F, new Scalar(0d));
+            edgeKernelLeft.At<float>(0, 0) = 1.0f;
+            edgeKernelLeft.At<float>(0, 1) = 0.0f;
+            edgeKernelLeft.At<float>(0, 2) = -1.0f;
+            edgeKernelLeft.At<float>(1, 0) = 1.0f;
+            edgeKernelLeft.At<float>(1, 1) = 0.0f;
+            edgeKernelLeft.At<float>(1, 2) = -1.0f;
+            edgeKernelLeft.At<float>(2, 0) = 1.0f;
+            edgeKernelLeft.At<float>(2, 1) = 0.0f;
+            edgeKernelLeft.At<float>(2, 2) = -1.0f;
+            edgeKernelRight = new Mat(3, 3, MatType.CV_32F, new Scalar(0d));
+            edgeKernelRight.At<float>(0, 0) = -1.0f;
+            edgeKernelRight.At<float>(0, 1) = 0.0f;
+            edgeKernelRight.At<float>(0, 2) = 1.0f;
+            edgeKernelRight.At<float>(1, 0) = -1.0f;
+            edgeKernelRight.At<float>(1, 1) = 0.0f;
+            edgeKernelRight.At<float>(1, 2) = 1.0f;
+            edgeKernelRight.At<float>(2, 0) = -1.0f;
+            edgeKernelRight.At<float>(2, 1) = 0.0f;
+            edgeKernelRight.At<float>(2, 2) = 1.0f;
+            edgeKernelTopLeft = new Mat(3, 3, MatType.CV_32F, new Scalar(0d));
+            edgeKernelTopLeft.At<float>(0, 0) = 1.0f;
+            edgeKernelTopLeft.At<float>(0, 1) = 1.0f;
+            edgeKernelTopLeft.At<float>(0, 2) = 0.0f;
+            edgeKernelTopLeft.At<float>(1, 0) = 1.0f;
+            edgeKernelTopLeft.At<float>(1, 1) = 0.0f;
+            edgeKernelTopLeft.At<float>(1, 2) = -1.0f;
+            edgeKernelTopLeft.At<float>(2, 0) = 0.0f;
+            edgeKernelTopLeft.At<float>(2, 1) = -1.0f;
+            edgeKernelTopLeft.At<float>(2, 2) = -1.0f;
+            edgeKernelBottomRight = new Mat(3, 3, MatType.CV_32F, new Scalar(0d));
+            edgeKernelBottomRight.At<float>(0, 0) = -1.0f;
+            edgeKernelBottomRight.At<float>(0, 1) = -1.0f;
+            edgeKernelBottomRight.At<float>(0, 2) = 0.0f;
+            edgeKernelBottomRight.At<float>(1, 0) = -1.0f;
+            edgeKernelBottomRight.At<float>(1, 1) = 0.0f;
+            edgeKernelBottomRight.At<float>(1, 2) = 1.0f;
+            edgeKernelBottomRight.At<float>(2, 0) = 0.0f;
+            edgeKernelBottomRight.At<float>(2, 1) = 1.0f;
+            edgeKernelBottomRight.At<float>(2, 2) = 1.0f;
+            edgeKernelTopRight = new Mat(3, 3, MatType.CV_32F, new Scalar(0d));
+            edgeKernelTopRight.At<float>(0, 0) = 0.0f;
+            edgeKernelTopRight.At<float>(0, 1) = 1.0f;
+            edgeKernelTopRight.At<float>(0, 2) = 1.0f;
+            edgeKernelTopRight.At<float>(1, 0) = -1.0f;
+            edgeKernelTopRight.At<float>(1, 1) = 0.0f;
+            edgeKernelTopRight.At<float>(1, 2) = 1.0f;
+            edgeKernelTopRight.At<float>(2, 0) = -1.0f;
+            edgeKernelTopRight.At<float>(2, 1) = -1.0f;
+            edgeKernelTopRight.At<float>(2, 2) = 0.0f;
+            edgeKernelBottomLeft = new Mat(3, 3, MatType.CV_32F, new Scalar(0d));
+            edgeKernelBottomLeft.At<float>(0, 0) = 0.0f;
+            edgeKernelBottomLeft.At<float>(0, 1) = -1.0f;
+            edgeKernelBottomLeft.At<float>(0, 2) = -1.0f;
+            edgeKernelBottomLeft.At<float>(1, 0) = 1.0f;
+            edgeKernelBottomLeft.At<float>(1, 1) = 0.0f;
+            edgeKernelBottomLeft.At<float>(1, 2) = -1.0f;
+            edgeKernelBottomLeft.At<float>(2, 0) = 1.0f;
+            edgeKernelBottomLeft.At<float>(2, 1) = 1.0f;
+            edgeKernelBottomLeft.At<float>(2, 2) = 0.0f;
+        }
+        else
+        {
+            edgeKernelTop = new Mat(3, 3, MatType.CV_32F, new Scalar(0d));
+            edgeKernelTop.At<float>(0, 0) = 0.0f;
+            edgeKernelTop.At<float>(0, 1) = 1.0f;
+            edgeKernelTop.At<float>(0, 2) = 0.0f;
+            edgeKernelTop.At<float>(1, 0) = 0.0f;
+            edgeKernelTop.At<float>(1, 1) = 0.0f;
+            edgeKernelTop.At<float>(1, 2) = 0.0f;
+            edgeKernelTop.At<float>(2, 0) = 0.0f;
+            edgeKernelTop.At<float>(2, 1) = -1.0f;
+            edgeKernelTop.At<float>(2, 2) = 0.0f;
+            edgeKernelBottom = new Mat(3, 3, MatType.CV_32F, new Scalar(0d));
+            edgeKernelBottom.At<float>(0, 0) = 0.0f;
+            edgeKernelBottom.At<float>(0, 1) = -1.0f;
+            edgeKernelBottom.At<float>(0, 2) = 0.0f;
+            edgeKernelBottom.At<float>(1, 0) = 0.0f;
+            edgeKernelBottom.At<float>(1, 1) = 0.0f;
+            edgeKernelBottom.At<float>(1, 2) = 0.0f;
+            edgeKernelBottom.At<float>(2, 0) = 0.0f;
+            edgeKernelBottom.At<float>(2, 1) = 1.0f;
+            edgeKernelBottom.At<float>(2, 2) = 0.0f;
+            edgeKernelLeft = new Mat(3, 3, MatType.CV_32F, new Scalar(0d));
+            edgeKernelLeft.At<float>(0, 0) = 0.0f;
+            edgeKernelLeft.At<float>(0, 1) = 0.0f;
+            edgeKernelLeft.At<float>(0, 2) = 0.0f;
+            edgeKernelLeft.At<float>(1, 0) = 1.0f;
+            edgeKernelLeft.At<float>(1, 1) = 0.0f;
+            edgeKernelLeft.At<float>(1, 2) = -1.0f;
+            edgeKernelLeft.At<float>(2, 0) = 0.0f;
+            edgeKernelLeft.At<float>(2, 1) = 0.0f;
+            edgeKernelLeft.At<float>(2, 2) = 0.0f;
+            edgeKernelRight = new Mat(3, 3, MatType.CV_32F, new Scalar(0d));
+            edgeKernelRight.At<float>(0, 0) = 0.0f;
+            edgeKernelRight.At<float>(0, 1) = 0.0f;
+            edgeKernelRight.At<float>(0, 2) = 0.0f;
+            edgeKernelRight.At<float>(1, 0) = -1.0f;
+            edgeKernelRight.At<float>(1, 1) = 0.0f;
+            edgeKernelRight.At<float>(1, 2) = 1.0f;
+            edgeKernelRight.At<float>(2, 0) = 0.0f;
+            edgeKernelRight.At<float>(2, 1) = 0.0f;
+            edgeKernelRight.At<float>(2, 2) = 0.0f;
+            edgeKernelTopLeft = new Mat(3, 3, MatType.CV_32F, new Scalar(0d));
+            edgeKernelTopLeft.At<float>(0, 0) = 1.0f;
+            edgeKernelTopLeft.At<float>(0, 1) = 0.0f;
+            edgeKernelTopLeft.At<float>(0, 2) = 0.0f;
+            edgeKernelTopLeft.At<float>(1, 0) = 0.0f;
+            edgeKernelTopLeft.At<float>(1, 1) = 0.0f;
+            edgeKernelTopLeft.At<float>(1, 2) = 0.0f;
+            edgeKernelTopLeft.At<float>(2, 0) = 0.0f;
+            edgeKernelTopLeft.At<float>(2, 1) = 0.0f;
+            edgeKernelTopLeft.At<float>(2, 2) = -1.0f;
+            edgeKernelBottomRight = new Mat(3, 3, MatType.CV_32F, new Scalar(0d));
+            edgeKernelBottomRight.At<float>(0, 0) = -1.0f;
+            edgeKernelBottomRight.At<float>(0, 1) = 0.0f;
+            edgeKernelBottomRight.At<float>(0, 2) = 0.0f;
+            edgeKernelBottomRight.At<float>(1, 0) = 0.0f;
+            edgeKernelBottomRight.At<float>(1, 1) = 0.0f;
+            edgeKernelBottomRight.At<float>(1, 2) = 0.0f;
+            edgeKernelBottomRight.At<float>(2, 0) = 0.0f;
+            edgeKernelBottomRight.At<float>(2, 1) = 0.0f;
+            edgeKernelBottomRight.At<float>(2, 2) = 1.0f;
+            edgeKernelTopRight = new Mat(3, 3, MatType.CV_32F, new Scalar(0d));
+            edgeKernelTopRight.At<float>(0, 0) = 0.0f;
+            edgeKernelTopRight.At<float>(0, 1) = 0.0f;
+            edgeKernelTopRight.At<float>(0, 2) = 1.0f;
+            edgeKernelTopRight.At<float>(1, 0) = 0.0f;
+            edgeKernelTopRight.At<float>(1, 1) = 0.0f;
+            edgeKernelTopRight.At<float>(1, 2) = 0.0f;
+            edgeKernelTopRight.At<float>(2, 0) = -1.0f;
+            edgeKernelTopRight.At<float>(2, 1) = 0.0f;
+            edgeKernelTopRight.At<float>(2, 2) = 0.0f;
+            edgeKernelBottomLeft = new Mat(3, 3, MatType.CV_32F, new Scalar(0d));
+            edgeKernelBottomLeft.At<float>(0, 0) = 0.0f;
+            edgeKernelBottomLeft.At<float>(0, 1) = 0.0f;
+            edgeKernelBottomLeft.At<float>(0, 2) = -1.0f;
+            edgeKernelBottomLeft.At<float>(1, 0) = 0.0f;
+            edgeKernelBottomLeft.At<float>(1, 1) = 0.0f;
+            edgeKernelBottomLeft.At<float>(1, 2) = 0.0f;
+            edgeKernelBottomLeft.At<float>(2, 0) = 1.0f;
+            edgeKernelBottomLeft.At<float>(2, 1) = 0.0f;
+            edgeKernelBottomLeft.At<float>(2, 2) = 0.0f;
+        }
+        diagKernelBottomRight = new Mat(3, 3, MatType.CV_32F, new Scalar(0d));
+        diagKernelBottomRight.At<float>(0, 0) = -1.0f;
+        diagKernelBottomRight.At<float>(0, 1) = 0.0f;
+        diagKernelBottomRight.At<float>(0, 2) = 0.0f;
+        diagKernelBottomRight.At<float>(1, 0) = 0.0f;
+        diagKernelBottomRight.At<float>(1, 1) = 0.0f;
+        diagKernelBottomRight.At<float>(1, 2) = 0.0f;
+        diagKernelBottomRight.At<float>(2, 0) = 0.0f;
+        diagKernelBottomRight.At<float>(2, 1) = 0.0f;
+        diagKernelBottomRight.At<float>(2, 2) = 1.0f;
+        diagKernelBottomLeft = new Mat(3, 3, MatType.CV_32F, new Scalar(0d));
+        diagKernelBottomLeft.At<float>(0, 0) = 0.0f;
+        diagKernelBottomLeft.At<float>(0, 1) = 0.0f;
+        diagKernelBottomLeft.At<float>(0, 2) = -1.0f;
+        diagKernelBottomLeft.At<float>(1, 0) = 0.0f;
+        diagKernelBottomLeft.At<float>(1, 1) = 0.0f;
+        diagKernelBottomLeft.At<float>(1, 2) = 0.0f;
+        diagKernelBottomLeft.At<float>(2, 0) = 1.0f;
+        diagKernelBottomLeft.At<float>(2, 1) = 0.0f;
+        diagKernelBottomLeft.At<float>(2, 2) = 0.0f;
+        diagKernelTopLeft = new Mat(3, 3, MatType.CV_32F, new Scalar(0d));
+        diagKernelTopLeft.At<float>(0, 0) = 1.0f;
+        diagKernelTopLeft.At<float>(0, 1) = 0.0f;
+        diagKernelTopLeft.At<float>(0, 2) = 0.0f;
+        diagKernelTopLeft.At<float>(1, 0) = 0.0f;
+        diagKernelTopLeft.At<float>(1, 1) = 0.0f;
+        diagKernelTopLeft.At<float>(1, 2) = 0.0f;
+        diagKernelTopLeft.At<float>(2, 0) = 0.0f;
+        diagKernelTopLeft.At<float>(2, 1) = 0.0f;
+        diagKernelTopLeft.At<float>(2, 2) = -1.0f;
+        diagKernelTopRight = new Mat(3, 3, MatType.CV_32F, new Scalar(0d));
+        diagKernelTopRight.At<float>(0, 0) = 0.0f;
+        diagKernelTopRight.At<float>(0, 1) = 0.0f;
+        diagKernelTopRight.At<float>(0, 2) = 1.0f;
+        diagKernelTopRight.At<float>(1, 0) = 0.0f;
+        diagKernelTopRight.At<float>(1, 1) = 0.0f;
+        diagKernelTopRight.At<float>(1, 2) = 0.0f;
+        diagKernelTopRight.At<float>(2, 0) = -1.0f;
+        diagKernelTopRight.At<float>(2, 1) = 0.0f;
+        diagKernelTopRight.At<float>(2, 2) = 0.0f;
+    }
+
+    public void releaseObject()  // --- 사용하던 Mat 개체의 메모리 해제
+    {
+        colorImage?.Dispose();
+        baseImage?.Dispose();
+        grayImage?.Dispose();
+        afImage?.Dispose();
+        gaussImage?.Dispose();
+        tempImage?.Dispose();
+        bpMaskImage?.Dispose();
+        invBinaryImage?.Dispose();
+        afMask?.Dispose();
+        if (intfBaseImages != null)
+        {
+            for (var ii = 0; ii < InspecCommon._interf_image_count; ii++)
             {
-                Vec4f[] lineSegments;
-                double[] lineWidths, lineDistances, lineNFAs;
-                Vec4f[] linesegments2;
-                double[] lineWidths2, lineDistances2, lineNFAs2;
-
-                for (int i = 0; i < _inspResultItems.Count; i++)
-                {
-                    _inspResultItems[i].ClearList();
-                }
-                _inspResultItems.Clear();
-                bool chk_cre = false;
-                _inspWorkList.Clear();
-                             
-                if (InspecCommon._support_mode > 0) {
-                    ito_IMGs.Clear();
-                    i_to_flag = false;
-                }
-                if (InspecCommon._hm_code != _DEVICE_CODE)  {
-                    return InspectionState.PROCESS_ERROR;
-                }
-                if (devwork())
-                {
-                    if (!Setmask())
-                    {
-                        return InspectionState.DIRTY_CIRCLE;
-                    }
-                    Mat cropplus = null;
-                    Mat mask1 = null, mask2 = null;
-                    Mat plusMask = null;
-                    Mat mask_I2 = null;
-                    Mat tempImg1 = null, tempImg2 = null, tempImg3 = null;
-                    Mat tempImgIsland = null;
-                    Mat copyImgIsland = null;
-                    MultiResult inspResultItem = new MultiResult(_recipe_value.zoneCount);
-                    inspResultItem.id = UtilityFunctions.GetFileId();
-                    inspResultItem.point = island_CirclesList[0].point;
-                    System.Windows.Media.CombinedGeometry _InspectionMask = new System.Windows.Media.CombinedGeometry();
-                    int mask = 5;                                               // マスクサイズ   値は 5～3以下で荒さが目立つ
-                    int sigma = 3;                                              // 標準偏差       値の正当性は未確認値は 1～3
-                    int gam = 1;                                                // γ値
-                    int offset = 128;                                           //オフセット
-                    double distance = 0.0;
-
-                    int core_radius = InspecCommon.um2px(_recipe_value.coreDiameter / 2);
-                    int cladding_diameter = InspecCommon.um2px(_recipe_value.claddingDiameter);
-                    int cladding_radius = cladding_diameter / 2;
-                    OpenCvSharp.Point cropCenter = new OpenCvSharp.Point();
-                    if (InspecCommon._coating_type != 3)
-                    {
-                        cropCenter.X = (int)Math.Round(InspecCommon._temp_width / 2);
-                        cropCenter.Y = (int)Math.Round(InspecCommon._temp_height / 2);
-                    }
-                    else
-                    {
-                        cropCenter.X = cladding_radius; cropCenter.Y = cladding_radius;
-                    }
-                    OpenCvSharp.Point cropSize = new OpenCvSharp.Point();
-                    cropSize.X = (int)Math.Round(InspecCommon._temp_width);
-                    cropSize.Y = (int)Math.Round(InspecCommon._temp_height);
-
-                    int cropStartX = inspResultItem.point.X - cropCenter.X;
-                    int cropStartY = inspResultItem.point.Y - cropCenter.Y;
-
-                    int cropCoreX = inspResultItem.point.X - core_radius;
-                    int cropCoreY = inspResultItem.point.Y - core_radius;
-
-                    Rect cropRect = new Rect(cropStartX, cropStartY, cropSize.X, cropSize.Y);
-                    Rect extendRect = new Rect(cropStartX, cropStartY, cladding_diameter, cladding_diameter);
-                    
-
-
-                    if (InspecCommon._coating_type != 3)
-                    {
-                        cropplus = new Mat(island_I2, cropRect);
-                    }
-                    else
-                    {
-                        cropplus = new Mat(island_I2, extendRect);
-                    }
-
-                    mask1 = new Mat(cropplus.Size(), MatType.CV_8UC1, Scalar.All(0));
-                    mask2 = mask1.Clone();
-                    Cv2.Circle(mask1, cropCenter, cladding_radius, Scalar.All(255), -1);
-                    Cv2.Circle(mask2, cropCenter, InspecCommon.um2px((_recipe_value.claddingDiameter - 6) / 2), Scalar.All(255), -1);
-
-                    int maskClad = 0;
-                    int maskCore = 0, iMin = 0, iMax = 0;
-                    Mat cropcl = new Mat(island_I2, new Rect(cropCoreX, cropCoreY, core_radius * 2, core_radius * 2));
-                    mask_I2 = new Mat(cropcl.Size(), MatType.CV_8UC1, Scalar.All(0));
-                    Cv2.Circle(mask_I2, new Point(core_radius, core_radius), core_radius, Scalar.All(255), -1);
-                    tempImg3 = new Mat(mask_I2.Size(), MatType.CV_8UC1, Scalar.All(0));
-                    cropcl.CopyTo(tempImg3, mask_I2);
-                    maskClad = (int)Cv2.Mean(cropcl).Val0;
-                    if (mask_I2 != null) { mask_I2.Release(); }
-                    mask_I2 = mask2.Clone();
-                    Cv2.Circle(mask_I2, cropCenter, core_radius, Scalar.All(0), -1);
-                    if (tempImg1 != null) { tempImg1.Release(); }
-                    tempImg1 = new Mat(mask_I2.Size(), MatType.CV_8UC1, Scalar.All(0));
-                    cropplus.CopyTo(tempImg1, mask_I2);
-                    CheckHistogram(tempImg1, ref maskCore, ref iMin, ref iMax);
-
-                    bool island_chk = false;
-                    int island_jugg = 0;
-                    int island_jugg2 = 0;
-                    Rect crop_island = new Rect();
-
-                    if (CheckIsland(inspResultItem.point, maskCore) && Math.Abs(maskCore - maskClad) > 15)
-                    {
-                        island_chk = true;
-                        Mat copyImg = island_I2.Clone();
-                        bl_crv_65 = _recipe_value.coreDiameter < 65;
-                        if (bl_crv_65)
-                        {
-                            if (InspecCommon._temp_width * 0.8 < island_width)
-                            {
-                                bl_crv_65 = false;
-                                island_jugg = core_radius;
-                            }
-                            else
-                            {
-                                island_jugg = island_width / 2;
-                                if (island_jugg < core_radius) { island_jugg = core_radius; }
-                            }
-                        }
-                        else
-                        {
-                            island_jugg = core_radius;
-                        }
-                        if (_recipe_value.coreDiameter > 49)
-                        {
-                            if (island_brightness > 220)
-                            {
-                                island_jugg2 = island_jugg;
-                            }
-                            else
-                            {
-                                island_jugg2 = island_jugg + 4;
-                            }
-
-                        }
-                        else if (_recipe_value.coreDiameter > 9)
-                        {
-                            island_jugg2 = island_jugg + 4;
-                        }
-                        else
-                        {
-                            island_jugg2 = island_jugg + 8;
-                        }
-                        crop_island = new Rect(inspResultItem.point.X - island_jugg2, inspResultItem.point.Y - island_jugg2, island_jugg2 * 2, island_jugg2 * 2);
-
-
-                        if (tempImgIsland != null) { tempImgIsland.Release(); }
-                        tempImgIsland = new Mat(copyImg, crop_island);
-                        if (iv_mono2)
-                        {
-                            Cv2.GaussianBlur(tempImgIsland, tempImgIsland, new OpenCvSharp.Size(11, 11), 5, 5, BorderTypes.Default);
-                        }
-                        copyImgIsland = tempImgIsland.Clone();
-                        Cv2.GaussianBlur(copyImgIsland, copyImgIsland, new OpenCvSharp.Size(5, 5), 3, 3, BorderTypes.Default);
-                        Cv2.AdaptiveThreshold(copyImgIsland, copyImgIsland, 255, AdaptiveThresholdTypes.GaussianC, (ThresholdTypes.Binary), 11, 7);
-                        for (int y = 0; y < tempImgIsland.Rows; y++)
-                        {
-                            for (int x = 0; x < tempImgIsland.Cols; x++)
-                            {
-                                if (tempImgIsland.At<byte>(y, x) < (maskCore - 10))
-                                {
-                                    copyImgIsland.At<byte>(y, x) = 0;
-                                }
-                            }
-                        }
-                    }
-
-                    switch (InspecCommon._athre_val2)
-                    {
-                        case 1:
-                        case 2:
-                            Cv2.AdaptiveThreshold(copyI2, island2_I2, 255, AdaptiveThresholdTypes.GaussianC, (ThresholdTypes.Binary), InspecCommon._athre_val1, 2);
-                            break;
-                        case 3:
-                        case 4:
-                            Cv2.AdaptiveThreshold(copyI2, island2_I2, 255, AdaptiveThresholdTypes.GaussianC, (ThresholdTypes.Binary), InspecCommon._athre_val1, 3);
-                            break;
-                    }
-                    if (island_chk)
-                    {
-                        island2_I2[crop_island] = copyImgIsland;
-                    }
-                    Cv2.AdaptiveThreshold(copyI2, island3_I2, 255, AdaptiveThresholdTypes.GaussianC, (ThresholdTypes.Binary), InspecCommon._athre_val1, (InspecCommon._athre_val2 + 2));
-
-                    if (mask3_I2 != null) { mask3_I2.Release(); }
-                    mask3_I2 = new Mat(cropplus.Size(), MatType.CV_8UC1, Scalar.All(0));
-                    int iMax2 = 0;
-                    if (bl_crv_65)
-                    {
-                        if (tempImg1 != null){ tempImg1.Release(); }
-                        tempImg1 = new Mat(cropplus.Size(), MatType.CV_8UC1, Scalar.All(0));
-                        if (mask_I2 != null) { mask_I2.Release(); }
-                        mask_I2 = mask2.Clone();
-                        Cv2.Circle(mask_I2, cropCenter, island_jugg2, Scalar.All(0), -1);
-                        Cv2.CopyTo(cropplus, tempImg1, mask_I2);
-                        if (tempImg2 != null) { tempImg2.Release(); }
-                        tempImg2 = mask3_I2.Clone();
-                        iMax2 = (maskCore + (InspecCommon._corr_bright_area + InspecCommon._pits_difference) * (InspecCommon._pits_val / 2));
-                        Cv2.Threshold(tempImg1, tempImg2, iMax2, 255, ThresholdTypes.Binary);
-                        if (tempImg1 != null) { tempImg1.Release(); }
-                        tempImg1 = new Mat(cropplus.Size(), MatType.CV_8UC1, Scalar.All(0));
-                        if (_recipe_value.coreDiameter < 50 || island_brightness < 220)
-                        {
-                            if (mask_I2 != null) { mask_I2.Release(); }
-                            mask_I2 = new Mat(cropplus.Size(), MatType.CV_8UC1, Scalar.All(0));
-                            Cv2.Circle(mask_I2, cropCenter, island_jugg2, Scalar.All(255), -1);
-                            Cv2.CopyTo(cropplus, tempImg1, mask_I2);
-                            iMax2 = (maskClad + (InspecCommon._corr_bright_area + InspecCommon._pits_difference) * (InspecCommon._pits_val / 2));
-                            if (island_brightness > 0 && island_brightness > iMax2)
-                            {
-                                iMax2 = island_brightness + 3;
-                            }
-                            Cv2.Threshold(tempImg1, tempImg1, iMax2, 255, ThresholdTypes.Binary);
-                        }
-                        Cv2.BitwiseOr(tempImg1, tempImg2, mask3_I2);
-                    }
-                    else
-                    {
-                        if (tempImg1 != null) { tempImg1.Release(); }
-                        tempImg1 = new Mat(cropplus.Size(), MatType.CV_8UC1, Scalar.All(0));
-                        mask2 = mask2.Clone();
-                        Cv2.CopyTo(cropplus, tempImg1, mask2);
-                        iMax2 = (maskCore + (InspecCommon._corr_bright_area + InspecCommon._pits_difference) * (InspecCommon._pits_val / 2));
-                        if (island_brightness > 0 && island_brightness > iMax2)
-                        {
-                            iMax2 = island_brightness + 3;
-                        }
-                        Cv2.Threshold(tempImg1, mask3_I2, iMax2, 255, ThresholdTypes.Binary);
-                    }
-                    if (tempImg1 != null) { tempImg1.Release(); }
-                    tempImg1 = new Mat(island_I2.Size(), MatType.CV_8UC1, Scalar.All(0));
-                    tempImg1[InspecCommon._coating_type != 3 ? cropRect : extendRect] = mask3_I2;
-                    mask3_I2 = tempImg1.Clone();
-
-                    if (_recipe_value.detect_scratches)
-                    {
-                        double linewidth = InspecCommon._temp_width *
-                                 InspecCommon._line_detector_per / 100d;
-                        double LDthreshold = 0.6 + InspecCommon._line_detector / 100d;
-
-                        double _scale = 0.6;
-                        OpenCvSharp.LineSegmentDetector lineSegmentDetector =
-                            OpenCvSharp.LineSegmentDetector.Create(
-                                OpenCvSharp.LineSegmentDetectorModes.RefineStd, LDthreshold, _scale);
-                        _InspectionMask.Geometry1 = null;
-                        _InspectionMask.Geometry2 = null;
-                        
-                        List<VectorItem> vectorList = new List<VectorItem>();
-                        if (tempImg2 != null) { tempImg2.Release(); }
-                        tempImg2 = new Mat();
-                        cropplus.CopyTo(tempImg2, mask1);
-
-                        if (_recipe_value.coreDiameter > 9)
-                        {
-                            System.Windows.Media.EllipseGeometry Ellipse1 = new System.Windows.Media.EllipseGeometry();
-                            System.Windows.Media.EllipseGeometry Ellipse2 = new System.Windows.Media.EllipseGeometry();
-                            Ellipse1.Center = new System.Windows.Point(inspResultItem.point.X, inspResultItem.point.Y);
-                            Ellipse2.Center = new System.Windows.Point(Ellipse1.Center.X, Ellipse1.Center.Y);
-
-                            double radius1 = 0.0;
-                            double radius2 = 0.0;
-                            if (_recipe_value.zoneList[0].outerDiameter != _recipe_value.coreDiameter)
-                            {
-                                radius1 = (_recipe_value.zoneList[0].outerDiameter * InspecCommon._img_ratio) / 2;
-                            }
-                            else
-                            {
-                                radius1 = ((_recipe_value.zoneList[0].outerDiameter + 5) * InspecCommon._img_ratio) / 2;
-                            }
-                            Ellipse1.RadiusX = radius1;
-                            Ellipse1.RadiusY = radius1;
-                            _InspectionMask.Geometry1 = Ellipse1;
-                            _InspectionMask.Geometry1.Freeze();
-                            radius2 = ((_recipe_value.coreDiameter - 5) * InspecCommon._img_ratio) / 2;
-                            Ellipse2.RadiusX = radius2 ;
-                            Ellipse2.RadiusY = radius2 ;
-                            _InspectionMask.Geometry2 = Ellipse2;
-                            _InspectionMask.Geometry2.Freeze();
-                            _InspectionMask.GeometryCombineMode = System.Windows.Media.GeometryCombineMode.Union;
-                        }
-
-                        System.Windows.Media.EllipseGeometry Ellipse = new System.Windows.Media.EllipseGeometry();
-                        Ellipse.Center = new System.Windows.Point(inspResultItem.point.X, inspResultItem.point.Y);
-                        double radius4 = ((_recipe_value.claddingDiameter - 20) * InspecCommon._img_ratio) / 2;
-                        Ellipse.RadiusX = radius4;
-                        Ellipse.RadiusY = radius4;
-                        Ellipse.Freeze();
-
-                        int EdgeSwitch = 1;
-                        bool EdgeBitwiseNot = true;
-                        bool EdgeEqualizeHist = true;
-                        bool EdgeGaussianBlur = true;
-
-
-                        if (EdgeSwitch != 0)
-                        {
-                            //Edge
-                            int maskCore_2 = 0;
-                            int iMin_2 = 0, iMax_2 = 0;
-                            CheckHistogram(tempImg2, 5, ref maskCore_2, ref iMin_2, ref iMax_2);
-                            tempImg2 = edgeCheck(tempImg2, iMin_2, iMax_2, 1);
-
-                            Mat matDest_1 = new Mat();
-                            Cv2.Filter2D(tempImg2, matDest_1, MatType.CV_16S, kernel1, null, 0, BorderTypes.Default);
-                            matDest_1.ConvertTo(matDest_1, MatType.CV_8U, gam, offset);
-                            if (EdgeEqualizeHist) { Cv2.EqualizeHist(matDest_1, matDest_1); }
-                            if (EdgeBitwiseNot) { Cv2.BitwiseNot(matDest_1, matDest_1); }
-                            if (EdgeGaussianBlur) { Cv2.GaussianBlur(matDest_1, matDest_1, new OpenCvSharp.Size(mask, mask), sigma, 0, BorderTypes.Default); }
-
-                            Mat matDest_2 = new Mat();
-                            Cv2.Filter2D(tempImg2, matDest_2, MatType.CV_16S, kernel2, null, 0, BorderTypes.Default);
-                            matDest_2.ConvertTo(matDest_2, MatType.CV_8U, gam, offset);
-                            if (EdgeEqualizeHist) { Cv2.EqualizeHist(matDest_2, matDest_2); }
-                            if (EdgeBitwiseNot) { Cv2.BitwiseNot(matDest_2, matDest_2); }
-                            if (EdgeGaussianBlur) { Cv2.GaussianBlur(matDest_2, matDest_2, new OpenCvSharp.Size(mask, mask), sigma, 0, BorderTypes.Default); }
-                                
-                            Mat matDest_3 = new Mat();
-                            Cv2.Filter2D(tempImg2, matDest_3, MatType.CV_16S, kernel3, null, 0, BorderTypes.Default);
-                            matDest_3.ConvertTo(matDest_3, MatType.CV_8U, gam, offset);
-                            if (EdgeEqualizeHist) { Cv2.EqualizeHist(matDest_3, matDest_3); }
-                            if (EdgeBitwiseNot) { Cv2.BitwiseNot(matDest_3, matDest_3); }
-                            if (EdgeGaussianBlur) { Cv2.GaussianBlur(matDest_3, matDest_3, new OpenCvSharp.Size(mask, mask), sigma, 0, BorderTypes.Default); }
-
-                            Mat matDest_4 = new Mat();
-                            Cv2.Filter2D(tempImg2, matDest_4, MatType.CV_16S, kernel4, null, 0, BorderTypes.Default);
-                            matDest_4.ConvertTo(matDest_4, MatType.CV_8U, gam, offset);
-                            if (EdgeEqualizeHist) { Cv2.EqualizeHist(matDest_4, matDest_4); }
-                            if (EdgeBitwiseNot) { Cv2.BitwiseNot(matDest_4, matDest_4); }
-                            if (EdgeGaussianBlur) { Cv2.GaussianBlur(matDest_4, matDest_4, new OpenCvSharp.Size(mask, mask), sigma, 0, BorderTypes.Default); }
-
-                            Mat matDest_5 = new Mat();
-                            Cv2.Filter2D(tempImg2, matDest_5, MatType.CV_16S, kernel5, null, 0, BorderTypes.Default);
-                            matDest_5.ConvertTo(matDest_5, MatType.CV_8U, gam, offset);
-                            if (EdgeEqualizeHist) { Cv2.EqualizeHist(matDest_5, matDest_5); }
-                            if (EdgeBitwiseNot) { Cv2.BitwiseNot(matDest_5, matDest_5); }
-                            if (EdgeGaussianBlur) { Cv2.GaussianBlur(matDest_5, matDest_5, new OpenCvSharp.Size(mask, mask), sigma, 0, BorderTypes.Default); }
-
-                            Mat matDest_6 = new Mat();
-                            Cv2.Filter2D(tempImg2, matDest_6, MatType.CV_16S, kernel6, null, 0, BorderTypes.Default);
-                            matDest_6.ConvertTo(matDest_6, MatType.CV_8U, gam, offset);
-                            if (EdgeEqualizeHist) { Cv2.EqualizeHist(matDest_6, matDest_6); }
-                            if (EdgeBitwiseNot) { Cv2.BitwiseNot(matDest_6, matDest_6); }
-                            if (EdgeGaussianBlur) { Cv2.GaussianBlur(matDest_6, matDest_6, new OpenCvSharp.Size(mask, mask), sigma, 0, BorderTypes.Default); }
-
-                            Mat matDest_7 = new Mat();
-                            Cv2.Filter2D(tempImg2, matDest_7, MatType.CV_16S, kernel7, null, 0, BorderTypes.Default);
-                            matDest_7.ConvertTo(matDest_7, MatType.CV_8U, gam, offset);
-                            if (EdgeEqualizeHist) { Cv2.EqualizeHist(matDest_7, matDest_7); }
-                            if (EdgeBitwiseNot) { Cv2.BitwiseNot(matDest_7, matDest_7); }
-                            if (EdgeGaussianBlur) { Cv2.GaussianBlur(matDest_7, matDest_7, new OpenCvSharp.Size(mask, mask), sigma, 0, BorderTypes.Default); }
-
-                            Mat matDest_8 = new Mat();
-                            Cv2.Filter2D(tempImg2, matDest_8, MatType.CV_16S, kernel8, null, 0, BorderTypes.Default);
-                            matDest_8.ConvertTo(matDest_8, MatType.CV_8U, gam, offset);
-                            if (EdgeEqualizeHist) { Cv2.EqualizeHist(matDest_8, matDest_8); }
-                            if (EdgeBitwiseNot) { Cv2.BitwiseNot(matDest_8, matDest_8); }
-                            if (EdgeGaussianBlur) { Cv2.GaussianBlur(matDest_8, matDest_8, new OpenCvSharp.Size(mask, mask), sigma, 0, BorderTypes.Default); }
-
-                            for (int i = 0; i < 8; i++)
-                            {
-                                switch(i)
-                                {
-                                    case 0: lineSegmentDetector.Detect(matDest_1, out lineSegments, out lineWidths, out lineDistances, out lineNFAs); break;
-                                    case 1: lineSegmentDetector.Detect(matDest_2, out lineSegments, out lineWidths, out lineDistances, out lineNFAs); break;
-                                    case 2: lineSegmentDetector.Detect(matDest_3, out lineSegments, out lineWidths, out lineDistances, out lineNFAs); break;
-                                    case 3: lineSegmentDetector.Detect(matDest_4, out lineSegments, out lineWidths, out lineDistances, out lineNFAs); break;
-                                    case 4: lineSegmentDetector.Detect(matDest_5, out lineSegments, out lineWidths, out lineDistances, out lineNFAs); break;
-                                    case 5: lineSegmentDetector.Detect(matDest_6, out lineSegments, out lineWidths, out lineDistances, out lineNFAs); break;
-                                    case 6: lineSegmentDetector.Detect(matDest_7, out lineSegments, out lineWidths, out lineDistances, out lineNFAs); break;
-                                    case 7: lineSegmentDetector.Detect(matDest_8, out lineSegments, out lineWidths, out lineDistances, out lineNFAs); break;
-                                    default: lineSegmentDetector.Detect(tempImg2, out lineSegments, out lineWidths, out lineDistances, out lineNFAs); break;
-                                }
-                                if (lineSegments.Length > 0)
-                                {
-                                    for (int j = 0; j < lineSegments.Length; j++)
-                                    {
-                                        lineSegments[j].Item0 += cropStartX;
-                                        lineSegments[j].Item1 += cropStartY;
-                                        lineSegments[j].Item2 += cropStartX;
-                                        lineSegments[j].Item3 += cropStartY;
-                                        distance = calcDistance(lineSegments[j]);
-
-                                        if(Ellipse.FillContains(new System.Windows.Point(lineSegments[j].Item0, lineSegments[j].Item1))
-                                            || Ellipse.FillContains(new System.Windows.Point(lineSegments[j].Item2, lineSegments[j].Item3)))
-                                        { 
-                                            if (distance > linewidth && lineWidths[j] > 1)
-                                            {
-                                                if ((_recipe_value.coreDiameter > 9 && !_InspectionMask.FillContains(new System.Windows.Point(lineSegments[j].Item0, lineSegments[j].Item1)))
-                                                && (_recipe_value.coreDiameter > 9 && !_InspectionMask.FillContains(new System.Windows.Point(lineSegments[j].Item2, lineSegments[j].Item3)))
-                                                || _recipe_value.coreDiameter <= 9)
-                                                {
-                                                    VectorItem item = new VectorItem();
-                                                    item.vec4 = lineSegments[j];
-                                                    item.wid = lineWidths[j];
-                                                    item.dist = distance;
-                                                    item.chk = -1;
-                                                    vectorList.Add(item);
-                                                }
-                                            }
-                                        }
-                                    }
-                                }
-                            }
-                        }
-                        else
-                        {
-                            int maskCore_2 = 0;
-                            int iMin_2=0, iMax_2 = 0;
-                            CheckHistogram(tempImg2, 5, ref maskCore_2, ref iMin_2, ref iMax_2);
-                            tempImg2 = edgeCheck(tempImg2, iMin_2, iMax_2, 1);
-
-                            Cv2.GaussianBlur(tempImg2, tempImg2, new OpenCvSharp.Size(mask, mask), sigma, 0, BorderTypes.Default);
-
-                            lineSegmentDetector.Detect(tempImg2, out linesegments2, out lineWidths2, out lineDistances2, out lineNFAs2);
-                            if (linesegments2.Length > 0)
-                            {
-                                for (int j = 0; j < linesegments2.Length; j++)
-                                {
-                                    linesegments2[j].Item0 += cropStartX;
-                                    linesegments2[j].Item1 += cropStartY;
-                                    linesegments2[j].Item2 += cropStartX;
-                                    linesegments2[j].Item3 += cropStartY;
-                                    distance = calcDistance(linesegments2[j]);
-
-                                    if (Ellipse.FillContains(new System.Windows.Point(linesegments2[j].Item0, linesegments2[j].Item1))
-                                        || Ellipse.FillContains(new System.Windows.Point(linesegments2[j].Item2, linesegments2[j].Item3)))
-                                    {
-                                        if (distance > linewidth && lineWidths2[j] > 1)
-                                        {
-                                            if ((_recipe_value.coreDiameter > 9 && !_InspectionMask.FillContains(new System.Windows.Point(linesegments2[j].Item0, linesegments2[j].Item1)))
-                                            && (_recipe_value.coreDiameter > 9 && !_InspectionMask.FillContains(new System.Windows.Point(linesegments2[j].Item2, linesegments2[j].Item3)))
-                                            || _recipe_value.coreDiameter <= 9)
-                                            {
-                                                VectorItem item = new VectorItem();
-                                                item.vec4 = linesegments2[j];
-                                                item.wid = lineWidths2[j];
-                                                item.dist = distance;
-                                                item.chk = -1;
-                                                vectorList.Add(item);
-                                            }
-                                        }
-                                    }
-                                }
-                            }
-                        }
-                        if (_recipe_value.coreDiameter > 9)
-                        {
-                            _InspectionMask.Geometry1 = null;
-                            _InspectionMask.Geometry2 = null;
-                        }
-                        vectorList = vectorList.OrderByDescending(x => x.dist).ToList();
-                        for (int j = 0; j < vectorList.Count; j++)
-                        {
-                            if (vectorList[j].chk == -1)
-                            {
-                                Vec4f newExt2 = findClippedLine(inspResultItem.point, cropCenter.X + 10, vectorList[j].vec4);
-                                if (newExt2.Item0 != 0 && newExt2.Item1 != 0 && newExt2.Item2 != 0 && newExt2.Item3 != 0)
-                                {
-                                    Vec4f newExt = new Vec4f(newExt2.Item2, newExt2.Item3, newExt2.Item0, newExt2.Item1);
-                                    vectorList[j].vec4ext = findClippedLine(inspResultItem.point, cropCenter.X, vectorList[j].vec4);
-                                    vectorList[j].chk = 999;
-                                    StreamGeometry pathGeo = makePathGeometry(newExt2, newExt, InspecCommon._line_detector_merge);
-                                    for (int i = j + 1; i < vectorList.Count; i++)
-                                    {
-                                        if (vectorList[i].chk == -1)
-                                        {
-                                            IntersectionDetail intersectionSum = IntersectionDetail.Empty;
-                                            intersectionSum = pathGeo.FillContainsWithDetail(new System.Windows.Media.LineGeometry(
-                                                    new System.Windows.Point(vectorList[i].vec4.Item0, vectorList[i].vec4.Item1),
-                                                    new System.Windows.Point(vectorList[i].vec4.Item2, vectorList[i].vec4.Item3)));
-                                            if (intersectionSum == IntersectionDetail.FullyInside || intersectionSum == IntersectionDetail.FullyContains)
-                                            {
-                                                vectorList[i].chk = j;
-                                            }
-                                        }
-                                    }
-                                }
-                                else
-                                {
-                                    vectorList[j].chk = -999;
-                                }
-                            }
-                        }
-                         
-                        for (int i = 0; i < vectorList.Count; i++)
-                        {
-                            if (vectorList[i].chk == 999)
-                            {
-                                Scratches item = new Scratches();
-                                item.origin.StartPoint = new System.Windows.Point(vectorList[i].vec4.Item0, vectorList[i].vec4.Item1);
-                                item.origin.EndPoint = new System.Windows.Point(vectorList[i].vec4.Item2, vectorList[i].vec4.Item3);
-                                item.line.StartPoint = new System.Windows.Point(vectorList[i].vec4ext.Item0, vectorList[i].vec4ext.Item1);
-                                item.line.EndPoint = new System.Windows.Point(vectorList[i].vec4ext.Item2, vectorList[i].vec4ext.Item3);
-                                item.width = vectorList[i].wid;
-                                item.origin.Freeze();
-                                item.line.Freeze();
-                                inspResultItem.scratches.Add(item);
-                            }
-                        }
-                    }
-
-                    if (InspecCommon._coating_type == 3)
-                    {
-                        Mat tempMask = mask1.Clone();
-                        Cv2.CopyTo(cropplus, tempMask, mask1);
-                        Cv2.EqualizeHist(tempMask, tempMask);
-                        Cv2.Threshold(tempMask, tempMask, 2, 255, ThresholdTypes.BinaryInv);
-
-                        int coreHalf = InspecCommon.um2px(_recipe_value.coreDiameter / 2);
-                        Mat tempMask2 = new Mat(cropplus.Rows, cropplus.Cols, MatType.CV_8UC1, Scalar.All(0));
-                        Cv2.Circle(tempMask2, cropCenter, coreHalf, Scalar.All(255), -1);
-                        Mat tempMask3 = new Mat();
-                        Cv2.CopyTo(tempMask, tempMask3, tempMask2);
-                        Mat mask4 = island2_I2[extendRect];
-                        Cv2.Subtract(mask4, tempMask3, mask4);
-                    }
-
-                    for (int i = 0; i < _recipe_value.zoneCount + 1; i++)
-                    {
-                        if (plusMask != null) { plusMask.Release(); }
-                        plusMask = new Mat(island2_I2.Size(), MatType.CV_8UC1, Scalar.All(0));
-                        if (i < _recipe_value.zoneCount)
-                        {
-                            if (_recipe_value.zoneList[i].innerDiameter == 0)
-                            {
-                                if (_recipe_value.zoneList[i].chkDefects)
-                                {
-                                    Cv2.Circle(plusMask, inspResultItem.point, InspecCommon.um2px(_recipe_value.zoneList[i].outerDiameter / 2), Scalar.All(255), -1);
-                                }
-                                if (_recipe_value.zoneList[i].chkScratches)
-                                {
-                                    System.Windows.Media.EllipseGeometry Ellipse = new System.Windows.Media.EllipseGeometry();
-                                    Ellipse.Center = new System.Windows.Point(inspResultItem.point.X, inspResultItem.point.Y);
-                                    double radius4 = ((_recipe_value.zoneList[i].outerDiameter * InspecCommon._img_ratio) / 2) -1;
-                                    Ellipse.RadiusX = radius4;
-                                    Ellipse.RadiusY = radius4;
-                                    _InspectionMask.Geometry1 = Ellipse;
-                                }
-
-                            }
-                            else
-                            {
-                                if (_recipe_value.zoneList[i].chkDefects)
-                                {
-                                    int kougenHan = 0;
-                                    if (_recipe_value.zoneList[i].outerDiameter < _recipe_value.claddingDiameter)
-                                    {
-                                        kougenHan = InspecCommon._corr_inner;
-                                    }
-                                    Cv2.Circle(plusMask, inspResultItem.point, InspecCommon.um2px(_recipe_value.zoneList[i].innerDiameter / 2), Scalar.All(255), 1);
-                                    Cv2.Circle(plusMask, inspResultItem.point, InspecCommon.um2px(_recipe_value.zoneList[i].outerDiameter / 2) + kougenHan, Scalar.All(255), 1);                
-                                    try
-                                    {
-
-                                        Cv2.FloodFill(plusMask, new Point(inspResultItem.point.X + InspecCommon.um2px(_recipe_value.zoneList[i].outerDiameter / 2) - 2 + kougenHan, inspResultItem.point.Y), Scalar.All(255));
-                                        chk_cre = true;
-                                    }
-                                    catch { chk_cre = false; }
-                                    if(!chk_cre)
-                                    {
-                                        try{
-                                            Cv2.FloodFill(plusMask, new Point(inspResultItem.point.X - InspecCommon.um2px(_recipe_value.zoneList[i].outerDiameter / 2) + 2, inspResultItem.point.Y), Scalar.All(255));
-                                        }
-                                        catch { }
-                                    }
-                                }
-                                if (_recipe_value.zoneList[i].chkScratches)
-                                {
-                                    System.Windows.Media.EllipseGeometry Ellipse1 = new System.Windows.Media.EllipseGeometry();
-                                    Ellipse1.Center = new System.Windows.Point(inspResultItem.point.X, inspResultItem.point.Y);
-                                    double radius1 = ((_recipe_value.zoneList[i].outerDiameter - 1) * InspecCommon._img_ratio) / 2;
-                                    Ellipse1.RadiusX = radius1;
-                                    Ellipse1.RadiusY = radius1;
-                                    _InspectionMask.Geometry1 = Ellipse1;
-                                    _InspectionMask.Geometry1.Freeze();
-                                    System.Windows.Media.EllipseGeometry Ellipse2 = new System.Windows.Media.EllipseGeometry();
-                                    Ellipse2.Center = new System.Windows.Point(inspResultItem.point.X, inspResultItem.point.Y);
-                                    double radius2 = ((_recipe_value.zoneList[i].innerDiameter + 1) * InspecCommon._img_ratio) / 2;
-                                    Ellipse2.RadiusX = radius2;
-                                    Ellipse2.RadiusY = radius2;
-                                    _InspectionMask.Geometry2 = Ellipse2;
-                                    _InspectionMask.Geometry2.Freeze();
-                                    _InspectionMask.GeometryCombineMode = System.Windows.Media.GeometryCombineMode.Exclude;
-                                }
-                            }
-
-                        }
-                        else if (InspecCommon._detect_outside)
-                        {
-                            Cv2.Circle(plusMask, inspResultItem.point, InspecCommon.um2px(_recipe_value.zoneList[i - 1].outerDiameter / 2), Scalar.All(255), 1);
-                            Cv2.Circle(plusMask, inspResultItem.point, InspecCommon.um2px(InspecCommon._outside_diam / 2), Scalar.All(255), 1);
-
-                            try
-                            {
-                                Cv2.FloodFill(plusMask, new Point(inspResultItem.point.X + InspecCommon.um2px(InspecCommon._outside_diam / 2) - 2, inspResultItem.point.Y), Scalar.All(255));
-                                chk_cre = true;
-                            }
-                            catch { chk_cre = false; }
-                            if (!chk_cre)
-                            {
-                                try
-                                {
-                                    Cv2.FloodFill(plusMask, new Point(inspResultItem.point.X - InspecCommon.um2px(InspecCommon._outside_diam / 2) + 2, inspResultItem.point.Y), Scalar.All(255));
-                                }
-                                catch { }
-                            }
-                        }
-                        if (i < _recipe_value.zoneCount || InspecCommon._detect_outside)
-                        {
-                            if (tempImg1 != null) { tempImg1.Release(); }
-                            tempImg1 = new Mat();
-                            if ((i < _recipe_value.zoneCount ? _recipe_value.zoneList[i].innerDiameter : _recipe_value.zoneList[i - 1].outerDiameter) <= _recipe_value.claddingDiameter)
-                            {
-                                Cv2.BitwiseNot(island2_I2, tempImg1, plusMask);
-                            }
-                            else
-                            {
-                                Cv2.BitwiseNot(island3_I2, tempImg1, plusMask);
-                            }
-                            Cv2.MorphologyEx(tempImg1, tempImg1, MorphTypes.Close,
-                                Cv2.GetStructuringElement(MorphShapes.Ellipse, new OpenCvSharp.Size(InspecCommon._morph * 2 + 1, InspecCommon._morph * 2 + 1), new Point(InspecCommon._morph, InspecCommon._morph)),
-                                null, 1, BorderTypes.Constant);
-                            Point[][] contours1, contours2;
-                            OpenCvSharp.Cv2.FindContours(tempImg1, out contours1, out _, RetrievalModes.External, ContourApproximationModes.ApproxNone);
-
-                            if (tempImg1 != null) { tempImg1.Release(); }
-                            tempImg1 = new Mat();
-                            mask3_I2.CopyTo(tempImg1, plusMask);
-                            for (int j = 0; j < inspResultItem.scratches.Count; j++)
-                            { 
-                                OpenCvSharp.Cv2.Line(tempImg1, new OpenCvSharp.Point(inspResultItem.scratches[j].line.StartPoint.X, inspResultItem.scratches[j].line.StartPoint.Y),
-                                    new OpenCvSharp.Point(inspResultItem.scratches[j].line.EndPoint.X, inspResultItem.scratches[j].line.EndPoint.Y), OpenCvSharp.Scalar.Black, 3);
-                            }
-                           
-                            Cv2.MorphologyEx(tempImg1, tempImg1, MorphTypes.Close,
-                                Cv2.GetStructuringElement(MorphShapes.Ellipse, new OpenCvSharp.Size(InspecCommon._morph + 1, InspecCommon._morph + 1), new Point(InspecCommon._morph, InspecCommon._morph)),
-                                null, 1, BorderTypes.Constant);
-                            OpenCvSharp.Cv2.FindContours(tempImg1, out contours2, out _, RetrievalModes.External, ContourApproximationModes.ApproxNone);
-                                                     
-                            CheckDefectArea(_recipe_value, inspResultItem, i, contours1, contours2,  _InspectionMask);
-                        }
-                    }
-
-                    _inspResultItems.Add(inspResultItem);
-
-                    return isCopy? InspectionState.COPY_OK : InspectionState.INSPECTION_OK;
-                }
-                return isCopy ? InspectionState.COPY_NG : InspectionState.INSPECTION_NG;
-            }
-            catch
-            {
-                return InspectionState.PROCESS_ERROR;
+                intfBaseImages[ii]?.Dispose();
             }
         }
+        wrappedImage?.Dispose();
+        unwrappedImage?.Dispose();
+        diffMapImage?.Dispose();
+        histImage?.Dispose();
+        for (var ii = 0; ii < preList.Count; ii++)
+        {
+            preList[ii]?.Dispose();
+        }
+        preList.Clear();
+        intfTempImage?.Dispose();
+        intfAvrImage?.Dispose();
+        intfReliImage?.Dispose();
+        multiImage?.Dispose();
+        if (multiImages != null)
+        {
+            for (var ii = 0; ii < InspecCommon._interf_bimage_count; ii++)
+            {
+                multiImages[ii]?.Dispose();
+            }
+        }
+        intfBackImage?.Dispose();
+        mtInspImage?.Dispose();
+        edgeKernelTop?.Dispose();
+        edgeKernelBottom?.Dispose();
+        edgeKernelLeft?.Dispose();
+        edgeKernelRight?.Dispose();
+        edgeKernelTopLeft?.Dispose();
+        edgeKernelBottomRight?.Dispose();
+        edgeKernelTopRight?.Dispose();
+        edgeKernelBottomLeft?.Dispose();
+        diagKernelBottomRight?.Dispose();
+        diagKernelBottomLeft?.Dispose();
+        diagKernelTopLeft?.Dispose();
+        diagKernelTopRight?.Dispose();
+    }
+
+    public void releaseList()
+    {
+        centerList.Clear();
+        alignList.Clear();
+        ribbonList.Clear();
+        guideList.Clear();
+        for (var ii = 0; ii < multiList.Count; ii++)
+        {
+            multiList[ii].ClearList();
+        }
+        multiList.Clear();
+        positionList.Clear();
+        kMatrixList.Clear();
+        rviewList.Clear();
+        mviewList.Clear();
+        fringePeakList.Clear();
+        mtCalList.Clear();
+    }
+
+    public void makeTemplate(ushort _focus, int _background) // --- 객체 멤버를 이용해 Template을 제작한다.
+    {
+        nr(_focus, _background);
+    }
+
+    public void makeTemplate()
+    {
+        ns();
+    }
+
+    public void makeIfTemplate() // --- [간섭계] 객체 멤버를 이용해 Template을 제작한다.
+    {
+        nt();
+    }
+
+    public bool findCircle() // --- 객체 멤버를 이용해 Circle을 찾는다.
+    {
+        return ProcessMarkingFromBottomGuide();
+    }
+
+    public OpenCvSharp.Point findAfCircle(int _circleMode, int _circleMask = 0, bool _unlimit = false) // --- 객체 멤버를 이용해 Circle을 찾는다.
+    {
+        return GetCenterPt(_circleMode, _circleMask, _unlimit);
+    }
+
+    public OpenCvSharp.Point findAfCircle3d(int _ac_mode = 0) // --- 객체 멤버를 이용해 Circle을 찾는다.
+    {
+        return findCenterPoint(_ac_mode);
+    }
+
+    public List<CenterItem> findCircleML(int _tags)
+    {
+        return _centering_buffer_search(grayImage, _tags, false);
+    }
+
+    public InspectionState StartInspection(Data.ProfileItem _profile, bool _showPF)
+    {
+        return _inspection_type(_profile, _showPF);
+    }
+
+    public InspectionState StartMTInspection(Data.ProfileItem _profile, int _port_order)
+    {
+        return Multi2Val(_profile, _port_order);
+    }
+
+    public Mat DisplayInspection(Data.ProfileItem _profile)
+    {
+        return Matcolorize(_profile);
+    }
+
+    public Mat DisplayMTInspection(Data.ProfileItem _profile)
+    {
+        return DrawIndex(_profile);
+    }
+
+    public InspectionState StartInterferometer(List<Mat> patternList)
+    {
+        return UnwrapPhaseMap(patternList);
+    }
+
+    public InspectionState StartMTInterferometer(List<Mat> mergeList)
+    {
+        return AverageMapTemplate(mergeList);
+    }
+
+    public InspectionState PreInterferometer()
+    {
+        return PhaseMap();
+    }
+
+    private void CorrectDiameter(int b)
+    {
+        var ratio = 0.0;
+        if (InspecCommon.cam1._active)
+        {
+            ratio = InspecCommon._ref_cladding_pixel1;
+        }
+        else if (InspecCommon.cam2._active)
+        {
+            ratio = InspecCommon._jig_mode == 0 ? InspecCommon._ref_cladding_pixel1 : InspecCommon._ref_cladding_pixel2;
+        }
+        InspecCommon._corr_cladding_diameter = InspecCommon._ref_cladding_diameter * ratio / 125.0;
+        InspecCommon._corr_core_diameter = InspecCommon._ref_core_diameter * ratio / 125.0;
+        if (b != 0)
+        {
+            InspecCommon._corr_cladding_diameter += b;
+            InspecCommon._corr_core_diameter += b;
+        }
+        InspecCommon._img_ratio = InspecCommon._corr_cladding_diameter / InspecCommon._ref_cladding_diameter;
     }
 }
