@@ -1,5 +1,5 @@
 // Stand-in for the maker's trained ML.NET object detector model/MVIT_TN_10.zip and MVIT_TN_10N.zip (not in the source), which
-// ImageProcess.initTouchSharp loads and the MT centre search (_centering_buffer_search) runs on a camera image. The model file
+// ImageProcess.initTorchSharp loads and the MT centre search (_centering_buffer_search) runs on a camera image. The model file
 // here (MVIT_TN_10.zip, written by MakeModel.cs, placed by the build under both names) holds only this custom mapping: it finds
 // the bright round spots (fibres, guide holes) with OpenCV and answers each as a box of both classes the caller picks from
 // (Global.CnsMgr.Model.UpCl / DnCl).

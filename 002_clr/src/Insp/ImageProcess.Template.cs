@@ -2,24 +2,24 @@ using OpenCvSharp;
 
 namespace SolvoDor.Insp;
 
-// makeTemplate / makeIfTemplate call nr(focus, background), ns() and nt(), which stand nowhere else.
+// makeTemplate / makeIfTemplate call CreateTemplate(focus, background), CreateJigTemplate() and CreateIntfTemplate().
 // A template is the end face as the camera sees it: a circle of the product's cladding diameter (px, from the
 // reference cladding pixels as in CorrectDiameter) at the CAL_CLADDING level on the background level, Gaussian
 // filtered like the images it is matched with (gaussImage). Its size is the template size _temp_width/_temp_height.
 // A level not yet measured (0, as StartFullInspection leaves it) is taken as the maker's 90 on 230.
 public partial class ImageProcess
 {
-    private void nr(ushort _focus, int _background) // --- jig가 없을 때: 측정한 배경 밝기
+    private void CreateTemplate(ushort _focus, int _background) // --- jig가 없을 때: 측정한 배경 밝기
     {
         CreateCircleTemplate(ref tempImage, _background);
     }
 
-    private void ns() // --- jig mode: MakeTemplate 에서 측정한 CAL_BACKGROUND
+    private void CreateJigTemplate() // --- jig mode: MakeTemplate 에서 측정한 CAL_BACKGROUND
     {
         CreateCircleTemplate(ref tempImage, calBackground);
     }
 
-    private void nt() // --- [간섭계] 평균 영상용 template
+    private void CreateIntfTemplate() // --- [간섭계] 평균 영상용 template
     {
         CreateCircleTemplate(ref intfTempImage, calBackground);
     }

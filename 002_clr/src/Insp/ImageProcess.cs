@@ -772,17 +772,17 @@ public partial class ImageProcess
 
     public void makeTemplate(ushort _focus, int _background) // --- 객체 멤버를 이용해 Template을 제작한다.
     {
-        nr(_focus, _background);
+        CreateTemplate(_focus, _background);
     }
 
     public void makeTemplate()
     {
-        ns();
+        CreateJigTemplate();
     }
 
     public void makeIfTemplate() // --- [간섭계] 객체 멤버를 이용해 Template을 제작한다.
     {
-        nt();
+        CreateIntfTemplate();
     }
 
     public bool findCircle() // --- 객체 멤버를 이용해 Circle을 찾는다.
