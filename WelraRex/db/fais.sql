@@ -1,5 +1,5 @@
 -- FAIS database (MariaDB / MySQL): the tables, stored procedures and first rows the program's SQL needs.
--- Load into an empty database (it creates the objects, it drops none):  mysql -h 127.0.0.1 -u fais -p fais < 001_FAIS/db/fais.sql
+-- Load into an empty database (it creates the objects, it drops none):  mysql -h 127.0.0.1 -u fais -p fais < WelraRex/db/fais.sql
 -- Every procedure answers one row with column RVAL1 (DBConnection.ExecuteQueryR1): -1 on error,
 -- the new ID for insert_device / insert_jig / insert_profile, the row count for the deletes, otherwise 1.
 -- Tables marked USE_YN are soft-deleted (USE_YN = 'N'); the program reads only USE_YN = 'Y'.
