@@ -207,7 +207,7 @@ namespace SolvoDor.Insp
 
             if (InspecCommon._jig_mode == 0)
             {
-                mf = left_boundry_dead > 0 && right_boundry_dead > 0 ? right_boundry_dead - left_boundry_dead : 0;
+                this.histSize = left_boundry_dead > 0 && right_boundry_dead > 0 ? right_boundry_dead - left_boundry_dead : 0;
             }
 
             int first_pixel_y_point_1 = 0;

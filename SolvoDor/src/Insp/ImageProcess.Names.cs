@@ -11,9 +11,6 @@ namespace SolvoDor.Insp;
 // under other names; each name below stands for the declared member (same state, no copy).
 public partial class ImageProcess
 {
-    // --- 기타
-    private ref int mf => ref histSize;
-
     // --- 검사정보 체크: the code the program hands in through VERIFY (read only here)
     private int nl => verify;
     private int _DEVICE_CODE => verify;
