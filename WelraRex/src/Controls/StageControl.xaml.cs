@@ -585,26 +585,26 @@ namespace WelraRex.Controls
 
                 if (!_isPCorrNotNone)
                 {
-                    _x1_pos = (_x - (double.Parse(Appenv.main.SELJIG.portList[_last_port].pos_x) + 18.5)) + StageCommon._correction_x;
-                    _y1_pos = (_y - (double.Parse(Appenv.main.SELJIG.portList[_last_port].pos_y) + 18.5)) + StageCommon._correction_y;
+                    _x1_pos = (_x - (double.Parse(Appenv.main.SELJIG.portList[_last_port].pos_x) + StageCommon._margin)) + StageCommon._correction_x;
+                    _y1_pos = (_y - (double.Parse(Appenv.main.SELJIG.portList[_last_port].pos_y) + StageCommon._margin)) + StageCommon._correction_y;
                 }
                 else
                 {
-                    _x1_pos = (_x - (double.Parse(DataList.portcorrList[_last_port].pos_x) + 18.5)) + StageCommon._correction_x;
-                    _y1_pos = (_y - (double.Parse(DataList.portcorrList[_last_port].pos_y) + 18.5)) + StageCommon._correction_y;
+                    _x1_pos = (_x - (double.Parse(DataList.portcorrList[_last_port].pos_x) + StageCommon._margin)) + StageCommon._correction_x;
+                    _y1_pos = (_y - (double.Parse(DataList.portcorrList[_last_port].pos_y) + StageCommon._margin)) + StageCommon._correction_y;
                 }
 
                 if (InspecCommon._jig_mode == 1 && _actual_port != _portCnt * _dblSpc)
                 {   // fiber array
                     if (!_isPCorrNotNone)
                     {
-                        _x2_pos = (_x - (double.Parse(Appenv.main.SELJIG.portList[_actual_port].pos_x) + 18.5)) + StageCommon._correction_x;
-                        _y2_pos = (_y - (double.Parse(Appenv.main.SELJIG.portList[_actual_port].pos_y) + 18.5)) + StageCommon._correction_y;
+                        _x2_pos = (_x - (double.Parse(Appenv.main.SELJIG.portList[_actual_port].pos_x) + StageCommon._margin)) + StageCommon._correction_x;
+                        _y2_pos = (_y - (double.Parse(Appenv.main.SELJIG.portList[_actual_port].pos_y) + StageCommon._margin)) + StageCommon._correction_y;
                     }
                     else
                     {
-                        _x2_pos = (_x - (double.Parse(DataList.portcorrList[_actual_port].pos_x) + 18.5)) + StageCommon._correction_x;
-                        _y2_pos = (_y - (double.Parse(DataList.portcorrList[_actual_port].pos_y) + 18.5)) + StageCommon._correction_y;
+                        _x2_pos = (_x - (double.Parse(DataList.portcorrList[_actual_port].pos_x) + StageCommon._margin)) + StageCommon._correction_x;
+                        _y2_pos = (_y - (double.Parse(DataList.portcorrList[_actual_port].pos_y) + StageCommon._margin)) + StageCommon._correction_y;
                     }
 
                     _x1_pos -= _x2_pos;
@@ -683,26 +683,26 @@ namespace WelraRex.Controls
 
                 if (!_isPCorrNotNone)
                 {
-                    _x1_pos = (_x - (double.Parse(Appenv.main.SELJIG.portList[_last_port].pos_x) + 18.5)) + StageCommon._correction_x;
-                    _y1_pos = (_y - (double.Parse(Appenv.main.SELJIG.portList[_last_port].pos_y) + 18.5)) + StageCommon._correction_y;
+                    _x1_pos = (_x - (double.Parse(Appenv.main.SELJIG.portList[_last_port].pos_x) + StageCommon._margin)) + StageCommon._correction_x;
+                    _y1_pos = (_y - (double.Parse(Appenv.main.SELJIG.portList[_last_port].pos_y) + StageCommon._margin)) + StageCommon._correction_y;
                 }
                 else
                 {
-                    _x1_pos = (_x - (double.Parse(DataList.portcorrList[_last_port].pos_x) + 18.5)) + StageCommon._correction_x;
-                    _y1_pos = (_y - (double.Parse(DataList.portcorrList[_last_port].pos_y) + 18.5)) + StageCommon._correction_y;
+                    _x1_pos = (_x - (double.Parse(DataList.portcorrList[_last_port].pos_x) + StageCommon._margin)) + StageCommon._correction_x;
+                    _y1_pos = (_y - (double.Parse(DataList.portcorrList[_last_port].pos_y) + StageCommon._margin)) + StageCommon._correction_y;
                 }
 
                 if (InspecCommon._jig_mode == 1 && _actual_port != _portCnt * _dblSpc)
                 {   // fiber array
                     if (!_isPCorrNotNone)
                     {
-                        _x2_pos = (_x - (double.Parse(Appenv.main.SELJIG.portList[_actual_port].pos_x) + 18.5)) + StageCommon._correction_x;
-                        _y2_pos = (_y - (double.Parse(Appenv.main.SELJIG.portList[_actual_port].pos_y) + 18.5)) + StageCommon._correction_y;
+                        _x2_pos = (_x - (double.Parse(Appenv.main.SELJIG.portList[_actual_port].pos_x) + StageCommon._margin)) + StageCommon._correction_x;
+                        _y2_pos = (_y - (double.Parse(Appenv.main.SELJIG.portList[_actual_port].pos_y) + StageCommon._margin)) + StageCommon._correction_y;
                     }
                     else
                     {
-                        _x2_pos = (_x - (double.Parse(DataList.portcorrList[_actual_port].pos_x) + 18.5)) + StageCommon._correction_x;
-                        _y2_pos = (_y - (double.Parse(DataList.portcorrList[_actual_port].pos_y) + 18.5)) + StageCommon._correction_y;
+                        _x2_pos = (_x - (double.Parse(DataList.portcorrList[_actual_port].pos_x) + StageCommon._margin)) + StageCommon._correction_x;
+                        _y2_pos = (_y - (double.Parse(DataList.portcorrList[_actual_port].pos_y) + StageCommon._margin)) + StageCommon._correction_y;
                     }
 
                     _x1_pos -= _x2_pos;
@@ -797,26 +797,26 @@ namespace WelraRex.Controls
 
                 if (!_isPCorrNotNone)
                 {
-                    _x1_pos = (_x - (double.Parse(Appenv.main.SELJIG.portList[_last_port].pos_x) + 18.5)) + StageCommon._correction_x;
-                    _y1_pos = (_y - (double.Parse(Appenv.main.SELJIG.portList[_last_port].pos_y) + 18.5)) + StageCommon._correction_y;
+                    _x1_pos = (_x - (double.Parse(Appenv.main.SELJIG.portList[_last_port].pos_x) + StageCommon._margin)) + StageCommon._correction_x;
+                    _y1_pos = (_y - (double.Parse(Appenv.main.SELJIG.portList[_last_port].pos_y) + StageCommon._margin)) + StageCommon._correction_y;
                 }
                 else
                 {
-                    _x1_pos = (_x - (double.Parse(DataList.portcorrList[_last_port].pos_x) + 18.5)) + StageCommon._correction_x;
-                    _y1_pos = (_y - (double.Parse(DataList.portcorrList[_last_port].pos_y) + 18.5)) + StageCommon._correction_y;
+                    _x1_pos = (_x - (double.Parse(DataList.portcorrList[_last_port].pos_x) + StageCommon._margin)) + StageCommon._correction_x;
+                    _y1_pos = (_y - (double.Parse(DataList.portcorrList[_last_port].pos_y) + StageCommon._margin)) + StageCommon._correction_y;
                 }
 
                 if (InspecCommon._jig_mode == 1 && _actual_port != _portCnt * _dblSpc)
                 {   // fiber array
                     if (!_isPCorrNotNone)
                     {
-                        _x2_pos = (_x - (double.Parse(Appenv.main.SELJIG.portList[_actual_port].pos_x) + 18.5)) + StageCommon._correction_x;
-                        _y2_pos = (_y - (double.Parse(Appenv.main.SELJIG.portList[_actual_port].pos_y) + 18.5)) + StageCommon._correction_y;
+                        _x2_pos = (_x - (double.Parse(Appenv.main.SELJIG.portList[_actual_port].pos_x) + StageCommon._margin)) + StageCommon._correction_x;
+                        _y2_pos = (_y - (double.Parse(Appenv.main.SELJIG.portList[_actual_port].pos_y) + StageCommon._margin)) + StageCommon._correction_y;
                     }
                     else
                     {
-                        _x2_pos = (_x - (double.Parse(DataList.portcorrList[_actual_port].pos_x) + 18.5)) + StageCommon._correction_x;
-                        _y2_pos = (_y - (double.Parse(DataList.portcorrList[_actual_port].pos_y) + 18.5)) + StageCommon._correction_y;
+                        _x2_pos = (_x - (double.Parse(DataList.portcorrList[_actual_port].pos_x) + StageCommon._margin)) + StageCommon._correction_x;
+                        _y2_pos = (_y - (double.Parse(DataList.portcorrList[_actual_port].pos_y) + StageCommon._margin)) + StageCommon._correction_y;
                     }
 
                     _x1_pos -= _x2_pos;
@@ -1254,13 +1254,13 @@ namespace WelraRex.Controls
                         {
                             if (!_isPCorrNotNone)
                             {
-                                _x_pos = (_x - (double.Parse(Appenv.main.SELJIG.portList[_mdblSpc].pos_x) + 18.5)) + StageCommon._correction_x;
-                                _y_pos = (_y - (double.Parse(Appenv.main.SELJIG.portList[_mdblSpc].pos_y) + 18.5)) + StageCommon._correction_y;
+                                _x_pos = (_x - (double.Parse(Appenv.main.SELJIG.portList[_mdblSpc].pos_x) + StageCommon._margin)) + StageCommon._correction_x;
+                                _y_pos = (_y - (double.Parse(Appenv.main.SELJIG.portList[_mdblSpc].pos_y) + StageCommon._margin)) + StageCommon._correction_y;
                             }
                             else
                             {
-                                _x_pos = (_x - (double.Parse(DataList.portcorrList[_mdblSpc].pos_x) + 18.5)) + StageCommon._correction_x;
-                                _y_pos = (_y - (double.Parse(DataList.portcorrList[_mdblSpc].pos_y) + 18.5)) + StageCommon._correction_y;
+                                _x_pos = (_x - (double.Parse(DataList.portcorrList[_mdblSpc].pos_x) + StageCommon._margin)) + StageCommon._correction_x;
+                                _y_pos = (_y - (double.Parse(DataList.portcorrList[_mdblSpc].pos_y) + StageCommon._margin)) + StageCommon._correction_y;
                             }
 
                             _z_pos = _mt + StageCommon._correction_z;
@@ -1279,13 +1279,13 @@ namespace WelraRex.Controls
                                     {
                                         if (!_isPCorrNotNone)
                                         {
-                                            _x1_pos = (_x - (double.Parse(Appenv.main.SELJIG.portList[_lstdblSpc].pos_x) + 18.5)) + StageCommon._correction_x;
-                                            _y1_pos = (_y - (double.Parse(Appenv.main.SELJIG.portList[_lstdblSpc].pos_y) + 18.5)) + StageCommon._correction_y;
+                                            _x1_pos = (_x - (double.Parse(Appenv.main.SELJIG.portList[_lstdblSpc].pos_x) + StageCommon._margin)) + StageCommon._correction_x;
+                                            _y1_pos = (_y - (double.Parse(Appenv.main.SELJIG.portList[_lstdblSpc].pos_y) + StageCommon._margin)) + StageCommon._correction_y;
                                         }
                                         else
                                         {
-                                            _x1_pos = (_x - (double.Parse(DataList.portcorrList[_lstdblSpc].pos_x) + 18.5)) + StageCommon._correction_x;
-                                            _y1_pos = (_y - (double.Parse(DataList.portcorrList[_lstdblSpc].pos_y) + 18.5)) + StageCommon._correction_y;
+                                            _x1_pos = (_x - (double.Parse(DataList.portcorrList[_lstdblSpc].pos_x) + StageCommon._margin)) + StageCommon._correction_x;
+                                            _y1_pos = (_y - (double.Parse(DataList.portcorrList[_lstdblSpc].pos_y) + StageCommon._margin)) + StageCommon._correction_y;
                                         }
                                     }
                                     else
@@ -1558,13 +1558,13 @@ namespace WelraRex.Controls
                         {
                             if (!_isPCorrNotNone)
                             {
-                                _x_pos = (_x - (double.Parse(Appenv.main.SELJIG.portList[_mdblSpc].pos_x) + 18.5)) + StageCommon._correction_x;
-                                _y_pos = (_y - (double.Parse(Appenv.main.SELJIG.portList[_mdblSpc].pos_y) + 18.5)) + StageCommon._correction_y;
+                                _x_pos = (_x - (double.Parse(Appenv.main.SELJIG.portList[_mdblSpc].pos_x) + StageCommon._margin)) + StageCommon._correction_x;
+                                _y_pos = (_y - (double.Parse(Appenv.main.SELJIG.portList[_mdblSpc].pos_y) + StageCommon._margin)) + StageCommon._correction_y;
                             }
                             else
                             {
-                                _x_pos = (_x - (double.Parse(DataList.portcorrList[_mdblSpc].pos_x) + 18.5)) + StageCommon._correction_x;
-                                _y_pos = (_y - (double.Parse(DataList.portcorrList[_mdblSpc].pos_y) + 18.5)) + StageCommon._correction_y;
+                                _x_pos = (_x - (double.Parse(DataList.portcorrList[_mdblSpc].pos_x) + StageCommon._margin)) + StageCommon._correction_x;
+                                _y_pos = (_y - (double.Parse(DataList.portcorrList[_mdblSpc].pos_y) + StageCommon._margin)) + StageCommon._correction_y;
                             }
 
                             _z_pos = _mt + StageCommon._correction_z;
