@@ -557,8 +557,7 @@ namespace WelraRex
         }
         public Mat GetChannel(int _ch)
         {
-            Mat[] mDbg = new Mat[3];
-            mDbg = Cv2.Split(mBase);
+            Mat[] mDbg = Cv2.Split(mBase);
             if (mDbg.Length < 3) return mBase;
 
             switch (_ch)

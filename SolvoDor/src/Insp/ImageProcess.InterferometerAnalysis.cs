@@ -247,8 +247,7 @@ namespace SolvoDor.Insp
         {
             angle %= 360; // 각도 정규화
             if (angle < 0) angle += 360;
-            var sortedItems = new List<IntfCalibrationItem>(mtCalList);
-            sortedItems = sortedItems.OrderBy(item => double.Parse(item.angle)).ToList();
+            var sortedItems = mtCalList.OrderBy(item => double.Parse(item.angle)).ToList();
             for (int i = 0; i < sortedItems.Count; i++)
             {
                 var current = sortedItems[i];
