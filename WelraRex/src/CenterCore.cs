@@ -999,8 +999,7 @@ namespace WelraRex
                 BmpBitmapEncoder enc = new BmpBitmapEncoder();
                 enc.Frames.Add(BitmapFrame.Create(bitmapsource));
                 enc.Save(outStream);
-                using (var tmp = new System.Drawing.Bitmap(outStream))
-                    bitmap = new System.Drawing.Bitmap(tmp);
+                bitmap = new System.Drawing.Bitmap(new MemoryStream(outStream.ToArray()));
             }
             return bitmap;
         }
