@@ -73,7 +73,7 @@ namespace WelraRex
                         return ret;
                 }
 
-                public static void ExecuteNonQuery(MySqlCommand cmd)
+                public static bool ExecuteNonQuery(MySqlCommand cmd)
                 {
                         try
                         {
@@ -84,10 +84,12 @@ namespace WelraRex
                                         cmd.CommandType = CommandType.Text;
                                         cmd.ExecuteNonQuery();
                                 }
+                                return true;
                         }
                         catch (Exception ex)
                         {
                                 LOG.Write("ExecuteNonQuery(MySqlCommand cmd) 오류: " + ex.GetType().ToString() + ex.Message);
+                                return false;
                         }
                 }
 

@@ -202,6 +202,12 @@ namespace FAIS.Tests.Program
             DATA.UpdatePosition(1, "1.00000,2.00000,3.00000");
             DATA.UpdatePosition(1, "4.00000,5.00000,6.00000");
             Assert.Equal("4.00000,5.00000,6.00000", DBConnection.ExecuteQueryR1(read));
+
+            // A parameterized write tells its caller whether it reached the database (WriteLogData's statement).
+            MySqlCommand log = Cmd("INSERT INTO TB_LOG (DEVICE_ID, BEHAVIOR) VALUES(@DEVICE_ID, @BEHAVIOR);", ("DEVICE_ID", Appenv._device_id), ("BEHAVIOR", "[T] test"));
+            Assert.True(DBConnection.ExecuteNonQuery(log));
+            DBConnection.oradb = TestDb.Connection.Replace("Port=3306", "Port=1");
+            Assert.False(DBConnection.ExecuteNonQuery(log));
         }
 
         [Fact]
