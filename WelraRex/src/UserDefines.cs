@@ -363,7 +363,7 @@ namespace WelraRex
                 CryptoStream cryptoStream = new CryptoStream(memoryStream, decryptor, CryptoStreamMode.Read);
 
                 byte[] plainText = new byte[encryptedData.Length];
-                int decryptedCount = cryptoStream.Read(plainText, 0, plainText.Length);
+                int decryptedCount = cryptoStream.ReadAtLeast(plainText, plainText.Length, false);
 
                 memoryStream.Close();
                 cryptoStream.Close();
