@@ -5,7 +5,8 @@
 -- Tables marked USE_YN are soft-deleted (USE_YN = 'N'); the program reads only USE_YN = 'Y'.
 
 -- DESCRIPTION of a user: "grade:permissions", grade 1 Administrator / 2 Supervisor / 3 User, 8 menu flags Y/N.
--- Empty: IDs 1-2 are Administrators, the others Users. PW is compared in plain text (login).
+-- Empty: IDs 1-2 are Administrators, the others Users. PW is the password's salted hash, "PBKDF2$salt$hash" (Common.HashPassword);
+-- a row saved before the passwords were hashed holds it in plain text, and the login still takes it.
 CREATE TABLE TB_USER (
     ID          INT AUTO_INCREMENT PRIMARY KEY,
     UID         VARCHAR(50)  NOT NULL,
@@ -371,8 +372,8 @@ DELIMITER ;
 -- (index 0 single, 1 multi: "SINGLE MODE" / "MULTI MODE" in FrmBarcode) and one lens type, which no window adds.
 INSERT INTO TB_DEVICE (ID, NAME, DESCRIPTION, CHG_ID) VALUES (1, 'FAIS-01', 'First device', 1);
 INSERT INTO TB_USER (ID, UID, NAME, PW, COMPANY, DEVICE_ID, DESCRIPTION, CHG_ID) VALUES
-    (1, 'admin', 'Administrator', 'admin', '', 1, '', 1),
-    (2, 'service', 'Service', 'service', '', 1, '', 1);
+    (1, 'admin', 'Administrator', 'PBKDF2$WUKl5K8RTXuEYdn6NhNkHg==$8L7l8Z8Q6QnCw7GVu3CryCJhB/nFePNJg4NywlNeLT8=', '', 1, '', 1),
+    (2, 'service', 'Service', 'PBKDF2$zqQ0fhcyGZe2BdD4ByfQuQ==$03W+DdjiLMURRH7qm4laB0NfWrnUTth7xKHC0swPyYQ=', '', 1, '', 1);
 INSERT INTO TB_FIBERTYPE (ID, NAME, DESCRIPTION, EDITABLE, CHG_ID) VALUES
     (1, 'SINGLE', 'SM', 'N', 1),
     (2, 'MULTI', 'MM', 'N', 1);

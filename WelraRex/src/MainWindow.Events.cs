@@ -218,11 +218,10 @@ namespace WelraRex
             }
             MySqlCommand cmd = new();
             cmd.Parameters.Clear();
-            cmd.CommandText = $"SELECT ID AS RVAL1, NAME AS RVAL2, COMPANY AS RVAL3, DEVICE_ID AS RVAL4, (SELECT NAME FROM TB_DEVICE WHERE ID = A.DEVICE_ID) AS RVAL5, DESCRIPTION AS RVAL6 FROM TB_USER A WHERE UID = @UID AND PW = @PW AND USE_YN = 'Y';";
+            cmd.CommandText = $"SELECT ID AS RVAL1, NAME AS RVAL2, COMPANY AS RVAL3, DEVICE_ID AS RVAL4, (SELECT NAME FROM TB_DEVICE WHERE ID = A.DEVICE_ID) AS RVAL5, DESCRIPTION AS RVAL6, PW AS RVAL7 FROM TB_USER A WHERE UID = @UID AND USE_YN = 'Y';";
             cmd.Parameters.AddWithValue("UID", _id);
-            cmd.Parameters.AddWithValue("PW", _pw);
-            string[] rval = DBConnection.ExecuteQueryRN(cmd, 6);
-            if (rval != null)
+            string[] rval = DBConnection.ExecuteQueryRN(cmd, 7);
+            if (rval != null && Common.VerifyPassword(_pw, rval[6]))
             {
                 Appenv._user_id = int.Parse(rval[0]);
                 Appenv._user_name = rval[1];

@@ -282,7 +282,7 @@ namespace WelraRex.SubWindows
                     break;
             }
             _cmd.Parameters.AddWithValue("NAME", _name);
-            _cmd.Parameters.AddWithValue("PW", _pw);
+            _cmd.Parameters.AddWithValue("PW", (SMODE == "EDT" && _pw.Trim().Length == 0) ? DataList.userList[_pre_idx].pw : Common.HashPassword(_pw.Trim()));
             _cmd.Parameters.AddWithValue("COMPANY", _company);
             _cmd.Parameters.AddWithValue("DESCRIPTION", MakePermissionString());
             _cmd.Parameters.AddWithValue("CHG_ID", Appenv._user_id);
@@ -344,8 +344,8 @@ namespace WelraRex.SubWindows
             if (_pre_idx > -1 && !_clear)
             {
                 tbx_uid.Text = DataList.userList[_pre_idx].uid;
-                tbx_pw.Password = DataList.userList[_pre_idx].pw;
-                tbx_cpw.Password = DataList.userList[_pre_idx].pw;
+                tbx_pw.Password = string.Empty; // the stored password is not shown; left empty, an edit keeps it
+                tbx_cpw.Password = string.Empty;
                 tbx_name.Text = DataList.userList[_pre_idx].name;
                 tbx_company.Text = DataList.userList[_pre_idx].company;
                 cbx_permission.SelectedIndex = DataList.userList[_pre_idx].grade;

@@ -17,16 +17,21 @@ namespace FAIS.Tests.Program
             return cmd;
         }
 
-        static MySqlCommand Login(string uid, string pw) => Cmd(
-            "SELECT ID AS RVAL1, NAME AS RVAL2, COMPANY AS RVAL3, DEVICE_ID AS RVAL4, (SELECT NAME FROM TB_DEVICE WHERE ID = A.DEVICE_ID) AS RVAL5, DESCRIPTION AS RVAL6 FROM TB_USER A WHERE UID = @UID AND PW = @PW AND USE_YN = 'Y';",
-            ("UID", uid), ("PW", pw));
+        // MainWindow.TryChangeUser: the user's row by UID, its PW checked by Common.VerifyPassword.
+        static string[] Login(string uid, string pw)
+        {
+            string[] rval = DBConnection.ExecuteQueryRN(Cmd(
+                "SELECT ID AS RVAL1, NAME AS RVAL2, COMPANY AS RVAL3, DEVICE_ID AS RVAL4, (SELECT NAME FROM TB_DEVICE WHERE ID = A.DEVICE_ID) AS RVAL5, DESCRIPTION AS RVAL6, PW AS RVAL7 FROM TB_USER A WHERE UID = @UID AND USE_YN = 'Y';",
+                ("UID", uid)), 7);
+            return rval != null && Common.VerifyPassword(pw, rval[6]) ? rval[..6] : null;
+        }
 
         [Fact]
         public void LoginFindsTheSeededAdministratorOnlyWithItsPassword()
         {
-            string[] rval = DBConnection.ExecuteQueryRN(Login("admin", "admin"), 6);
-            Assert.Equal(new[] { "1", "Administrator", "", "1", "FAIS-01", "" }, rval);
-            Assert.Null(DBConnection.ExecuteQueryRN(Login("admin", "wrong"), 6));
+            Assert.Equal(new[] { "1", "Administrator", "", "1", "FAIS-01", "" }, Login("admin", "admin"));
+            Assert.Null(Login("admin", "wrong"));
+            Assert.DoesNotContain("admin", DBConnection.ExecuteQueryR1("SELECT PW AS RVAL1 FROM TB_USER WHERE ID = 1;"));
         }
 
         [Fact]
@@ -35,12 +40,18 @@ namespace FAIS.Tests.Program
             string uid = TestDb.Unique("op");
             Assert.True(DBConnection.ExecuteNonQueryTRAN(Cmd(
                 "INSERT INTO TB_USER (UID, NAME, PW, COMPANY, DEVICE_ID, DESCRIPTION, CHG_ID, USE_YN) VALUES(@UID, @NAME, @PW, @COMPANY, NULL, @DESCRIPTION, @CHG_ID, 'Y'); ",
-                ("UID", uid), ("NAME", "Operator"), ("PW", "pw"), ("COMPANY", "ACME"), ("DESCRIPTION", "2:YNYNYNYN"), ("CHG_ID", 1))));
-            string[] rval = DBConnection.ExecuteQueryRN(Login(uid, "pw"), 6);
+                ("UID", uid), ("NAME", "Operator"), ("PW", Common.HashPassword("pw")), ("COMPANY", "ACME"), ("DESCRIPTION", "2:YNYNYNYN"), ("CHG_ID", 1))));
+            string[] rval = Login(uid, "pw");
             Assert.Equal(new[] { "Operator", "ACME", "", "", "2:YNYNYNYN" }, rval.Skip(1));
+            Assert.Null(Login(uid, "PW"));
 
             Assert.True(DBConnection.ExecuteNonQueryTRAN(Cmd("UPDATE TB_USER SET USE_YN = 'N' WHERE USE_YN = 'Y' AND ID = @ID;", ("ID", int.Parse(rval[0])))));
-            Assert.Null(DBConnection.ExecuteQueryRN(Login(uid, "pw"), 6));
+            Assert.Null(Login(uid, "pw"));
+
+            // A row saved before the passwords were hashed still logs in with its own password.
+            Assert.True(DBConnection.ExecuteNonQueryTRAN(Cmd("INSERT INTO TB_USER (UID, NAME, PW, USE_YN) VALUES(@UID, 'Old', 'pw', 'Y');", ("UID", uid))));
+            Assert.NotNull(Login(uid, "pw"));
+            Assert.Null(Login(uid, "wrong"));
         }
 
         // FrmJigManager.SaveJig: insert_jig, then the ports into TB_JIG_SUB.
