@@ -379,10 +379,12 @@ namespace WelraRex
         }
 
         // A user's password as TB_USER.PW keeps it: PBKDF2 (SHA-256) of the password with a salt of its own, "PBKDF2$salt$hash" in Base64.
+        private const int PasswordIterations = 100000;
+
         public static string HashPassword(string _pw)
         {
             byte[] salt = RandomNumberGenerator.GetBytes(16);
-            byte[] hash = Rfc2898DeriveBytes.Pbkdf2(_pw, salt, 100000, HashAlgorithmName.SHA256, 32);
+            byte[] hash = Rfc2898DeriveBytes.Pbkdf2(_pw, salt, PasswordIterations, HashAlgorithmName.SHA256, 32);
             return string.Format("PBKDF2${0}${1}", Convert.ToBase64String(salt), Convert.ToBase64String(hash));
         }
 
@@ -393,7 +395,7 @@ namespace WelraRex
                 return _pw == _stored; // a row saved before the passwords were hashed
 
             byte[] hash = Convert.FromBase64String(part[2]);
-            return CryptographicOperations.FixedTimeEquals(hash, Rfc2898DeriveBytes.Pbkdf2(_pw, Convert.FromBase64String(part[1]), 100000, HashAlgorithmName.SHA256, hash.Length));
+            return CryptographicOperations.FixedTimeEquals(hash, Rfc2898DeriveBytes.Pbkdf2(_pw, Convert.FromBase64String(part[1]), PasswordIterations, HashAlgorithmName.SHA256, hash.Length));
         }
 
         struct ComPort
